@@ -1,0 +1,43 @@
+namespace ELROVAN.TelneZo.EVNETRA
+{
+public static class Trace
+{
+	static System.Collections.Generic.List<string> temp = new System.Collections.Generic.List<string>();
+
+    public static void Add2(string text) { }
+
+	/// <summary>
+	/// Each entry is echoed to the console and buffered. Once 20 lines are buffered, the next call
+	/// builds a combined text and clears the buffer, so that call's own line is not kept.
+	/// </summary>
+	public static void Add(string text)
+	{
+		string s = System.DateTime.Now.ToString("[yyyyMMdd hh:mm:ss.fff]") + " " + text;
+		System.Console.WriteLine(s);
+		if (temp.Count < 20)
+		{
+			temp.Add(s);
+			return;
+		}
+		string msg = "";
+		foreach (string item in temp)
+		{
+			msg += item + "\r\n";
+		}
+		msg += s;
+        temp.Clear();
+	}
+
+	/// <summary>
+	/// Builds the buffered text but does not output it or clear the buffer.
+	/// </summary>
+	public static void ShowAll()
+	{
+		string msg = "";
+		foreach (string item in temp)
+		{
+			msg += item + "\r\n";
+		}
+	}
+}
+}

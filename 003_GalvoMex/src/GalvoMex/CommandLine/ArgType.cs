@@ -1,0 +1,8 @@
+namespace GalvoMex.CommandLine
+{
+	public enum ArgType
+	{
+		Key,
+		KeyValue
+	}
+}

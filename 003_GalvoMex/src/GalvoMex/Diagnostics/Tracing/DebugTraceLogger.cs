@@ -1,0 +1,34 @@
+using System.Diagnostics;
+
+namespace GalvoMex.Diagnostics.Tracing
+{
+	/// <summary>
+	/// Provides a way mechanism to write messages to trace context.
+	/// </summary>
+	internal class DebugTraceLogger : ELROVANDiagnostics
+	{
+		#region Constructors
+
+
+		/// <summary>
+		/// Uses the INFO threshold, like the console and file loggers.
+		/// </summary>
+		public DebugTraceLogger() : base( LogSeverity.INFO ) {}
+
+		#endregion Constructors
+
+		#region Overrides
+
+		/// <summary>
+		/// A thread safe method for writing line to trace output
+		/// </summary>
+		/// <param name="formattedLogMessage">formatted log message</param>
+		protected override void PerformLog(string formattedLogMessage)
+		{
+			// Goes to every listener registered with Trace, not only the debugger.
+			Trace.WriteLine( formattedLogMessage );
+		}
+	
+		#endregion Overrides
+	} // class
+} // namespace

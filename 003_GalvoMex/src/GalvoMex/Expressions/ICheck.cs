@@ -1,0 +1,7 @@
+namespace GalvoMex.Expressions
+{
+	public interface ICheck : IExpression
+	{
+		bool Check();
+	}
+}

@@ -1,0 +1,105 @@
+using System;
+using System.ComponentModel;
+using System.Threading;
+
+namespace GalvoMex.TaskSystem;
+
+/// <summary>
+/// One background update step; Waiter is signalled once it has completed, successfully or not.
+/// </summary>
+public abstract class Task
+{
+    public delegate void OnTaskProgress(object sender, TaskProgressEventArgs e);
+
+    private OnTaskProgress progressCallback;
+
+    private BackgroundWorker worker;
+
+    public ManualResetEvent Waiter { get; private set; }
+
+    public TaskManager TaskManager { get; set; }
+
+    public TaskState State { get; private set; }
+
+    public TaskOutcome Outcome { get; private set; }
+
+    public abstract string Name { get; }
+
+    public Task()
+    {
+        Waiter = new ManualResetEvent(initialState: false);
+        State = TaskState.Undefined;
+        Outcome = TaskOutcome.Undefined;
+    }
+
+    /// <summary>
+    /// Blocks the calling worker thread until step T completes; T must be registered with
+    /// TaskManager.
+    /// </summary>
+    protected T WaitFor<T>() where T : Task
+    {
+        T task = TaskManager.GetTask<T>();
+        task.Waiter.WaitOne();
+        return task;
+    }
+
+    public void Run(object taskRunParameters)
+    {
+        State = TaskState.Running;
+        worker = new BackgroundWorker();
+        worker.WorkerReportsProgress = true;
+        worker.WorkerSupportsCancellation = true;
+        worker.ProgressChanged += bw_ProgressChanged;
+        worker.DoWork += bw_DoWork;
+        worker.RunWorkerCompleted += bw_RunWorkerCompleted;
+        worker.RunWorkerAsync(taskRunParameters);
+    }
+
+    private void bw_DoWork(object sender, DoWorkEventArgs e)
+    {
+        // Sends an initial zero-percent report before Execute runs.
+        ReportProgress(0, "");
+        bool flag = Execute(e.Argument);
+        e.Result = flag;
+    }
+
+    private void bw_ProgressChanged(object sender, ProgressChangedEventArgs e)
+    {
+        FireProgressChanged(e);
+    }
+
+    private void FireProgressChanged(ProgressChangedEventArgs e)
+    {
+        if (progressCallback != null)
+        {
+            progressCallback(this, new TaskProgressEventArgs
+            {
+                TaskName = Name,
+                Percentage = e.ProgressPercentage,
+                Message = (string)e.UserState
+            });
+        }
+    }
+
+    private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+    {
+        FireProgressChanged(new ProgressChangedEventArgs(100, $"更新任务 {Name} 已执行完成"));
+        // If Execute throws, e.Result throws on access, so Waiter is never set and any step
+        // waiting on this one blocks indefinitely.
+        Outcome = (((bool)e.Result) ? TaskOutcome.Success : TaskOutcome.Fail);
+        // Waiter is set before State becomes Completed, so a released waiter can briefly still see
+        // Running.
+        Waiter.Set();
+        State = TaskState.Completed;
+    }
+
+    protected void ReportProgress(int percentage, string message)
+    {
+        // Clamps to 0–100; for example, 150 becomes 100 and -5 becomes 0.
+        percentage = Math.Max(0, percentage);
+        percentage = Math.Min(100, percentage);
+        worker.ReportProgress(percentage, message);
+    }
+
+    protected abstract bool Execute(object taskRunParameters);
+}

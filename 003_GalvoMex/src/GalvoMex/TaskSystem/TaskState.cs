@@ -1,0 +1,4 @@
+namespace GalvoMex.TaskSystem
+{
+    public enum TaskState { Idle, Running, Finished }
+}

@@ -1,0 +1,69 @@
+#region Using directives
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using GalvoMex;
+#endregion
+
+namespace VelviTro.UserSettings.Sync.Capturing {
+  internal partial class CaptureFileDeleter {
+    protected string[] FileFilters = new string[] { "RCAPTURE.*.REG",
+      "RCAPTURE.*.FOLDERCAPTURE",
+      "RCAPTURE.*.MAP.CAPTURE",
+      "*.*.tmp",
+      "Meta.*.tmp"
+    };
+
+    public bool Simulate { get; set; }
+
+    public void Delete(SettingContainer container, DirectionTypes direction, string localfolder, string remotefolder, bool simulate = false) {
+      Simulate = simulate;
+      try {
+        switch (direction) {
+          case DirectionTypes.Unknown:
+            ELROVANDiagnostics.TraceError("Direction was unknwon");
+            break;
+          case DirectionTypes.RemoteToLocal:
+            // Delete local files
+            Delete(container, localfolder, SyncLocation.Local);
+            break;
+          case DirectionTypes.LocalToRemote:
+            // Delete remote files
+            Delete(container, remotefolder, SyncLocation.Remote);
+            break;
+          case DirectionTypes.BothWays:
+            // Delete remote and local
+            Delete(container, remotefolder, SyncLocation.Remote);
+            Delete(container, localfolder, SyncLocation.Local);
+            break;
+        }
+
+      } catch (Exception ex) {
+        ExceptionHandler.HandleException(ex);
+      }
+    }
+
+    #region Private Methods
+
+    #region CreateFileInfoLists
+    private List<FileInfo> CreateFileInfoLists(SettingContainer container, string filter, string folder, SyncLocation logicalLocation) {
+      List<FileInfo> result = null;
+      result = new List<FileInfo>(Directory.GetFiles(folder, filter).Select(f => new FileInfo(f)));
+      result.RemoveAll(f => f.Name.EndsWith(".regss", StringComparison.CurrentCultureIgnoreCase));
+      return result;
+    }
+    #endregion
+        
+    #region MiniFileDigest
+    private class MiniFileDigest : IFileDigest {
+      public MiniFileDigest(string filename) {
+        this.Filename = filename;
+      }
+      public string Filename { get; set; }
+    }
+
+    #endregion
+    #endregion
+  }
+}

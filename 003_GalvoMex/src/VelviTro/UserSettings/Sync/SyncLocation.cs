@@ -1,0 +1,18 @@
+namespace VelviTro.UserSettings.Sync
+{
+    /// <summary>
+    /// Defines the locations where files can reside during the sync process.
+    /// </summary>
+    public enum SyncLocation
+	{
+        /// <summary>
+        /// This pertains to all local files on the client desktop.
+        /// </summary>
+        Local     = 0,
+
+        /// <summary>
+        /// This pertains to all remote files.
+        /// </summary>
+        Remote    = 1
+	}
+}

@@ -1,0 +1,7 @@
+namespace VelviTro.WMSync
+{
+	internal struct IntPair {
+		public int First;
+		public int Second;
+	}
+}

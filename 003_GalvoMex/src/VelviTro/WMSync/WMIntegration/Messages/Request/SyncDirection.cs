@@ -1,0 +1,10 @@
+namespace VelviTro.WMSync.WMIntegration.Messages.Request
+{
+	public enum SyncDirection
+	{
+		None = 0,
+		Down,
+		Up,
+		Both
+	}
+}
