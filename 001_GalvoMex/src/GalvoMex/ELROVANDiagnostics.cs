@@ -75,7 +75,7 @@ namespace GalvoMex {
 		private static void StopQueueReaderThread() {
 			// Marks the queue as complete for adding; entries traced after this are not expected
 			// to be processed.
-			_tolog.CompleteAdding();
+			_tolog.StopMonitoring();
 		}
 
 		/// <summary>
@@ -150,7 +150,7 @@ namespace GalvoMex {
 		/// </remarks>
 		[Conditional("TRACE")]
 		public static void AddTraceLogger() {
-			AddLogger(KEY_TRACELOGGER, new TraceLogger());
+			AddLogger(KEY_TRACELOGGER, new Diagnostics.Tracing.DebugTraceLogger());
 		}
 		/// <summary>
 		/// Starts a logger that writes to stdout.
@@ -385,7 +385,7 @@ namespace GalvoMex {
 			/// entries can be processed as soon as any logger is added.
 			/// </summary>
 			public LogQueue() : base(1000) {
-				this.Start();
+				this.StartMonitoring();
 			}
 			/// <summary>
 			/// Runs on the queue's reader thread. Each logger applies its own Enabled flag and

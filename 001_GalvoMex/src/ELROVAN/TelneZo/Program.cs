@@ -12,15 +12,15 @@ namespace ELROVAN.TelneZo
             try
             {
                 SyncOperations sync = new SyncOperations();
-                // Synchronises the current working directory, resolved to an absolute path.
-                sync.PerformBackgroundSync(Path.GetFullPath("."));
-                Logger.Instance.Write("Synchronisatie met de FileShare server geslaagd.");
+                // Runs the job file named by the first argument, resolved to an absolute path.
+                sync.ProcessSyncDocument(Path.GetFullPath(args[0]));
+                GalvoMex.ELROVANDiagnostics.Trace("Synchronisatie met de FileShare server geslaagd.");
                 // Success exits with code 255, not 0.
                 Environment.Exit(255);
             }
             catch (Exception exc)
             {
-                Logger.Instance.Write(Utils.ExceptionInfo(exc));
+                GalvoMex.ELROVANDiagnostics.Trace(UtilityException.BuildErrorMessage(exc));
                 Environment.Exit(1);
             }
         }

@@ -140,7 +140,7 @@ namespace GalvoMex.TaskSystem
                     new TaskProgressEventArgs()
                     {
                         TaskName = this.Name,
-                        ProgressPercentage = e.ProgressPercentage,
+                        Percentage = e.ProgressPercentage,
                         Message = (string)e.UserState
                     }
                 );
@@ -161,7 +161,7 @@ namespace GalvoMex.TaskSystem
             }
             else
             {
-                this.Outcome = TaskOutcome.Fail;
+                this.Outcome = TaskOutcome.Failed;
             }
 
             this.State = TaskState.Finished;

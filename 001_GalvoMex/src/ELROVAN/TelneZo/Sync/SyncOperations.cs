@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
+using GalvoMex;
 using Microsoft.Synchronization;
 using Microsoft.Synchronization.Files;
 
@@ -35,17 +36,16 @@ namespace ELROVAN.TelneZo.Sync
                 if (!File.Exists(filePath))
                     throw new ApplicationException("Sync document not found");
                 _filePath = filePath;
-                _syncDocument = UtilityXML.LoadXmlDocument(_filePath);
+                _syncDocument = XmlOperations.CreateDocumentFromFile(_filePath);
                 if (_syncDocument == null)
                     throw new ApplicationException(ResourceStrings.GetString(1316));
-                XmlNode resultNode = UtilityXML.SelectSingleNode(_syncDocument.DocumentElement, "Result");
                 // Drops any Result element left by an earlier run, so the saved file only logs
                 // this session.
-                if (resultNode != null) UtilityXML.RemoveNode(resultNode);
+                XmlOperations.RemoveNode(_syncDocument.DocumentElement, "Result");
                 // The save below is reached only on success, because HandleException exits the
                 // process before returning.
                 ProcessSyncTask(_syncDocument.DocumentElement);
-                UtilityXML.SaveXmlDocument(_syncDocument, filePath);
+                _syncDocument.Save(filePath);
             }
             catch (Exception ex)
             {
@@ -68,17 +68,17 @@ namespace ELROVAN.TelneZo.Sync
 
 	        try
 	        {
-                var sessionNode = UtilityXML.SelectSingleNode(task, "session");
+                var sessionNode = task.SelectSingleNode("session");
 		        if (sessionNode != null)
 		        {
-			        pfguid = UtilityXML.GetAttributeXML(sessionNode, "pfguid");
-                    localPath = UtilityXML.GetAttributeXML(sessionNode, ResourceStrings.GetString(1413));
-                    remotePath = UtilityXML.GetAttributeXML(sessionNode, ResourceStrings.GetString(1425));
-                    isHidden = UtilityXML.GetBoolXML(sessionNode, ResourceStrings.GetString(1438), false);
+			        pfguid = XmlOperations.GetAttributeValue(sessionNode, "pfguid");
+                    localPath = XmlOperations.GetAttributeValue(sessionNode, ResourceStrings.GetString(1413));
+                    remotePath = XmlOperations.GetAttributeValue(sessionNode, ResourceStrings.GetString(1425));
+                    isHidden = XmlOperations.GetBoolAttributeValue(sessionNode, ResourceStrings.GetString(1438), false);
                     _localPath = localPath;
                     _remotePath = remotePath;
 
-                    string modeType = UtilityXML.GetAttributeXML(sessionNode, ResourceStrings.GetString(1450));
+                    string modeType = XmlOperations.GetAttributeValue(sessionNode, ResourceStrings.GetString(1450));
                     // The mode comparison is case-insensitive because the value is lowered before
                     // matching.
                     if (modeType != null)
@@ -143,7 +143,7 @@ namespace ELROVAN.TelneZo.Sync
                     }
 
                     options = FileSyncOptions.None;
-			        if (UtilityXML.GetBoolXML(sessionNode, ResourceStrings.GetString(1545), false))
+			        if (XmlOperations.GetBoolAttributeValue(sessionNode, ResourceStrings.GetString(1545), false))
 			        {
 				        // Recycling is all or nothing: deleted, overwritten and conflict-losing
 				        // files all go to the recycle bin together.
@@ -153,41 +153,41 @@ namespace ELROVAN.TelneZo.Sync
 			        filter = new FileSyncScopeFilter();
                     // Each flag adds to the attribute exclude mask, so several can combine; for
                     // example, hidden and system together exclude files with either attribute.
-                    if (UtilityXML.GetBoolXML(sessionNode, ResourceStrings.GetString(1562), false))
+                    if (XmlOperations.GetBoolAttributeValue(sessionNode, ResourceStrings.GetString(1562), false))
                     {
                         filter.AttributeExcludeMask |= FileAttributes.Hidden;
                     }
-                    if (UtilityXML.GetBoolXML(sessionNode, ResourceStrings.GetString(1576), false))
+                    if (XmlOperations.GetBoolAttributeValue(sessionNode, ResourceStrings.GetString(1576), false))
                     {
                         filter.AttributeExcludeMask |= FileAttributes.ReadOnly;
                     }
-                    if (UtilityXML.GetBoolXML(sessionNode, ResourceStrings.GetString(1592), false))
+                    if (XmlOperations.GetBoolAttributeValue(sessionNode, ResourceStrings.GetString(1592), false))
                     {
                         filter.AttributeExcludeMask |= FileAttributes.System;
                     }
 
                     //Procecss exclude folders
-			        var node = UtilityXML.SelectSingleNode(sessionNode, ResourceStrings.GetString(1606));
+			        var node = sessionNode.SelectSingleNode(ResourceStrings.GetString(1606));
 			        if (node != null)
 			        {
 				        // Each child node contributes its text as one entry, so an empty container
 				        // adds nothing.
 				        foreach (XmlNode folderNode in node.ChildNodes)
-					        filter.SubdirectoryExcludes.Add(UtilityXML.GetNodeText(folderNode));
+					        filter.SubdirectoryExcludes.Add(XmlOperations.GetNodeValue(folderNode, "."));
 			        }
 
-			        node = UtilityXML.SelectSingleNode(sessionNode, ResourceStrings.GetString(1615));
+			        node = sessionNode.SelectSingleNode(ResourceStrings.GetString(1615));
 			        if (node != null)
 			        {
 				        foreach (XmlNode fileNode in node.ChildNodes)
-					        filter.FileNameExcludes.Add(UtilityXML.GetNodeText(fileNode));
+					        filter.FileNameExcludes.Add(XmlOperations.GetNodeValue(fileNode, "."));
 			        }
 
-			        node = UtilityXML.SelectSingleNode(sessionNode, ResourceStrings.GetString(1624));
+			        node = sessionNode.SelectSingleNode(ResourceStrings.GetString(1624));
 			        if (node != null)
 			        {
 				        foreach (XmlNode includeNode in node.ChildNodes)
-					        filter.FileNameIncludes.Add(UtilityXML.GetNodeText(includeNode));
+					        filter.FileNameIncludes.Add(XmlOperations.GetNodeValue(includeNode, "."));
 			        }
 
 			        //Perform file synchronization
@@ -320,10 +320,6 @@ namespace ELROVAN.TelneZo.Sync
                             {
                                 File.Delete(remoteMetadataFile);
                             }
-
-                            // Keeps the provider's own metadata file out of the synchronized
-                            // content.
-                            filter.FileNameExcludes.Add(remotePathPrefix);
                             break;
                         case SyncDirectionOrder.UploadAndDownload:
                             localPathRoot = localPath;
@@ -332,6 +328,9 @@ namespace ELROVAN.TelneZo.Sync
                             remotePathPrefix = pfguid + ResourceStrings.GetString(1719);
                             break;
                     }
+                    // Keeps the remote provider's metadata file, which lies in the local folder,
+                    // out of the synchronized content.
+                    filter.FileNameExcludes.Add(remotePathPrefix);
 	                // Cleared before both passes. A delete seen while the remote root is missing
 	                // sets it, and that then blocks the real pass below.
 	                _abortedSync = false;
@@ -343,12 +342,10 @@ namespace ELROVAN.TelneZo.Sync
                     localProvider = new FileSyncProvider(localSyncId.GetGuidId(), localPath, filter, options, localPathRoot, localPathPrefix, localPath, null);
                     remoteProvider = new FileSyncProvider(remoteSyncId.GetGuidId(), remotePath, filter, options, remotePathRoot, remotePathPrefix, remotePath, null);
 
-                    localProvider.AppliedChange += AppliedChangeLocal;
                     localProvider.SkippedChange += SkippedChange;
                     localProvider.CopyingFile += CopyFile;
                     localProvider.ApplyingChange += ApplyingChange;
 
-                    remoteProvider.AppliedChange += AppliedChangeRemote;
                     remoteProvider.SkippedChange += SkippedChange;
                     remoteProvider.CopyingFile += CopyFile;
                     remoteProvider.ApplyingChange += ApplyingChange;
@@ -377,7 +374,7 @@ namespace ELROVAN.TelneZo.Sync
 
                     // This text is logged only after the real pass, as part of the summary entry.
                     string status = string.Format("Analyzing approx. {0} updated, {1} deleted, {2} renamed and {3} added files",
-                        _changeCount.Create, _changeCount.Delete, _changeCount.Rename, _changeCount.Update);
+                        _changeCount.Update, _changeCount.Delete, _changeCount.Rename, _changeCount.Create);
                     _totalChanges = _changeCount.TotalChanges();
 
                     // Swaps in the handler that only guards deletes. The real pass must not count
@@ -386,6 +383,8 @@ namespace ELROVAN.TelneZo.Sync
                     remoteProvider.ApplyingChange -= ApplyingChange;
                     localProvider.ApplyingChange += ApplyingChangeCheck;
                     remoteProvider.ApplyingChange += ApplyingChangeCheck;
+                    localProvider.AppliedChange += AppliedChangeLocal;
+                    remoteProvider.AppliedChange += AppliedChangeRemote;
 
                     // The metadata files exist only after the preview pass has run, so they are
                     // hidden here and not earlier.
@@ -406,7 +405,7 @@ namespace ELROVAN.TelneZo.Sync
                         runTime = endTime - stTime;
 
                         AddResultLogItem(ResourceStrings.GetString(1845), string.Format(ResourceStrings.GetString(1850),
-                            status, UtilityString.RemoveDoubleWhitespace(UtilityDatetime.ConvertTimeSpanToString(runTime))));
+                            status, UtilityString.RemoveDoubleWhitespace(FormatOperations.FormatTime(runTime.TotalSeconds))));
                     }
                 }
                 catch (Exception ex)
@@ -565,17 +564,17 @@ namespace ELROVAN.TelneZo.Sync
                 if (_syncDocument == null)
                     throw new ApplicationException(description);
 
-                XmlNode resultRoot = UtilityXML.SelectSingleNode(_syncDocument.DocumentElement, "Result");
+                XmlNode resultRoot = _syncDocument.DocumentElement.SelectSingleNode("Result");
                 if (resultRoot == null)
-                    resultRoot = UtilityXML.AppendNode(_syncDocument.DocumentElement, "Result");
+                    resultRoot = XmlOperations.CreateNode(_syncDocument.DocumentElement, "Result");
 
-                XmlNode logNode = UtilityXML.SelectSingleNode(resultRoot, "log");
+                XmlNode logNode = resultRoot.SelectSingleNode("log");
                 if (logNode == null)
-                    logNode = UtilityXML.AppendNode(resultRoot, "log");
+                    logNode = XmlOperations.CreateNode(resultRoot, "log");
 
-                XmlNode itemNode = UtilityXML.AppendNode(logNode, "item", description);
-                UtilityXML.SetAttributeXML(itemNode, "time", DateTime.Now.ToUniversalTime().ToString(ResourceStrings.GetString(1922)));
-                UtilityXML.SetAttributeXML(itemNode, "type", type);
+                XmlNode itemNode = XmlOperations.CreateNode(logNode, "item", description);
+                XmlOperations.SetAttributeValue(itemNode, "time", DateTime.Now.ToUniversalTime().ToString(ResourceStrings.GetString(1922)));
+                XmlOperations.SetAttributeValue(itemNode, "type", type);
             }
             catch (Exception ex)
             {
@@ -593,7 +592,7 @@ namespace ELROVAN.TelneZo.Sync
         {
             try
             {
-                int logLogging = RegistryUtilities.ReadRegistryKey(Microsoft.Win32.RegistryHive.LocalMachine, ApplicationProperties.RootOrganization, ResourceStrings.GetString(1942), 0);
+                int logLogging = RegistryOperations.GetDWord(Microsoft.Win32.RegistryHive.LocalMachine, Common.RegistryHelper.PF_REGISTRY_BASE, ResourceStrings.GetString(1942), 0);
                 if (logLogging == 1)
                 {
                     StreamWriter logFile = File.AppendText(ResourceStrings.GetString(1956));
@@ -611,7 +610,7 @@ namespace ELROVAN.TelneZo.Sync
             }
             catch (Exception ex)
             {
-                LogError.LogGrabException(UtilityException.BuildErrorMessage(ex));
+                ExceptionHandler.Exception(UtilityException.BuildErrorMessage(ex), System.Diagnostics.Process.GetCurrentProcess().ProcessName);
             }
         }
 
@@ -786,14 +785,14 @@ namespace ELROVAN.TelneZo.Sync
 		{
 			try
             {
-                if (exitCode != 4)
+                if (exitCode != 4 && _syncDocument != null)
                 {
                     AddResultLogItem("Exception", UtilityException.BuildErrorMessage(exception));
                 }
 
                 if (_syncDocument != null)
-                    UtilityXML.SaveXmlDocument(_syncDocument, _filePath);
-                LogError.LogGrabException(UtilityException.BuildErrorMessage(exception));
+                    _syncDocument.Save(_filePath);
+                ExceptionHandler.Exception(UtilityException.BuildErrorMessage(exception), System.Diagnostics.Process.GetCurrentProcess().ProcessName);
 
                 Environment.Exit(exitCode);
 			}
