@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-internal sealed class InflateHelper
+internal sealed partial class InflateHelper
 {
 	public static void CopyStream(Stream input, Stream output)
 	{
@@ -14,7 +14,7 @@ internal sealed class InflateHelper
 		}
 	}
 
-	public sealed class Inflater
+	public sealed partial class Inflater
 	{
 		BitReader bits;
 		HuffmanTables tables;
@@ -96,9 +96,8 @@ internal sealed class InflateHelper
 						this.bits.AlignToByte();
 						int len = this.bits.ReadBits(16);
 						int ones_comp_len = this.bits.ReadBits(16);
-						// The second 16-bit field must be the one's complement of the length; any
-						// set bit shared by the two fields means the stored header is corrupt.
-						if ((len & ~ones_comp_len) != len)
+						// The second 16-bit field must be the one's complement of the length.
+						if (ones_comp_len != (~len & 0xFFFF))
 						{
 							throw new InvalidOperationException();
 						}
@@ -185,6 +184,10 @@ internal sealed class InflateHelper
 						this.copy_remaining = length;
 						this.CopyMatch(buffer, ref offset, ref count);
 					}
+					else
+					{
+						throw new InvalidOperationException();
+					}
 				}
 			}
 
@@ -264,9 +267,13 @@ internal sealed class InflateHelper
 			return length;
 		}
 
-		static int ReadDistance(BitBuffer_Unused dummy)
+		static int ReadDistance(BitReader bits, HuffmanNode tree)
 		{
-			return 0;
+			int symbol = DecodeSymbol(bits, tree);
+			int distance;
+			int extra_bits;
+			DeflateTables.GetDistanceBase(symbol, out distance, out extra_bits);
+			return distance + (extra_bits > 0 ? bits.ReadBits(extra_bits) : 0);
 		}
 	}
 }

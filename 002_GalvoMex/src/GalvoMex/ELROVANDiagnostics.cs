@@ -85,7 +85,7 @@ namespace GalvoMex
                         value = "<LOOKUP>";
                     entry.Category = value;
                 }
-                entry.Version = GetCurrentVersion();
+                entry.Version = ELROVANDiagnostics.Version.ToString();
                 entry.MachineName = ELROVANDiagnostics._machineName;
                 entry.ProcessName = ELROVANDiagnostics._processName;
                 entry.ProcessID = ELROVANDiagnostics._processID;
@@ -130,7 +130,7 @@ namespace GalvoMex
             SeverityThreshhold = LogSeverity.Debug;
         }
 
-        static void StopQueueReaderThread()
+        internal static void StopQueueReaderThread()
         {
             _tolog.Dispose();
         }
@@ -183,7 +183,7 @@ namespace GalvoMex
 
         public static void AddELROVANTraceLogger()
         {
-            AddLogger(KEY_MMFLOGGER, new MMFLogger());
+            AddLogger(KEY_MMFLOGGER, new Diagnostics.Tracing.MemoryMappedFileLogger());
         }
 
         /// <summary>
@@ -193,12 +193,12 @@ namespace GalvoMex
         [Conditional("TRACE")]
         public static void AddTraceLogger()
         {
-            AddLogger(KEY_TRACELOGGER, new TraceLogger());
+            AddLogger(KEY_TRACELOGGER, new Diagnostics.Tracing.DebugTraceLogger());
         }
 
         public static void AddConsoleLogger()
         {
-            AddLogger(KEY_CONSOLELOGGER, new ConsoleLogger());
+            AddLogger(KEY_CONSOLELOGGER, new Diagnostics.Tracing.ConsoleLogger());
         }
 
         public static Version Version
@@ -302,7 +302,7 @@ namespace GalvoMex
 
         protected virtual string FormatMessage(LogEntry entry, string separator)
         {
-            return String.Format(CultureInfo.InvariantCulture, "{0}{1}Time:{2}Thread:{3}Severity:{4}Category:{5}{6}Message:{7}", DateTime.Now, entry.Category, entry.Severity.ToString(), entry.CallerType, entry.CallerMethod.Name, entry.Message, separator);
+            return String.Format(CultureInfo.InvariantCulture, "{0}{1}Time:{2}Thread:{3}Severity:{4}Category:{5}{6}Message:{7}", entry.CallerType + "." + entry.CallerMethod.Name, separator, entry.Timestamp, entry.ThreadID, entry.Severity.ToString(), entry.Category, separator, entry.Message);
         }
 
         public LogSeverity SeverityThreshhold
@@ -339,6 +339,7 @@ namespace GalvoMex
             public LogQueue()
                 : base(1000)
             {
+                StartMonitoring();
             }
 
             protected override void ItemDequeued(LogEntry entry)
@@ -403,7 +404,7 @@ namespace GalvoMex
             }
             catch (Exception ex)
             {
-                ExceptionLogger.Log(ex);
+                ExceptionHandler.HandleException(ex);
             }
 
             return started;
@@ -436,7 +437,7 @@ namespace GalvoMex
             }
             catch (Exception ex)
             {
-                ExceptionLogger.Log(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return stopped;
         }

@@ -119,7 +119,7 @@ namespace GalvoMex
         /// </param>
         public static void Exception(string message, string source)
         {
-            Trace.WriteLine(source, message);
+            Trace.WriteLine(message, source);
 
             // Reads the list without taking _lockMe, so adding or removing a sink while this loop
             // runs can throw from the enumerator.

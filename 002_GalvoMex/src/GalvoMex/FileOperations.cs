@@ -29,7 +29,7 @@ namespace GalvoMex {
 				result = File.Exists(filePath);
 			}
 			catch (Exception e) {
-				ExceptionHandler.ReportException(e);
+				ExceptionHandler.HandleException(e);
 			}
 			return result;
 		}
@@ -44,7 +44,7 @@ namespace GalvoMex {
 				}
 			}
 			catch (Exception e) {
-				ExceptionHandler.ReportException(e);
+				ExceptionHandler.HandleException(e);
 			}
 			return result;
 		}
@@ -56,7 +56,7 @@ namespace GalvoMex {
 				result = true;
 			}
 			catch (Exception e) {
-				ExceptionHandler.ReportException(e);
+				ExceptionHandler.HandleException(e);
 			}
 			return result;
 		}
@@ -68,7 +68,7 @@ namespace GalvoMex {
 				result = Encoding.UTF8.GetString(data);
 			}
 			catch (Exception e) {
-				ExceptionHandler.ReportException(e);
+				ExceptionHandler.HandleException(e);
 			}
 			return result;
 		}
@@ -79,7 +79,7 @@ namespace GalvoMex {
 				result = Path.GetTempFileName();
 			}
 			catch (Exception e) {
-				ExceptionHandler.ReportException(e);
+				ExceptionHandler.HandleException(e);
 			}
 			return result;
 		}
@@ -97,7 +97,7 @@ namespace GalvoMex {
 				}
 			}
 			catch (Exception e) {
-				ExceptionHandler.ReportException(e);
+				ExceptionHandler.HandleException(e);
 			}
 			return result;
 		}
@@ -112,7 +112,7 @@ namespace GalvoMex {
 				}
 			}
 			catch (Exception e) {
-				ExceptionHandler.ReportException(e);
+				ExceptionHandler.HandleException(e);
 			}
 			return result;
 		}
@@ -158,7 +158,7 @@ namespace GalvoMex {
 				result = true;
 			}
 			catch (Exception e) {
-				ExceptionHandler.ReportException(e);
+				ExceptionHandler.HandleException(e);
 			}
 			finally {
 				if ((process != null)) {
@@ -185,7 +185,7 @@ namespace GalvoMex {
 				}
 			}
 			catch (Exception e) {
-				ExceptionHandler.ReportException(e);
+				ExceptionHandler.HandleException(e);
 			}
 			return result;
 		}

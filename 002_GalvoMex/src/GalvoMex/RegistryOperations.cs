@@ -60,7 +60,7 @@ namespace GalvoMex {
         result = SetRegistryObject(hive, key, name, value, RegistryValueKind.String);
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
 
       return result;
@@ -77,7 +77,7 @@ namespace GalvoMex {
         result = SetRegistryObject(hive, key, name, value, RegistryValueKind.DWord);
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
 
       return result;
@@ -94,7 +94,7 @@ namespace GalvoMex {
         result = SetRegistryObject(hive, key, name, value, RegistryValueKind.ExpandString);
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
 
       return result;
@@ -111,7 +111,7 @@ namespace GalvoMex {
         result = SetRegistryObject(hive, key, name, value, RegistryValueKind.MultiString);
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
 
       return result;
@@ -128,7 +128,7 @@ namespace GalvoMex {
         result = SetRegistryObject(hive, key, name, value, RegistryValueKind.Binary);
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
 
       return result;
@@ -148,7 +148,7 @@ namespace GalvoMex {
         result = (int) GetRegistryObject(hive, key, name, defaultValue);
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
 
       return result;
@@ -167,7 +167,7 @@ namespace GalvoMex {
         result = (string) GetRegistryObject(hive, key, name, defaultValue);
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
 
       return result;
@@ -184,7 +184,7 @@ namespace GalvoMex {
         result = (byte[]) GetRegistryObject(hive, key, name, defaultValue);
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
 
       return result;
@@ -206,7 +206,7 @@ namespace GalvoMex {
         }
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
       finally {
         // Closing in finally releases the key handle even when GetValue throws.
@@ -232,7 +232,7 @@ namespace GalvoMex {
           result = true;
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
       finally {
         if (registryKey != null) {
@@ -257,7 +257,7 @@ namespace GalvoMex {
           result = true;
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
       finally {
         if (registryKey != null) {
@@ -294,7 +294,7 @@ namespace GalvoMex {
         }
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
 
       return result;
@@ -318,7 +318,7 @@ namespace GalvoMex {
         }
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
       finally {
         if (registryKey != null) {
@@ -344,7 +344,7 @@ namespace GalvoMex {
         }
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
 
       return result;
@@ -377,7 +377,7 @@ namespace GalvoMex {
         }
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
       finally {
         // Only the hive root is closed here. The opened subkey is handed back to the caller, who
@@ -415,7 +415,7 @@ namespace GalvoMex {
         }
       }
       catch (Exception ex) {
-        Tracer.Error(ex);
+        ExceptionHandler.HandleException(ex);
       }
 
       return result;

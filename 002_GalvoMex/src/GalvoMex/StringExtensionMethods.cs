@@ -3,7 +3,7 @@ using System.Text;
 
 namespace GalvoMex
 {
-	static class StringExtensionMethods
+	static partial class StringExtensionMethods
 	{
 		/// <summary>
 		/// Pads the tokens of a string with a desired width.
@@ -259,7 +259,7 @@ namespace GalvoMex
 			}
 			catch (Exception ex)
 			{
-				ExceptionLogger.Log(ex);
+				ExceptionHandler.HandleException(ex);
 			}
 
 			return output;
@@ -287,7 +287,7 @@ namespace GalvoMex
 					if (_bool != null)
 					{
 						//'We'll only bother to handle this if the value is not the default (only interested in the False state truth values)
-						if (_bool.Equals("0") || _bool.Equals("-1") || _bool.Equals("False"))
+						if (_bool.Equals("0") || _bool.Equals("False"))
 						{
 							output = false;
 						}
@@ -315,7 +315,7 @@ namespace GalvoMex
 			}
 			catch (Exception ex)
 			{
-				ExceptionLogger.Log(ex);
+				ExceptionHandler.HandleException(ex);
 			}
 
 			return output;
@@ -417,7 +417,7 @@ namespace GalvoMex
 					// The exact parse is done with the shared default culture rather than the
 					// current thread culture, so results do not vary with the machine's regional
 					// settings.
-					bool wasParsed = DateTime.TryParseExact(original, format, GlobalSettings.DefaultCultureInfo, System.Globalization.DateTimeStyles.None, out dateValue);
+					bool wasParsed = DateTime.TryParseExact(original, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dateValue);
 
 					if (wasParsed == true)
 					{
@@ -469,7 +469,7 @@ namespace GalvoMex
 			}
 			catch (Exception ex)
 			{
-				ExceptionLogger.Log(ex);
+				ExceptionHandler.HandleException(ex);
 			}
 
 			return output;
@@ -506,7 +506,7 @@ namespace GalvoMex
 			}
 			catch (Exception ex)
 			{
-				ExceptionLogger.Log(ex);
+				ExceptionHandler.HandleException(ex);
 			}
 
 			return output;
@@ -523,7 +523,7 @@ namespace GalvoMex
 		{
 			// All work, including how null input or a null password is handled, is done in
 			// EncryptionEngine.
-			return EncryptionEngine.EncryptString(original, password);
+			return Obsolete.Crypto.Encrypt(original, password);
 		}
 
 		/// <summary>
@@ -536,7 +536,7 @@ namespace GalvoMex
 		public static string Decrypt(this string original, string password)
 		{
 			// Decryption must be given the same password that was used to encrypt.
-			return EncryptionEngine.DecryptString(original, password);
+			return Obsolete.Crypto.Decrypt(original, password);
 		}
 	}
 }

@@ -62,7 +62,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return doc;
@@ -226,7 +226,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return strReturn;
@@ -288,7 +288,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return node;
@@ -325,7 +325,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return node;
@@ -388,7 +388,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return node;
@@ -433,7 +433,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return blnSuccess;
@@ -473,7 +473,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return strReturn;
@@ -514,7 +514,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -544,7 +544,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -593,7 +593,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -633,7 +633,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return blnSuccess;
@@ -691,7 +691,7 @@ namespace GalvoMex
             }
             catch(Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return intReturn;
@@ -724,7 +724,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -756,7 +756,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -812,7 +812,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return lngReturn;
@@ -843,7 +843,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -874,7 +874,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -934,7 +934,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return dblReturn;
@@ -968,7 +968,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -1001,7 +1001,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -1045,11 +1045,11 @@ namespace GalvoMex
                 int intReturn = XmlOperations.GetIntAttributeValue(parentNode, name);
                 
                 // Convert the number into a reference matching object. 
-                enReturn = Core.IntExtensionMethods.ToAnEnum<T>(intReturn);
+                enReturn = IntExtensionMethods.ToAnEnum<T>(intReturn);
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return enReturn;
@@ -1091,7 +1091,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -1132,7 +1132,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -1233,7 +1233,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return enReturn;
@@ -1273,7 +1273,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return enReturn;
@@ -1331,7 +1331,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return intReturn;
@@ -1363,7 +1363,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -1421,7 +1421,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return lngReturn;
@@ -1453,7 +1453,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -1514,7 +1514,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return dblReturn;
@@ -1547,7 +1547,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -1579,7 +1579,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -1612,7 +1612,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -1645,7 +1645,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return attribute;
@@ -1675,11 +1675,11 @@ namespace GalvoMex
 
                 // The text is converted by the shared guid converter, so the accepted formats are
                 // those it handles. A missing node passes an empty string.
-                guReturn = ELROVANBase.ELROVANBase.ConvertStringToGuid(strValue);
+                guReturn = strValue.ToGuid();
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return guReturn;
@@ -1708,11 +1708,11 @@ namespace GalvoMex
             {
                 // The guid is written with the shared formatter, so readers must accept that same
                 // format.
-                return XmlOperations.CreateNode(parentNode, name, ELROVANBase.ELROVANBase.ConvertGuidToNormalString(value));
+                return XmlOperations.CreateNode(parentNode, name, value.ToString());
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -1740,11 +1740,11 @@ namespace GalvoMex
             try
             {
                 // Goes through SetNodeValue, so a '/'-separated path creates any missing levels.
-                return XmlOperations.SetNodeValue(parentNode, name, ELROVANBase.ELROVANBase.ConvertGuidToNormalString(value));
+                return XmlOperations.SetNodeValue(parentNode, name, value.ToString());
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -1772,11 +1772,11 @@ namespace GalvoMex
                 string strValue = XmlOperations.GetAttributeValue(parentNode, name);
 
                 // An absent attribute passes an empty string to the converter.
-                guReturn = ELROVANBase.ELROVANBase.ConvertStringToGuid(strValue);
+                guReturn = strValue.ToGuid();
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return guReturn;
@@ -1805,11 +1805,11 @@ namespace GalvoMex
             {
                 // SetNamedItem below replaces an existing attribute of the same name, so this
                 // behaves like an update when the name is already present.
-                return XmlOperations.CreateAttribute(parentNode, name, ELROVANBase.ELROVANBase.ConvertGuidToNormalString(value));
+                return XmlOperations.CreateAttribute(parentNode, name, value.ToString());
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -1836,11 +1836,11 @@ namespace GalvoMex
 
             try
             {
-                return XmlOperations.SetAttributeValue(parentNode, name, ELROVANBase.ELROVANBase.ConvertGuidToNormalString(value));
+                return XmlOperations.SetAttributeValue(parentNode, name, value.ToString());
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -1873,11 +1873,11 @@ namespace GalvoMex
 
                 // The default is passed on, so the converter decides which text counts as true or
                 // false and falls back for anything else.
-                blnReturn = ELROVANBase.ELROVANBase.ConvertStringToBool(strValue, defaultValue);
+                blnReturn = strValue.ToBool(defaultValue);
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return blnReturn;
@@ -1908,11 +1908,11 @@ namespace GalvoMex
             {
                 // Written with the shared true and false literals, so reading it back depends on
                 // the converter accepting those literals.
-                return XmlOperations.CreateNode(parentNode, name, value ? Literal.TRUE : Literal.FALSE);
+                return XmlOperations.CreateNode(parentNode, name, value ? Boolean.TrueString : Boolean.FalseString);
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -1942,11 +1942,11 @@ namespace GalvoMex
             {
                 // Uses the same literals as CreateBoolNode, so the node reads back the same
                 // whether it was created or updated.
-                return XmlOperations.SetNodeValue(parentNode, name, value ? Literal.TRUE : Literal.FALSE);
+                return XmlOperations.SetNodeValue(parentNode, name, value ? Boolean.TrueString : Boolean.FalseString);
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -1977,11 +1977,11 @@ namespace GalvoMex
 
                 // An absent attribute passes an empty string to the converter, which returns the
                 // default for text it does not recognise.
-                blnReturn = ELROVANBase.ELROVANBase.ConvertStringToBool(strValue, defaultValue);
+                blnReturn = strValue.ToBool(defaultValue);
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return blnReturn;
@@ -2011,11 +2011,11 @@ namespace GalvoMex
             {
                 // Uses the shared true and false literals so that GetBoolAttributeValue can read
                 // the value back.
-                return XmlOperations.CreateAttribute(parentNode, name, value ? Literal.TRUE : Literal.FALSE);
+                return XmlOperations.CreateAttribute(parentNode, name, value ? Boolean.TrueString : Boolean.FalseString);
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -2044,11 +2044,11 @@ namespace GalvoMex
             try
             {
                 // Uses the same literals as CreateBoolAttribute.
-                return XmlOperations.SetAttributeValue(parentNode, name, value ? Literal.TRUE : Literal.FALSE);
+                return XmlOperations.SetAttributeValue(parentNode, name, value ? Boolean.TrueString : Boolean.FalseString);
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -2103,11 +2103,11 @@ namespace GalvoMex
 
                 // The extension method receives the default and decides which formats parse. A
                 // missing node gives an empty string.
-                dtReturn = strValue.ConvertToDateTime(defaultValue);
+                dtReturn = strValue.ToDate(defaultValue);
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return dtReturn;
@@ -2138,11 +2138,11 @@ namespace GalvoMex
             {
                 // Written with the shared sortable format, so the text must match what the date
                 // reader parses.
-                return XmlOperations.CreateNode(parentNode, name, value.ToString(Literal.SORTABLE_DATE_TIME));
+                return XmlOperations.CreateNode(parentNode, name, value.ToString(TIME_FORMAT_SORTABLE));
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -2172,11 +2172,11 @@ namespace GalvoMex
             {
                 // Same format as CreateDateTimeNode, and a '/'-separated path creates any missing
                 // levels.
-                return XmlOperations.SetNodeValue(parentNode, name, value.ToString(Literal.SORTABLE_DATE_TIME));
+                return XmlOperations.SetNodeValue(parentNode, name, value.ToString(TIME_FORMAT_SORTABLE));
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -2228,11 +2228,11 @@ namespace GalvoMex
 
                 // A missing attribute arrives as an empty string and is converted with the default
                 // as fallback.
-                dtReturn = strValue.ConvertToDateTime(defaultValue);
+                dtReturn = strValue.ToDate(defaultValue);
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return dtReturn;
@@ -2262,11 +2262,11 @@ namespace GalvoMex
             {
                 // Written with the shared sortable format so that the date readers can parse it
                 // back.
-                return XmlOperations.CreateAttribute(parentNode, name, value.ToString(Literal.SORTABLE_DATE_TIME));
+                return XmlOperations.CreateAttribute(parentNode, name, value.ToString(TIME_FORMAT_SORTABLE));
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -2295,11 +2295,11 @@ namespace GalvoMex
             try
             {
                 // Same format as CreateDateTimeAttribute.
-                return XmlOperations.SetAttributeValue(parentNode, name, value.ToString(Literal.SORTABLE_DATE_TIME));
+                return XmlOperations.SetAttributeValue(parentNode, name, value.ToString(TIME_FORMAT_SORTABLE));
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return myReturn;
@@ -2340,7 +2340,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return blnReturn;
@@ -2379,7 +2379,7 @@ namespace GalvoMex
             }
             catch (Exception e)
             {
-                ELROVANException.Trace(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return blnReturn;

@@ -23,6 +23,7 @@ namespace GalvoMex.Collections
         // SetEvent method to stop signals threaded operations to stop.
         private ManualResetEvent _stop = new ManualResetEvent(false);
         private object _lockMe = new object();
+        private Thread _readerThread;
 
         /// <summary>
         /// Class constructor
@@ -55,7 +56,7 @@ namespace GalvoMex.Collections
         {
             // One reader thread per call; calling this twice would start two readers racing on the
             // same queue.
-            Thread readerThread = new Thread(QueueReaderThreaded);
+            Thread readerThread = _readerThread = new Thread(QueueReaderThreaded);
             readerThread.Name = this.GetType().Name;
             // Background so a reader blocked in WaitAny does not keep the process alive at exit.
             readerThread.IsBackground = true;
@@ -69,6 +70,22 @@ namespace GalvoMex.Collections
         {
             // Once set, _stop is never reset, so monitoring cannot be restarted on this instance.
             _stop.Set();
+        }
+
+        /// <summary>
+        /// Lets the reader hand on what is queued, then stops it and waits for it to end.
+        /// </summary>
+        public void Dispose()
+        {
+            while (_queue.Count > 0 && _readerThread != null && _readerThread.IsAlive)
+            {
+                Thread.Sleep(10);
+            }
+            StopMonitoring();
+            if (_readerThread != null)
+            {
+                _readerThread.Join();
+            }
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace GalvoMex.Expressions {
 					// Anything other than exactly one remaining value means operators and checks
 					// did not balance, e.g. A, B with no operator leaves two.
 					if ((evaluationResults.Count != 1)) {
-						Logger.LogWarn(Resources.GetString(Resources.ID.Rules_Evaluator_Not_Evaluated));
+						ELROVANDiagnostics.TraceWarning(Resources.GetString(Resources.ID.Rules_Evaluator_Not_Evaluated));
 						return false;
 					}
 					result = evaluationResults.Pop();
@@ -97,7 +97,7 @@ namespace GalvoMex.Expressions {
 			catch (Exception exception) {
 				// A thrown check or a pop on an empty stack lands here and the method returns
 				// false.
-				ExceptionHandler.ReportException(exception);
+				ExceptionHandler.HandleException(exception);
 			}
 			return result;
 		}

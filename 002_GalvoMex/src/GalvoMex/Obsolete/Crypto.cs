@@ -86,7 +86,7 @@ namespace GalvoMex.Obsolete
             }
             catch (Exception e)
             {
-                LogHandler.LogError(e);
+                ExceptionHandler.HandleException(e);
 
             }
 
@@ -113,7 +113,7 @@ namespace GalvoMex.Obsolete
             }
             catch (Exception e)
             {
-                LogHandler.LogError(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return returnString;
@@ -172,7 +172,7 @@ namespace GalvoMex.Obsolete
             }
             catch (Exception e)
             {
-                LogHandler.LogError(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return returnBytes;
@@ -266,7 +266,7 @@ namespace GalvoMex.Obsolete
             }
             catch (Exception e)
             {
-                LogHandler.LogError(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return returnString;
@@ -292,7 +292,7 @@ namespace GalvoMex.Obsolete
             }
             catch (Exception e)
             {
-                LogHandler.LogError(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return returnString;
@@ -354,7 +354,7 @@ namespace GalvoMex.Obsolete
             }
             catch (Exception e)
             {
-                LogHandler.LogError(e);
+                ExceptionHandler.HandleException(e);
             }
 
             return returnBytes;

@@ -38,7 +38,7 @@ namespace GalvoMex.TaskSystem
                     continue;
 
                 Task task = (Task)Activator.CreateInstance(taskType);
-                task.ProgressChanged += t_TaskProgress;
+                task.TaskProgress += t_TaskProgress;
                 tasks.Add(taskType, task);
                 task.TaskManager = this;
                 _waiterTask.Tasks.Add(task);
@@ -120,7 +120,7 @@ namespace GalvoMex.TaskSystem
                 // Adding the waiter here means a second call with waitForFinish set throws,
                 // because the key is already in the dictionary.
                 tasks.Add(typeof(WaitForAllTasks), _waiterTask);
-                _waiterTask.ProgressChanged += t_TaskProgress;
+                _waiterTask.TaskProgress += t_TaskProgress;
                 _waiterTask.Run(null);
             }
             return true;
@@ -155,7 +155,7 @@ namespace GalvoMex.TaskSystem
                 {
                     // Waits on the tasks one by one in discovery order; completes only after the
                     // slowest has finished.
-                    _tasks[i].Wait();
+                    _tasks[i].Waiter.WaitOne();
                 }
                 return true;
             }

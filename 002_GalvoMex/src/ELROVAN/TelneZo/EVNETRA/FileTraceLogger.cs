@@ -11,18 +11,21 @@ namespace ELROVAN.TelneZo.EVNETRA
         public FileTraceLogger()
         : this(string.Empty) { }
 
+        public FileTraceLogger(string path)
+        {
+            _path = path;
+        }
+
         protected override string FormatMessage(LogEntry entry, string separator)
         {
             string[] logTexts = new string[7];
-            // The "hh" format gives a 12-hour clock without AM/PM, so 01:00 and 13:00 both appear
-            // as 01.
-            logTexts[0] = entry.Timestamp.ToString("yyyyMMdd hh:mm:ss.fff");
+            logTexts[0] = entry.Timestamp.ToString("yyyyMMdd HH:mm:ss.fff");
             logTexts[1] = " ";
-            logTexts[2] = entry.Source;
+            logTexts[2] = entry.Severity.ToString();
             logTexts[3] = " ";
-            logTexts[4] = entry.Source;
+            logTexts[4] = entry.CallerType.Name;
             logTexts[5] = " ";
-            logTexts[6] = entry.Text;
+            logTexts[6] = entry.Message;
 
             string output = String.Concat(logTexts);
             return output;

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using GalvoMex;
 
 namespace ELROVAN.TelneZo.EVNETRA
 {
@@ -24,6 +25,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             bool success = false;
             XenApp6 xa = new XenApp6();
             int result = 0;
+            ELROVANDiagnostics.AddLogger("PFXA6Command", new FileTraceLogger());
             try
             {
                 // Environment.Exit ends the process right away, so these early exits skip the
@@ -41,17 +43,17 @@ namespace ELROVAN.TelneZo.EVNETRA
                 // Load the request file settings
                 Trace.Add("Start");
                 Trace.Add("Load");
-                doc = Settings.LoadXMLFile(RequestFile);
+                doc = XmlOperations.CreateDocumentFromFile(RequestFile);
                 if (doc != null)
                 {
                     XmlNode node = PFUtility.GetRequestTypeNode(doc);
                     // The result node from an earlier run is removed first, so a reused request
                     // file does not carry an old outcome.
-                    if (XmlUtils.NodeExists(node, ""))
+                    if (XmlOperations.NodeExist(node, ""))
                     {
-                        XmlUtils.RemoveNode(node, "");
+                        XmlOperations.RemoveNode(node, "");
                     }
-                    requestType = XmlUtils.Get(node, "");
+                    requestType = XmlOperations.GetNodeValue(node, "");
                     Trace.Add("requestType = " + requestType);
 
                     // Matching is exact and case-sensitive; any other value goes to the default
@@ -108,17 +110,72 @@ namespace ELROVAN.TelneZo.EVNETRA
                                 success = xa.NStatus(node);
                                 break;
                             }
+                        case "GetLoadEvaluators":
+                            {
+                                success = xa.GetLoadEvaluators(node);
+                                break;
+                            }
+                        case "GetAppFolders":
+                            {
+                                success = xa.GetAppFolders(node);
+                                break;
+                            }
+                        case "GetFarmInfo":
+                            {
+                                success = xa.GetFarmInfo(node);
+                                break;
+                            }
+                        case "Publish":
+                            {
+                                success = xa.Publish(node);
+                                break;
+                            }
+                        case "PublishContent":
+                            {
+                                success = xa.PublishContent(node);
+                                break;
+                            }
+                        case "Unpublish":
+                            {
+                                success = xa.Unpublish(node);
+                                break;
+                            }
+                        case "UpdateUsers":
+                            {
+                                success = xa.UpdateUsers(node);
+                                break;
+                            }
+                        case "ApplicationExists":
+                            {
+                                success = xa.ApplicationExists(node);
+                                break;
+                            }
+                        case "AddRemoveRAM":
+                            {
+                                success = xa.AddRemoveRAM(node);
+                                break;
+                            }
+                        case "GetApplicationInfo":
+                            {
+                                success = xa.GetApplicationInfo(node);
+                                break;
+                            }
+                        case "SetClientFolder":
+                            {
+                                success = xa.SetClientFolder(node);
+                                break;
+                            }
                         default:
                             {
                                 // An unknown type records its message in the file, and success
                                 // stays false, so the exit code is 3.
-                                XmlUtils.Set(PFUtility.GetRequestTypeNode(doc), "", "Unknown request type");
+                                XmlOperations.SetNodeValue(PFUtility.GetRequestTypeNode(doc), "", "Unknown request type");
                                 break;
                             }
                     }
                     // The document is saved whether or not the action succeeded, so the file
                     // always holds the outcome of the call.
-                    Settings.SaveXMLFile(doc, RequestFile);
+                    doc.Save(RequestFile);
                     if (success)
                     {
                         result = EXITCODE_SUCCESS;
@@ -137,6 +194,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             // caught.
             Trace.Add("Result: " + result);
             Trace.ShowAll();
+            ELROVANDiagnostics.StopQueueReaderThread();
             Environment.Exit(result);
         }
     }

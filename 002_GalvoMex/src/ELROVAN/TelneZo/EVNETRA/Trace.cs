@@ -12,8 +12,9 @@ public static class Trace
 	/// </summary>
 	public static void Add(string text)
 	{
-		string s = System.DateTime.Now.ToString("[yyyyMMdd hh:mm:ss.fff]") + " " + text;
+		string s = System.DateTime.Now.ToString("[yyyyMMdd HH:mm:ss.fff]") + " " + text;
 		System.Console.WriteLine(s);
+		GalvoMex.ELROVANDiagnostics.Trace(text);
 		if (temp.Count < 20)
 		{
 			temp.Add(s);

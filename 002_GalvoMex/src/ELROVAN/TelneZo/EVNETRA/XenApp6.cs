@@ -10,9 +10,10 @@ namespace ELROVAN.TelneZo.EVNETRA
     using System.Threading;
     using System.Xml;
 
+    using GalvoMex;
     using Microsoft.Win32;
 
-    internal class XenApp6
+    internal partial class XenApp6
     {
         public XenApp6()
         {
@@ -29,7 +30,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
 
             return success;
@@ -64,7 +65,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -80,16 +81,16 @@ namespace ELROVAN.TelneZo.EVNETRA
             {
                 if (this.GetPowerShellObject(out ps))
                 {
-                    nodeResponse = NodeCreator.a(nodeRequest, ResourceStringProvider.awo(1474));
-                    nodeLoadEvaluators = NodeCreator.a(nodeResponse, ResourceStringProvider.awo(1481));
+                    nodeResponse = XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1474));
+                    nodeLoadEvaluators = XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(1481));
 
                     IEnumerator<PSObject> psos = ps.AddCommand(ResourceStringProvider.awo(1496)).Invoke().GetEnumerator();
 
                     while (psos.MoveNext())
                     {
                         PSObject pso = psos.Current;
-                        NodeWithValueCreator.a(nodeLoadEvaluators, ResourceStringProvider.awo(1516), pso.Properties[ResourceStringProvider.awo(1530)].Value.ToString());
-                        InstanceHolder126.a(ResourceStringProvider.awo(1548) + pso.Properties[ResourceStringProvider.awo(1530)].Value.ToString());
+                        XmlOperations.CreateNode(nodeLoadEvaluators, ResourceStringProvider.awo(1516), pso.Properties[ResourceStringProvider.awo(1530)].Value.ToString());
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1548) + pso.Properties[ResourceStringProvider.awo(1530)].Value.ToString());
                     }
 
                     success = true;
@@ -97,7 +98,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -116,8 +117,8 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                nodeResponse = NodeCreator.a(nodeRequest, ResourceStringProvider.awo(1474));
-                nodeDirs = NodeCreator.a(nodeResponse, ResourceStringProvider.awo(1557));
+                nodeResponse = XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1474));
+                nodeDirs = XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(1557));
 
                 if (this.GetPowerShellObject(out ps))
                 {
@@ -128,16 +129,16 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                     if (psos != null)
                     {
-                        ExceptionThrower.a(ResourceStringProvider.awo(1610));
-                        ExceptionThrower.a(ResourceStringProvider.awo(1641) + psos.Count);
+                        System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(1610));
+                        System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(1641) + psos.Count);
 
                         if (psos.Count != 0)
                         {
                             foreach (PSObject pso in psos)
                             {
-                                InstanceHolder126.a(ResourceStringProvider.awo(1548) + pso.ToString());
-                                ExceptionThrower.a(ResourceStringProvider.awo(1548) + pso.ToString());
-                                NodeWithValueCreator.a(nodeDirs, ResourceStringProvider.awo(1672), pso.ToString());
+                                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1548) + pso.ToString());
+                                System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(1548) + pso.ToString());
+                                XmlOperations.CreateNode(nodeDirs, ResourceStringProvider.awo(1672), pso.ToString());
                             }
                             success = true;
                         }
@@ -146,7 +147,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -167,7 +168,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                InstanceHolder126.a(ResourceStringProvider.awo(1679));
+                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1679));
 
                 if (this.GetPowerShellObject(out ps))
                 {
@@ -178,22 +179,22 @@ namespace ELROVAN.TelneZo.EVNETRA
                     {
                         if (psos[0] != null)
                         {
-                            InstanceHolder126.a(ResourceStringProvider.awo(1710));
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1710));
 
-                            if (psos[0].Properties[ResourceStringProvider.awo(1732)] != null)
+                            if (psos[0].Properties[ResourceStringProvider.awo(1732)] != null && psos[0].Properties[ResourceStringProvider.awo(1732)].Value != null)
                             {
                                 category = psos[0].Properties[ResourceStringProvider.awo(1732)].Value.ToString();
                             }
 
-                            if (psos[0].Properties[ResourceStringProvider.awo(1741)] != null)
+                            if (psos[0].Properties[ResourceStringProvider.awo(1741)] != null && psos[0].Properties[ResourceStringProvider.awo(1741)].Value != null)
                             {
                                 key = psos[0].Properties[ResourceStringProvider.awo(1741)].Value.ToString();
                             }
                         }
 
                         success = true;
-                        InstanceHolder126.a(category);
-                        InstanceHolder126.a(key);
+                        ELROVANDiagnostics.Trace(category);
+                        ELROVANDiagnostics.Trace(key);
                     }
                 }
                 else
@@ -201,19 +202,19 @@ namespace ELROVAN.TelneZo.EVNETRA
                     errMsg = ResourceStringProvider.awo(1755);
                 }
 
-                nodeResponse = NodeCreator.a(nodeRequest, ResourceStringProvider.awo(1474));
-                NodeWithValueCreator.a(nodeResponse, ResourceStringProvider.awo(1732), category);
-                NodeWithValueCreator.a(nodeResponse, ResourceStringProvider.awo(1741), key);
+                nodeResponse = XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1474));
+                XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(1732), category);
+                XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(1741), key);
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             finally
             {
                 if (!string.IsNullOrEmpty(errMsg))
                 {
-                    NodeWithValueCreator.a(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
+                    XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
                 }
             }
             return success;
@@ -230,7 +231,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -249,7 +250,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             try
             {
                 folderPath = folderPath.Replace(ResourceStringProvider.awo(581), ResourceStringProvider.awo(1791));
-                InstanceHolder126.a(ResourceStringProvider.awo(1793) + folderPath);
+                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1793) + folderPath);
                 slashIndex = folderPath.LastIndexOf(ResourceStringProvider.awo(1791));
 
                 // A path without any separator has no parent to list, so it is reported as
@@ -257,18 +258,18 @@ namespace ELROVAN.TelneZo.EVNETRA
                 if (slashIndex != -1)
                 {
                     relPath = folderPath.Substring(0, slashIndex);
-                    InstanceHolder126.a(ResourceStringProvider.awo(1806) + relPath);
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1806) + relPath);
 
                     if (this.GetPowerShellObject(out ps))
                     {
                         foreach (PSObject pso in ps.AddCommand(ResourceStringProvider.awo(1565)).AddParameter(ResourceStringProvider.awo(1578), relPath).Invoke())
                         {
-                            InstanceHolder126.a(pso.ToString());
+                            ELROVANDiagnostics.Trace(pso.ToString());
 
                             if (pso.ToString().Equals(folderPath))
                             {
                                 success = true;
-                                InstanceHolder126.a(ResourceStringProvider.awo(1821));
+                                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1821));
                                 break;
                             }
                         }
@@ -277,7 +278,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -300,8 +301,9 @@ namespace ELROVAN.TelneZo.EVNETRA
                 if (!string.IsNullOrEmpty(folderPath))
                 {
                     folderPath = folderPath.Replace(ResourceStringProvider.awo(581), ResourceStringProvider.awo(1791));
-                    curPath = folderPath.Remove(0, relPath.Length + 1);
-                    parts = curPath.Split(new char[] { '/' });
+                    // The root folder itself has no levels below it to create.
+                    curPath = folderPath.Length > relPath.Length ? folderPath.Remove(0, relPath.Length + 1) : string.Empty;
+                    parts = curPath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 
                     for (int ix = 0; ix < parts.Length; ix++)
                     {
@@ -331,7 +333,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -368,12 +370,12 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 foreach (XmlNode nodeProperty in nodeProperties.ChildNodes)
                 {
-                    paramType = AttributeTextGetter.a(nodeProperty, ResourceStringProvider.awo(1189));
+                    paramType = XmlOperations.GetAttributeValue(nodeProperty, ResourceStringProvider.awo(1189));
                     // Properties flagged to be ignored are logged but never passed on.
-                    ignore = InstanceHolder093.a(nodeProperty, ResourceStringProvider.awo(1864), false);
-                    paramName = InstanceHolder070.a(nodeProperty).ToString();
-                    paramValue = InstanceHolder172.a(nodeProperty);
-                    InstanceHolder126.a(string.Concat(new string[] {
+                    ignore = XmlOperations.GetBoolAttributeValue(nodeProperty, ResourceStringProvider.awo(1864), false);
+                    paramName = nodeProperty.Name;
+                    paramValue = nodeProperty.InnerText;
+                    ELROVANDiagnostics.Trace(string.Concat(new string[] {
                         ResourceStringProvider.awo(1869),
                         paramType,
                         ResourceStringProvider.awo(1882),
@@ -404,12 +406,12 @@ namespace ELROVAN.TelneZo.EVNETRA
                     {
                         values = new List<string>();
                         accountsOK = new List<string>();
-                        InstanceHolder126.a(ResourceStringProvider.awo(1924));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1924));
 
                         foreach (XmlNode nodeListMember in nodeProperty.ChildNodes)
                         {
-                            InstanceHolder126.a(ResourceStringProvider.awo(1942) + InstanceHolder172.a(nodeListMember));
-                            values.Add(InstanceHolder172.a(nodeListMember));
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1942) + nodeListMember.InnerText);
+                            values.Add(nodeListMember.InnerText);
                         }
 
                         // The accounts list is filtered through ValidateAccounts, and only the
@@ -417,7 +419,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                         // an empty array.
                         if (paramName == ResourceStringProvider.awo(1952))
                         {
-                            InstanceHolder126.a(ResourceStringProvider.awo(1961));
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1961));
 
                             // Invalid accounts are declined; the valid ones are passed on.
                             if (values.Count > 0)
@@ -425,7 +427,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                                 this.ValidateAccounts(values, out accountsOK, out declined);
                             }
 
-                            InstanceHolder126.a(ResourceStringProvider.awo(1975));
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1975));
                             ps.AddParameter(paramName, accountsOK.ToArray());
                         }
                         else
@@ -453,7 +455,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                         }
                         else
                         {
-                            InstanceHolder126.a(ResourceStringProvider.awo(2040) + paramName + ResourceStringProvider.awo(2060));
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2040) + paramName + ResourceStringProvider.awo(2060));
                         }
                     }
                     else
@@ -466,7 +468,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -487,7 +489,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                nodeMenuObjects = NodeSelector.a(nodeRequest, ResourceStringProvider.awo(2062));
+                nodeMenuObjects = nodeRequest.SelectSingleNode(ResourceStringProvider.awo(2062));
 
                 if (nodeMenuObjects == null)
                 {
@@ -497,7 +499,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    appName = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2118));
+                    appName = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2118));
 
                     if (this.AppExists(appName, out browserName))
                     {
@@ -519,12 +521,12 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (!string.IsNullOrEmpty(errMsg))
                 {
-                    NodeWithValueCreator.a(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
+                    XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
                 }
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
 
             return success;
@@ -548,7 +550,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                nodeMenuObjects = NodeSelector.a(nodeRequest, ResourceStringProvider.awo(2062));
+                nodeMenuObjects = nodeRequest.SelectSingleNode(ResourceStringProvider.awo(2062));
 
                 if (nodeMenuObjects == null)
                 {
@@ -558,8 +560,8 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    folderPath = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(1578));
-                    InstanceHolder126.a(ResourceStringProvider.awo(2169));
+                    folderPath = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(1578));
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2169));
 
                     if (!this.CreateFolder(folderPath))
                     {
@@ -576,49 +578,51 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    appName = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2118));
+                    appName = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2118));
 
                     if (this.AppExists(appName, out browserName))
                     {
                         isNew = false;
-                        InstanceHolder126.a(ResourceStringProvider.awo(2243));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2243));
                     }
                     else
                     {
                         isNew = true;
-                        InstanceHolder126.a(ResourceStringProvider.awo(2259));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2259));
                     }
 
                     if (isNew)
                     {
-                        InstanceHolder126.a(ResourceStringProvider.awo(2274) + NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2281)));
-                        InstanceHolder126.a(ResourceStringProvider.awo(2293));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2274) + XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2281)));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2293));
                         ps.AddCommand(ResourceStringProvider.awo(2301));
                     }
                     else
                     {
-                        NodeValueSetter.a(nodeMenuObjects, ResourceStringProvider.awo(2157), browserName);
+                        XmlOperations.SetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2157), browserName);
                         RemoveChildNode(nodeMenuObjects, ResourceStringProvider.awo(2281));
                         RemoveChildNode(nodeMenuObjects, ResourceStringProvider.awo(1578));
-                        InstanceHolder126.a(ResourceStringProvider.awo(2319));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2319));
                         ps.AddCommand(ResourceStringProvider.awo(2330));
                     }
 
-                    this.AddPSParameters(ps, nodeMenuObjects, true, !isNew);
-                    ps.Invoke();
-                    success = true;
+                    if (this.AddPSParameters(ps, nodeMenuObjects, true, !isNew))
+                    {
+                        ps.Invoke();
+                        success = true;
+                    }
                 }
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             finally
             {
                 if (!string.IsNullOrEmpty(errMsg))
                 {
-                    NodeWithValueCreator.a(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
-                    InstanceHolder126.a(errMsg);
+                    XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
+                    ELROVANDiagnostics.Trace(errMsg);
                 }
             }
             return success;
@@ -661,8 +665,8 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                InstanceHolder126.a(ResourceStringProvider.awo(2348));
-                nodeMenuObjects = NodeSelector.a(nodeRequest, ResourceStringProvider.awo(2062));
+                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2348));
+                nodeMenuObjects = nodeRequest.SelectSingleNode(ResourceStringProvider.awo(2062));
 
                 if (nodeMenuObjects == null)
                 {
@@ -672,7 +676,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    InstanceHolder126.a(ResourceStringProvider.awo(2363));
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2363));
 
                     if (!this.GetPowerShellObject(out ps))
                     {
@@ -683,7 +687,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    InstanceHolder126.a(ResourceStringProvider.awo(2394));
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2394));
 
                     if (!this.GetPowerShellObject(out psCommon, true))
                     {
@@ -694,14 +698,14 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    nodeResponse = NodeCreator.a(nodeRequest, ResourceStringProvider.awo(1474));
-                    appName = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2118));
-                    displayName = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2281));
-                    folderPath = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(1578));
-                    capPrefix = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2432));
-                    applicationId = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2442));
-                    iconFile = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2445));
-                    loadEvaluator = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(1516));
+                    nodeResponse = XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1474));
+                    appName = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2118));
+                    displayName = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2281));
+                    folderPath = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(1578));
+                    capPrefix = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2432));
+                    applicationId = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2442));
+                    iconFile = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2445));
+                    loadEvaluator = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(1516));
 
                     // Encode the icon file, if one was given, for the application.
                     if (!string.IsNullOrEmpty(iconFile) && File.Exists(iconFile))
@@ -716,29 +720,29 @@ namespace ELROVAN.TelneZo.EVNETRA
                         }
                     }
 
-                    InstanceHolder126.a(ResourceStringProvider.awo(2169));
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2169));
 
                     if (!this.CreateFolder(folderPath))
                     {
-                        InstanceHolder126.a(ResourceStringProvider.awo(2475) + folderPath + ResourceStringProvider.awo(2500));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2475) + folderPath + ResourceStringProvider.awo(2500));
                         errMsg = ResourceStringProvider.awo(2192) + folderPath + ResourceStringProvider.awo(2241);
                         validated = false;
                     }
                 }
 
-                InstanceHolder126.a(ResourceStringProvider.awo(2502) + validated.ToString());
+                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2502) + validated.ToString());
 
                 if (validated)
                 {
                     if (this.AppExists(appName, out browserName, out applicationType, out existingDisplayName))
                     {
                         exists = true;
-                        InstanceHolder126.a(ResourceStringProvider.awo(2524));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2524));
                     }
                     else
                     {
                         exists = false;
-                        InstanceHolder126.a(ResourceStringProvider.awo(2539));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2539));
                         // For a new application, the target name is rebuilt from the requested
                         // folder and display name instead of the name sent in the request.
                         appName = folderPath + ResourceStringProvider.awo(581) + displayName;
@@ -758,13 +762,13 @@ namespace ELROVAN.TelneZo.EVNETRA
                             if (!this.AppExists(appName, out browserName))
                             {
                                 createNew = true;
-                                InstanceHolder126.a(ResourceStringProvider.awo(2259));
+                                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2259));
                             }
                         }
                         else
                         {
                             createNew = true;
-                            InstanceHolder126.a(ResourceStringProvider.awo(2259));
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2259));
                         }
                     }
 
@@ -773,20 +777,20 @@ namespace ELROVAN.TelneZo.EVNETRA
                         // The browser name is built from the possibly suffixed display name, so it
                         // follows the same uniqueness rule.
                         browserName = this.ConstructBrowserName(displayName, applicationId, capPrefix);
-                        NodeValueSetter.a(nodeMenuObjects, ResourceStringProvider.awo(2157), browserName);
-                        NodeValueSetter.a(nodeMenuObjects, ResourceStringProvider.awo(2281), displayName);
-                        InstanceHolder126.a(ResourceStringProvider.awo(2293));
+                        XmlOperations.SetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2157), browserName);
+                        XmlOperations.SetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2281), displayName);
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2293));
                         ps.AddCommand(ResourceStringProvider.awo(2301));
                     }
                     else
                     {
-                        NodeValueSetter.a(nodeMenuObjects, ResourceStringProvider.awo(2157), browserName);
+                        XmlOperations.SetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2157), browserName);
                         // Display name and folder are removed before an update, so the update call
                         // does not receive them. Changes to them are applied by the move and
                         // rename steps below.
                         RemoveChildNode(nodeMenuObjects, ResourceStringProvider.awo(2281));
                         RemoveChildNode(nodeMenuObjects, ResourceStringProvider.awo(1578));
-                        InstanceHolder126.a(ResourceStringProvider.awo(2319));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2319));
                         ps.AddCommand(ResourceStringProvider.awo(2330));
                     }
 
@@ -797,13 +801,18 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                     // The accounts element is always present, typed as a list. When the request
                     // has no accounts, an empty account list is passed to the command.
-                    if (!InstanceHolder046.a(nodeMenuObjects, ResourceStringProvider.awo(1952)))
+                    if (!XmlOperations.NodeExist(nodeMenuObjects, ResourceStringProvider.awo(1952)))
                     {
-                        nodeAccounts = NodeCreator.a(nodeMenuObjects, ResourceStringProvider.awo(1952));
-                        AttributeValueSetter.a(nodeAccounts, ResourceStringProvider.awo(1189), ResourceStringProvider.awo(1907));
+                        nodeAccounts = XmlOperations.CreateNode(nodeMenuObjects, ResourceStringProvider.awo(1952));
+                        XmlOperations.SetAttributeValue(nodeAccounts, ResourceStringProvider.awo(1189), ResourceStringProvider.awo(1907));
                     }
 
-                    this.AddPSParameters(ps, nodeMenuObjects, false, !createNew, out declined);
+                    // A request whose parameters cannot be built is not sent; the catch reports it.
+                    if (!this.AddPSParameters(ps, nodeMenuObjects, false, !createNew, out declined))
+                    {
+                        throw new InvalidOperationException();
+                    }
+
                     ps.Invoke();
 
                     // Move an existing application when it lives in another folder.
@@ -836,7 +845,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                     // Rename an existing application when its display name changed.
                     if (!createNew && string.Compare(displayName, existingDisplayName, true) != 0)
                     {
-                        InstanceHolder126.a(ResourceStringProvider.awo(2608) + displayName + ResourceStringProvider.awo(2500));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2608) + displayName + ResourceStringProvider.awo(2500));
                         validated = true;
 
                         if (this.AppExists(appName))
@@ -865,7 +874,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                                 ps.AddCommand(ResourceStringProvider.awo(2630));
                                 ps.AddParameter(ResourceStringProvider.awo(2157), browserName);
                                 ps.AddParameter(ResourceStringProvider.awo(2651), displayName);
-                                InstanceHolder126.a(ResourceStringProvider.awo(2666) + browserName);
+                                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2666) + browserName);
                                 // A renamed application also gets a new browser name from the new
                                 // display name. The load evaluator and file-type steps below then
                                 // use that new name.
@@ -877,7 +886,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                     }
 
                     this.SetLoadEvaluator(browserName, loadEvaluator);
-                    nodeFileTypes = NodeSelector.a(nodeMenuObjects, ResourceStringProvider.awo(2710));
+                    nodeFileTypes = nodeMenuObjects.SelectSingleNode(ResourceStringProvider.awo(2710));
 
                     if (nodeFileTypes != null)
                     {
@@ -900,16 +909,16 @@ namespace ELROVAN.TelneZo.EVNETRA
                     appName = ResourceStringProvider.awo(581) + appName;
                 }
 
-                NodeWithValueCreator.a(nodeResponse, ResourceStringProvider.awo(2118), appName);
-                NodeWithValueCreator.a(nodeResponse, ResourceStringProvider.awo(2281), displayName);
+                XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(2118), appName);
+                XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(2281), displayName);
 
                 if (declined != null && declined.Count > 0)
                 {
-                    nodeDeclined = NodeCreator.a(nodeResponse, ResourceStringProvider.awo(2724));
+                    nodeDeclined = XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(2724));
 
                     foreach (string account in declined)
                     {
-                        NodeWithValueCreator.a(nodeDeclined, ResourceStringProvider.awo(2741), account);
+                        XmlOperations.CreateNode(nodeDeclined, ResourceStringProvider.awo(2741), account);
                     }
                 }
             }
@@ -921,7 +930,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             {
                 if (!string.IsNullOrEmpty(errMsg))
                 {
-                    NodeWithValueCreator.a(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
+                    XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
                 }
             }
             return success;
@@ -955,7 +964,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -975,23 +984,23 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                Trace.WriteLine(ResourceStringProvider.awo(2823));
-                InstanceHolder126.a(ResourceStringProvider.awo(2823));
+                System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(2823));
+                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2823));
 
                 foreach (XmlNode nodeFileType in nodeFileTypes.ChildNodes)
                 {
-                    Trace.WriteLine(ResourceStringProvider.awo(2868) + InstanceHolder172.a(nodeFileType));
-                    InstanceHolder126.a(ResourceStringProvider.awo(2868) + InstanceHolder172.a(nodeFileType));
-                    fileTypesIn.Add(InstanceHolder172.a(nodeFileType));
+                    System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(2868) + nodeFileType.InnerText);
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2868) + nodeFileType.InnerText);
+                    fileTypesIn.Add(nodeFileType.InnerText);
                 }
 
-                Trace.WriteLine(ResourceStringProvider.awo(2889) + browserName);
-                InstanceHolder126.a(ResourceStringProvider.awo(2889) + browserName);
+                System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(2889) + browserName);
+                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2889) + browserName);
 
                 if (this.GetPowerShellObject(out ps))
                 {
-                    Trace.WriteLine(ResourceStringProvider.awo(2936) + browserName);
-                    InstanceHolder126.a(ResourceStringProvider.awo(2936) + browserName);
+                    System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(2936) + browserName);
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2936) + browserName);
 
                     IEnumerator<PSObject> psos = ps.AddCommand(ResourceStringProvider.awo(2975)).AddParameter(ResourceStringProvider.awo(2157), browserName).Invoke().GetEnumerator();
 
@@ -999,10 +1008,10 @@ namespace ELROVAN.TelneZo.EVNETRA
                     {
                         PSObject pso = psos.Current;
 
-                        Trace.WriteLine(ResourceStringProvider.awo(2990));
-                        InstanceHolder126.a(ResourceStringProvider.awo(2990));
-                        Trace.WriteLine(ResourceStringProvider.awo(3029) + pso.Properties[ResourceStringProvider.awo(3060)].Value.GetType().ToString());
-                        InstanceHolder126.a(ResourceStringProvider.awo(3029) + pso.Properties[ResourceStringProvider.awo(3060)].Value.GetType().ToString());
+                        System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(2990));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2990));
+                        System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(3029) + pso.Properties[ResourceStringProvider.awo(3060)].Value.GetType().ToString());
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3029) + pso.Properties[ResourceStringProvider.awo(3060)].Value.GetType().ToString());
 
                         // This property is cast straight to a string array. Any other runtime type
                         // throws, and the exception ends the sync in the catch below.
@@ -1010,8 +1019,8 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                         for (int ix = 0; ix < applicationTypes.Length; ix++)
                         {
-                            Trace.WriteLine(ResourceStringProvider.awo(3071) + applicationTypes[ix]);
-                            InstanceHolder126.a(ResourceStringProvider.awo(3071) + applicationTypes[ix]);
+                            System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(3071) + applicationTypes[ix]);
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3071) + applicationTypes[ix]);
                             appType = applicationTypes[ix];
 
                             // Registered types may carry a leading marker character. It is
@@ -1043,31 +1052,31 @@ namespace ELROVAN.TelneZo.EVNETRA
                     ResourceStringProvider.awo(3107),
                     fileTypesRemove.Count
                 };
-                Trace.WriteLine(String.Concat(args));
+                System.Diagnostics.Trace.WriteLine(String.Concat(args));
 
                 if (fileTypesIn.Count > 0)
                 {
-                    Trace.WriteLine(ResourceStringProvider.awo(3117));
-                    InstanceHolder126.a(ResourceStringProvider.awo(3117));
+                    System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(3117));
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3117));
                     this.AddFileTypesToApp(browserName, fileTypesIn);
                 }
 
                 if (fileTypesRemove.Count > 0)
                 {
-                    Trace.WriteLine(ResourceStringProvider.awo(3154));
-                    InstanceHolder126.a(ResourceStringProvider.awo(3154));
+                    System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(3154));
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3154));
 
                     foreach (string appFileType in fileTypesRemove)
                     {
-                        Trace.WriteLine(ResourceStringProvider.awo(3194) + appFileType);
-                        InstanceHolder126.a(ResourceStringProvider.awo(3215) + appFileType);
+                        System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(3194) + appFileType);
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3215) + appFileType);
                         this.RemoveFileTypeFromApp(browserName, appFileType);
                     }
                 }
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
 
             success = true;
@@ -1098,10 +1107,10 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                     // An extension that is already registered keeps its current value, so it can
                     // be written back after the farm update. Its key is not queued for deletion.
-                    if (LocalRegistry.Exists(RegistryHive.LocalMachine, ResourceStringProvider.awo(3249) + fileType))
+                    if (RegistryOperations.KeyExists(RegistryHive.LocalMachine, ResourceStringProvider.awo(3249) + fileType))
                     {
-                        InstanceHolder126.a(ResourceStringProvider.awo(3268) + fileType + ResourceStringProvider.awo(3280));
-                        extCommand = LocalRegistry.GetValue(RegistryHive.LocalMachine, ResourceStringProvider.awo(3296) + fileType, string.Empty, string.Empty);
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3268) + fileType + ResourceStringProvider.awo(3280));
+                        extCommand = RegistryOperations.GetString(RegistryHive.LocalMachine, ResourceStringProvider.awo(3296) + fileType, string.Empty, string.Empty);
                         previousValues.Add(fileType, extCommand);
                     }
                     else
@@ -1113,9 +1122,9 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                     // Points the extension at the ProgID, then gives the ProgID a description and
                     // an open command. The farm reads these from this server's registry.
-                    LocalRegistry.SetValue(RegistryHive.LocalMachine, ResourceStringProvider.awo(3296) + fileType, "", progId);
-                    LocalRegistry.SetValue(RegistryHive.LocalMachine, ResourceStringProvider.awo(3315) + progId, "", ResourceStringProvider.awo(374) + fileType + ResourceStringProvider.awo(3333));
-                    LocalRegistry.SetValue(RegistryHive.LocalMachine, ResourceStringProvider.awo(3315) + progId + ResourceStringProvider.awo(3376), "", ResourceStringProvider.awo(3396));
+                    RegistryOperations.SetString(RegistryHive.LocalMachine, ResourceStringProvider.awo(3296) + fileType, "", progId);
+                    RegistryOperations.SetString(RegistryHive.LocalMachine, ResourceStringProvider.awo(3315) + progId, "", ResourceStringProvider.awo(374) + fileType + ResourceStringProvider.awo(3333));
+                    RegistryOperations.SetString(RegistryHive.LocalMachine, ResourceStringProvider.awo(3315) + progId + ResourceStringProvider.awo(3376), "", ResourceStringProvider.awo(3396));
                     keysToRemove.Add(progId);
                     // Stays false when the list is empty. In that case no farm update is
                     // requested, but the association call still runs.
@@ -1128,7 +1137,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                 {
                     if (this.GetPowerShellObject(out ps))
                     {
-                        InstanceHolder126.a(ResourceStringProvider.awo(3408) + Environment.MachineName);
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3408) + Environment.MachineName);
                         ps.AddCommand(ResourceStringProvider.awo(3432));
                         ps.AddParameter(ResourceStringProvider.awo(3450), Environment.MachineName);
                         ps.Invoke();
@@ -1147,7 +1156,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (updated && this.GetPowerShellObject(out ps))
                 {
-                    InstanceHolder126.a(ResourceStringProvider.awo(3461) + browserName + ResourceStringProvider.awo(2500));
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3461) + browserName + ResourceStringProvider.awo(2500));
                     ps.AddCommand(ResourceStringProvider.awo(3489));
                     ps.AddParameter(ResourceStringProvider.awo(2157), browserName);
                     ps.AddParameter(ResourceStringProvider.awo(2710), progIds);
@@ -1160,7 +1169,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                 {
                     foreach (KeyValuePair<string, string> previous in previousValues)
                     {
-                        LocalRegistry.SetValue(RegistryHive.LocalMachine, ResourceStringProvider.awo(3296) + previous.Key, "", previous.Value);
+                        RegistryOperations.SetString(RegistryHive.LocalMachine, ResourceStringProvider.awo(3296) + previous.Key, "", previous.Value);
                     }
                 }
 
@@ -1168,7 +1177,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                 {
                     foreach (string key in keysToRemove)
                     {
-                        InstanceHolder126.a(ResourceStringProvider.awo(3515) + key + ResourceStringProvider.awo(2500));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3515) + key + ResourceStringProvider.awo(2500));
                         // Deletes each queued key under the same root path used to create the
                         // ProgID keys.
                         Registry.LocalMachine.DeleteSubKeyTree(ResourceStringProvider.awo(3315) + key);
@@ -1177,7 +1186,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -1188,7 +1197,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             PowerShell ps = null;
             string progId = string.Empty;
 
-            Trace.WriteLine(ResourceStringProvider.awo(3539) + fileType + ResourceStringProvider.awo(3558) + browserName);
+            System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(3539) + fileType + ResourceStringProvider.awo(3558) + browserName);
 
             try
             {
@@ -1205,7 +1214,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -1230,7 +1239,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                     {
                         PSObject pso = psos.Current;
                         fileTypes.Add(pso.Properties[ResourceStringProvider.awo(3594)].Value.ToString());
-                        InstanceHolder126.a(ResourceStringProvider.awo(3607) + pso.Properties[ResourceStringProvider.awo(3594)].Value.ToString());
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3607) + pso.Properties[ResourceStringProvider.awo(3594)].Value.ToString());
                     }
 
                     ps.Dispose();
@@ -1242,15 +1251,20 @@ namespace ELROVAN.TelneZo.EVNETRA
                         ps.AddParameter(ResourceStringProvider.awo(2710), fileTypes.ToArray());
                         ps.Invoke();
                     }
+
+                    success = true;
                 }
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             finally
             {
-                ps.Dispose();
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
             }
             return success;
         }
@@ -1293,7 +1307,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return browserName;
         }
@@ -1311,7 +1325,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return exists;
         }
@@ -1330,15 +1344,15 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return exists;
         }
 
         /// <summary>
         /// Returns true only when the folder part of the distinguished name (everything before the
-        /// last backslash) equals folderPath, ignoring case. A name without a backslash, or with an
-        /// empty folder part, counts as a different folder.
+        /// last separator, either slash) equals folderPath, ignoring case. A name without a
+        /// separator, or with an empty folder part, counts as a different folder.
         /// </summary>
         private bool IsSameFolderPath(string folderPath, string distinguishedName)
         {
@@ -1349,11 +1363,11 @@ namespace ELROVAN.TelneZo.EVNETRA
             {
                 if (!string.IsNullOrEmpty(distinguishedName))
                 {
-                    slashes = distinguishedName.LastIndexOf('\\');
+                    slashes = distinguishedName.LastIndexOfAny(new char[] { '\\', '/' });
 
                     if (slashes == -1)
                     {
-                        InstanceHolder126.a(ResourceStringProvider.awo(3652));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3652));
                         return false;
                     }
 
@@ -1374,7 +1388,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return false;
         }
@@ -1396,7 +1410,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                InstanceHolder126.a(ResourceStringProvider.awo(3685));
+                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3685));
 
                 if (!string.IsNullOrEmpty(distinguishedName))
                 {
@@ -1407,14 +1421,14 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                     if (folders == -1)
                     {
-                        InstanceHolder126.a(ResourceStringProvider.awo(3702));
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3702));
                         return false;
                     }
 
                     appName = distinguishedName.Substring(folders + 1);
                     folderPath = distinguishedName.Substring(0, folders);
-                    InstanceHolder126.a(ResourceStringProvider.awo(3728) + appName);
-                    InstanceHolder126.a(ResourceStringProvider.awo(3750) + folderPath);
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3728) + appName);
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3750) + folderPath);
 
                     if (string.IsNullOrEmpty(appName) || string.IsNullOrEmpty(folderPath))
                     {
@@ -1423,13 +1437,13 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                     if (this.GetPowerShellObject(out ps))
                     {
-                        InstanceHolder126.a(ResourceStringProvider.awo(3772) + distinguishedName);
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3772) + distinguishedName);
                         IEnumerator<PSObject> psos = ps.AddCommand(ResourceStringProvider.awo(3809)).AddParameter(ResourceStringProvider.awo(1578), folderPath).Invoke().GetEnumerator();
 
                         while (psos.MoveNext())
                         {
                             PSObject pso = psos.Current;
-                            InstanceHolder126.a(ResourceStringProvider.awo(3827) + pso.Properties[ResourceStringProvider.awo(2281)].Value.ToString());
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3827) + pso.Properties[ResourceStringProvider.awo(2281)].Value.ToString());
 
                             // Matching is case-sensitive, and the first application with that
                             // display name in the folder wins.
@@ -1442,21 +1456,21 @@ namespace ELROVAN.TelneZo.EVNETRA
                             browserName = pso.Properties[ResourceStringProvider.awo(2157)].Value.ToString();
                             displayName = pso.Properties[ResourceStringProvider.awo(2281)].Value.ToString();
                             exists = true;
-                            InstanceHolder126.a(ResourceStringProvider.awo(3852) + browserName);
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3852) + browserName);
                             break;
                         }
                     }
                 }
                 else
                 {
-                    InstanceHolder126.a(ResourceStringProvider.awo(3891));
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3891));
                 }
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
-            InstanceHolder126.a(ResourceStringProvider.awo(3929));
+            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3929));
             return exists;
         }
 
@@ -1486,13 +1500,13 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                nodeMenuObjects = NodeSelector.a(nodeRequest, ResourceStringProvider.awo(2062));
+                nodeMenuObjects = nodeRequest.SelectSingleNode(ResourceStringProvider.awo(2062));
 
                 if (nodeMenuObjects != null)
                 {
-                    instanceName = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2118));
-                    InstanceHolder126.a(ResourceStringProvider.awo(3944) + instanceName);
-                    nodeAccounts = NodeSelector.a(nodeMenuObjects, ResourceStringProvider.awo(1952));
+                    instanceName = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2118));
+                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3944) + instanceName);
+                    nodeAccounts = nodeMenuObjects.SelectSingleNode(ResourceStringProvider.awo(1952));
 
                     if (nodeAccounts == null)
                     {
@@ -1522,8 +1536,8 @@ namespace ELROVAN.TelneZo.EVNETRA
                         while (psos.MoveNext())
                         {
                             PSObject pso = psos.Current;
-                            accountName = DateTimeStringConverter.a(pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString());
-                            accountValue = DateTimeStringConverter.a(pso.Properties[ResourceStringProvider.awo(4054)].Value.ToString());
+                            accountName = pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString().Trim();
+                            accountValue = pso.Properties[ResourceStringProvider.awo(4054)].Value.ToString().Trim();
                             // Keys are lower-cased so that comparisons ignore case, while the
                             // values keep the original spelling for the commands. A duplicate name
                             // throws and ends the whole update.
@@ -1533,7 +1547,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                         // The accounts requested.
                         foreach (XmlNode nodeAccount in nodeAccounts.ChildNodes)
                         {
-                            accountName = DateTimeStringConverter.a(InstanceHolder172.a(nodeAccount));
+                            accountName = nodeAccount.InnerText.Trim();
                             htnewprops.Add(accountName.ToLower(), accountName);
 
                             // Declined accounts are reported but still stay in the add list.
@@ -1548,7 +1562,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                             if (!htoldprops.ContainsKey(account.Key))
                             {
                                 accountsAdd.Add(account.Value);
-                                InstanceHolder126.a(ResourceStringProvider.awo(4064) + account.Value);
+                                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(4064) + account.Value);
                             }
                         }
 
@@ -1557,7 +1571,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                             if (!htnewprops.ContainsKey(account.Key))
                             {
                                 accountsRemove.Add(account.Value);
-                                InstanceHolder126.a(ResourceStringProvider.awo(4070) + account.Key);
+                                ELROVANDiagnostics.Trace(ResourceStringProvider.awo(4070) + account.Key);
                             }
                         }
 
@@ -1599,26 +1613,30 @@ namespace ELROVAN.TelneZo.EVNETRA
                         }
                     }
                 }
+                else if (validated)
+                {
+                    errMsg = ResourceStringProvider.awo(4335);
+                }
 
                 if (declined.Count > 0)
                 {
-                    nodeResponse = NodeCreator.a(nodeRequest, ResourceStringProvider.awo(1474));
-                    nodeDeclined = NodeCreator.a(nodeResponse, ResourceStringProvider.awo(2724));
+                    nodeResponse = XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1474));
+                    nodeDeclined = XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(2724));
 
                     foreach (string account in declined)
                     {
-                        NodeWithValueCreator.a(nodeDeclined, ResourceStringProvider.awo(2741), account);
+                        XmlOperations.CreateNode(nodeDeclined, ResourceStringProvider.awo(2741), account);
                     }
                 }
 
                 if (!string.IsNullOrEmpty(errMsg))
                 {
-                    NodeWithValueCreator.a(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
+                    XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
                 }
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -1637,7 +1655,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                nodeMenuObjects = NodeSelector.a(nodeRequest, ResourceStringProvider.awo(2062));
+                nodeMenuObjects = nodeRequest.SelectSingleNode(ResourceStringProvider.awo(2062));
 
                 if (nodeMenuObjects == null)
                 {
@@ -1647,7 +1665,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    startApp = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2118));
+                    startApp = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2118));
 
                     if (this.AppExists(startApp, out browserName, out applicationType, out displayName))
                     {
@@ -1657,19 +1675,19 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
 
             if (success)
             {
-                nodeResponse = NodeCreator.a(nodeRequest, ResourceStringProvider.awo(1474));
-                NodeWithValueCreator.a(nodeResponse, ResourceStringProvider.awo(4132), applicationType);
-                NodeWithValueCreator.a(nodeResponse, ResourceStringProvider.awo(2157), browserName);
+                nodeResponse = XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1474));
+                XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(4132), applicationType);
+                XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(2157), browserName);
             }
 
             if (!string.IsNullOrEmpty(errMsg))
             {
-                NodeWithValueCreator.a(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
+                XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
             }
             return success;
         }
@@ -1697,7 +1715,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                nodeMenuObjects = NodeSelector.a(nodeRequest, ResourceStringProvider.awo(2062));
+                nodeMenuObjects = nodeRequest.SelectSingleNode(ResourceStringProvider.awo(2062));
 
                 if (nodeMenuObjects == null)
                 {
@@ -1709,21 +1727,21 @@ namespace ELROVAN.TelneZo.EVNETRA
                 {
                     addRAM = false;
 
-                    if (NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(4144)) == ResourceStringProvider.awo(4151))
+                    if (XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(4144)) == ResourceStringProvider.awo(4151))
                     {
                         addRAM = true;
-                        nodeList = NodeSelector.a(nodeMenuObjects, ResourceStringProvider.awo(4157));
+                        nodeList = nodeMenuObjects.SelectSingleNode(ResourceStringProvider.awo(4157));
                     }
                     else
                     {
-                        nodeList = NodeSelector.a(nodeMenuObjects, ResourceStringProvider.awo(4169));
+                        nodeList = nodeMenuObjects.SelectSingleNode(ResourceStringProvider.awo(4169));
                     }
 
                     if (nodeList != null)
                     {
                         foreach (XmlNode node in nodeList.ChildNodes)
                         {
-                            userAccount = DateTimeStringConverter.a(InstanceHolder172.a(node));
+                            userAccount = node.InnerText.Trim();
 
                             if (this.ValidateAccount(userAccount))
                             {
@@ -1733,7 +1751,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                             // Only non-empty names that failed validation are reported as
                             // declined. Blank entries are dropped silently.
-                            if (!string.IsNullOrEmpty(DateTimeStringConverter.a(userAccount)))
+                            if (!string.IsNullOrEmpty(userAccount.Trim()))
                             {
                                 declined.Add(userAccount);
                             }
@@ -1748,7 +1766,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    nodeList = NodeSelector.a(nodeMenuObjects, ResourceStringProvider.awo(4200));
+                    nodeList = nodeMenuObjects.SelectSingleNode(ResourceStringProvider.awo(4200));
 
                     if (nodeList != null)
                     {
@@ -1758,18 +1776,13 @@ namespace ELROVAN.TelneZo.EVNETRA
                             // as not found.
                             if (accepted.Count > 0)
                             {
-                                applicationName = NodeStringGetter.a(node, ResourceStringProvider.awo(4213));
+                                applicationName = XmlOperations.GetNodeValue(node, ResourceStringProvider.awo(4213));
 
                                 if (this.AppExists(applicationName, out browserName))
                                 {
                                     if (!this.GetPowerShellObject(out ps))
                                     {
                                         errMsg = ResourceStringProvider.awo(1755);
-                                        validated = false;
-                                    }
-
-                                    if (!validated)
-                                    {
                                         continue;
                                     }
 
@@ -1788,11 +1801,11 @@ namespace ELROVAN.TelneZo.EVNETRA
                                     continue;
                                 }
 
-                                notFound.Add(NodeStringGetter.a(node, ResourceStringProvider.awo(4231)));
+                                notFound.Add(XmlOperations.GetNodeValue(node, ResourceStringProvider.awo(4231)));
                             }
                             else
                             {
-                                notFound.Add(NodeStringGetter.a(node, ResourceStringProvider.awo(4231)));
+                                notFound.Add(XmlOperations.GetNodeValue(node, ResourceStringProvider.awo(4231)));
                             }
                         }
                     }
@@ -1803,25 +1816,25 @@ namespace ELROVAN.TelneZo.EVNETRA
                     }
                 }
 
-                nodeResponse = NodeCreator.a(nodeRequest, ResourceStringProvider.awo(1474));
+                nodeResponse = XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1474));
 
                 if (declined != null && declined.Count > 0)
                 {
-                    nodeList = NodeCreator.a(nodeResponse, ResourceStringProvider.awo(2724));
+                    nodeList = XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(2724));
 
                     foreach (string decline in declined)
                     {
-                        NodeWithValueCreator.a(nodeList, ResourceStringProvider.awo(4296), decline);
+                        XmlOperations.CreateNode(nodeList, ResourceStringProvider.awo(4296), decline);
                     }
                 }
 
                 if (notFound != null && notFound.Count > 0)
                 {
-                    nodeList = NodeCreator.a(nodeResponse, ResourceStringProvider.awo(4304));
+                    nodeList = XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(4304));
 
                     foreach (string missing in notFound)
                     {
-                        NodeWithValueCreator.a(nodeList, ResourceStringProvider.awo(4323), missing);
+                        XmlOperations.CreateNode(nodeList, ResourceStringProvider.awo(4323), missing);
                     }
                 }
 
@@ -1831,13 +1844,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             finally
             {
                 if (!string.IsNullOrEmpty(errMsg))
                 {
-                    NodeWithValueCreator.a(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
+                    XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
                 }
             }
             return success;
@@ -1863,7 +1876,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                nodeMenuObjects = NodeSelector.a(nodeRequest, ResourceStringProvider.awo(2062));
+                nodeMenuObjects = nodeRequest.SelectSingleNode(ResourceStringProvider.awo(2062));
 
                 if (nodeMenuObjects == null)
                 {
@@ -1882,7 +1895,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    applicationName = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2118));
+                    applicationName = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2118));
 
                     if (!this.AppExists(applicationName, out browserName))
                     {
@@ -1893,15 +1906,15 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    nodeResponse = NodeCreator.a(nodeRequest, ResourceStringProvider.awo(1474));
-                    nodeList = NodeCreator.a(nodeResponse, ResourceStringProvider.awo(4367));
+                    nodeResponse = XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1474));
+                    nodeList = XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(4367));
 
                     foreach (PSObject pso in ps.AddCommand(ResourceStringProvider.awo(4021)).AddParameter(ResourceStringProvider.awo(2157), browserName).Invoke())
                     {
-                        nodeAccount = NodeCreator.a(nodeList, ResourceStringProvider.awo(2741));
-                        NodeWithValueCreator.a(nodeAccount, ResourceStringProvider.awo(4373), pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString());
-                        NodeWithValueCreator.a(nodeAccount, ResourceStringProvider.awo(4392), pso.Properties[ResourceStringProvider.awo(4404)].Value.ToString());
-                        NodeWithValueCreator.a(nodeAccount, ResourceStringProvider.awo(4416), pso.Properties[ResourceStringProvider.awo(4428)].Value.ToString());
+                        nodeAccount = XmlOperations.CreateNode(nodeList, ResourceStringProvider.awo(2741));
+                        XmlOperations.CreateNode(nodeAccount, ResourceStringProvider.awo(4373), pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString());
+                        XmlOperations.CreateNode(nodeAccount, ResourceStringProvider.awo(4392), pso.Properties[ResourceStringProvider.awo(4404)].Value.ToString());
+                        XmlOperations.CreateNode(nodeAccount, ResourceStringProvider.awo(4416), pso.Properties[ResourceStringProvider.awo(4428)].Value.ToString());
                     }
                 }
 
@@ -1913,11 +1926,11 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    nodeList = NodeCreator.a(nodeResponse, ResourceStringProvider.awo(4440));
+                    nodeList = XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(4440));
 
                     foreach (PSObject pso in ps.AddCommand(ResourceStringProvider.awo(4448)).AddParameter(ResourceStringProvider.awo(2157), browserName).Invoke())
                     {
-                        NodeWithValueCreator.a(nodeList, ResourceStringProvider.awo(2741), pso.Properties[ResourceStringProvider.awo(3450)].Value.ToString());
+                        XmlOperations.CreateNode(nodeList, ResourceStringProvider.awo(2741), pso.Properties[ResourceStringProvider.awo(3450)].Value.ToString());
                     }
                 }
 
@@ -1935,23 +1948,23 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                     if (psos != null && psos.Count > 0)
                     {
-                        NodeWithValueCreator.a(nodeResponse, ResourceStringProvider.awo(4461), psos[0].Properties[ResourceStringProvider.awo(1848)].Value.ToString());
-                        NodeWithValueCreator.a(nodeResponse, ResourceStringProvider.awo(4477), psos[0].Properties[ResourceStringProvider.awo(2157)].Value.ToString());
-                        NodeWithValueCreator.a(nodeResponse, ResourceStringProvider.awo(4489), psos[0].Properties[ResourceStringProvider.awo(4497)].Value.ToString());
+                        XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(4461), psos[0].Properties[ResourceStringProvider.awo(1848)].Value.ToString());
+                        XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(4477), psos[0].Properties[ResourceStringProvider.awo(2157)].Value.ToString());
+                        XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(4489), psos[0].Properties[ResourceStringProvider.awo(4497)].Value.ToString());
                         success = true;
                     }
                 }
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             finally
             {
                 if (!string.IsNullOrEmpty(errMsg))
                 {
-                    NodeWithValueCreator.a(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
-                    InstanceHolder126.a(errMsg);
+                    XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
+                    ELROVANDiagnostics.Trace(errMsg);
                 }
             }
             return success;
@@ -1969,7 +1982,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                nodeMenuObjects = NodeSelector.a(nodeRequest, ResourceStringProvider.awo(2062));
+                nodeMenuObjects = nodeRequest.SelectSingleNode(ResourceStringProvider.awo(2062));
 
                 if (nodeMenuObjects == null)
                 {
@@ -1979,11 +1992,16 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 if (validated)
                 {
-                    applicationName = NodeStringGetter.a(nodeMenuObjects, ResourceStringProvider.awo(2118));
+                    applicationName = XmlOperations.GetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2118));
 
-                    // The PowerShell object is only created for an existing application. For a
-                    // missing one, ps stays null and the update below throws into the catch.
-                    if (this.AppExists(applicationName, out browserName) && !this.GetPowerShellObject(out ps))
+                    // The PowerShell object is only created for an existing application; a missing
+                    // one is reported as not found.
+                    if (!this.AppExists(applicationName, out browserName))
+                    {
+                        errMsg = ResourceStringProvider.awo(4335);
+                        validated = false;
+                    }
+                    else if (!this.GetPowerShellObject(out ps))
                     {
                         errMsg = ResourceStringProvider.awo(1755);
                         validated = false;
@@ -1991,23 +2009,26 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                     if (validated)
                     {
-                        NodeValueSetter.a(nodeMenuObjects, ResourceStringProvider.awo(2157), browserName);
+                        XmlOperations.SetNodeValue(nodeMenuObjects, ResourceStringProvider.awo(2157), browserName);
                         ps.AddCommand(ResourceStringProvider.awo(2330));
-                        this.AddPSParameters(ps, nodeMenuObjects, false, true);
-                        ps.Invoke();
-                        success = true;
+
+                        if (this.AddPSParameters(ps, nodeMenuObjects, false, true))
+                        {
+                            ps.Invoke();
+                            success = true;
+                        }
                     }
                 }
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             finally
             {
                 if (!string.IsNullOrEmpty(errMsg))
                 {
-                    NodeWithValueCreator.a(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
+                    XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
                 }
             }
             return success;
@@ -2024,7 +2045,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 
             try
             {
-                if (!string.IsNullOrEmpty(DateTimeStringConverter.a(accountName)))
+                if (!string.IsNullOrEmpty(accountName.Trim()))
                 {
                     if (this.GetPowerShellObject(out ps))
                     {
@@ -2033,7 +2054,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                         while (psos.MoveNext())
                         {
                             PSObject pso = psos.Current;
-                            InstanceHolder126.a(pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString());
+                            ELROVANDiagnostics.Trace(pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString());
                             success = true;
                         }
                     }
@@ -2041,7 +2062,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
@@ -2068,7 +2089,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                     while (psos.MoveNext())
                     {
                         PSObject pso = psos.Current;
-                        InstanceHolder126.a(ResourceStringProvider.awo(4505) + pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString());
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(4505) + pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString());
                         accountsOK.Add(pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString());
                     }
 
@@ -2084,7 +2105,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                             }
 
                             // Accounts that did not come back are declined.
-                            InstanceHolder126.a(ResourceStringProvider.awo(4518) + account);
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(4518) + account);
                             accountsDeclined.Add(account);
                         }
                     }
@@ -2094,15 +2115,15 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             catch (Exception ex)
             {
-                ExceptionLogger.a(ex);
+                ExceptionHandler.HandleException(ex);
             }
             return success;
         }
 
         private void HandleException(string Procedure, XmlNode xmlNode, Exception ex)
         {
-            InstanceHolder126.a(ExceptionHelper.GetFullError(ex).ToString());
-            NodeValueSetter.a(xmlNode, ResourceStringProvider.awo(1183), ExceptionHelper.GetFullError(ex).ToString());
+            ELROVANDiagnostics.Trace(ex.ToString());
+            XmlOperations.SetNodeValue(xmlNode, ResourceStringProvider.awo(1183), ex.ToString());
         }
 
         /// <summary>

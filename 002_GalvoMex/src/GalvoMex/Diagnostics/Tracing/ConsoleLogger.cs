@@ -28,8 +28,8 @@ namespace GalvoMex.Diagnostics.Tracing
             // both outputs line up.
             String format = "[{0}] {1}";
             return string.Format(format,
-                entry.eventTime.ToString("d/M/yyyy HH:mm:ss.fff"),
-                entry.message);
+                entry.Timestamp.ToString("d/M/yyyy HH:mm:ss.fff"),
+                entry.Message);
         }
 
         protected override void PerformLog(String formattedLogMessage)

@@ -39,21 +39,19 @@ namespace GalvoMex.Diagnostics.Tracing
             MemoryMappedFileLogger r = this;
 
             MMFLogEntry mmf = new MMFLogEntry();
-            mmf.computerName = entry.computerName;
-            mmf.deploymentID = entry.deploymentID;
-            // eventStack, exception and the other converted fields are dereferenced without null
-            // checks; a null one throws here.
-            mmf.eventStack = entry.eventStack.ToString();
+            mmf.Category = entry.Category;
+            mmf.Message = entry.Message;
+            mmf.Severity = entry.Severity.ToString();
             // Time is stored as text in the same day/month layout the console logger uses.
-            mmf.eventTime = entry.eventTime.ToString("d/M/yyyy HH:mm:ss.fff");
-            mmf.eventType = entry.eventType.ToString();
-            mmf.exception = entry.exception.ToString();
-            mmf.instanceID = entry.instanceID.ToString();
-            mmf.message = entry.message;
-            mmf.priority = entry.priority.ToString();
-            mmf.relatedActivityId = entry.relatedActivityId;
-            mmf.roleInstanceID = entry.roleInstanceID;
-            mmf.username = entry.username;
+            mmf.Timestamp = entry.Timestamp.ToString("d/M/yyyy HH:mm:ss.fff");
+            mmf.CallerType = entry.CallerType.ToString();
+            mmf.CallerMethod = entry.CallerMethod.ToString();
+            mmf.ProcessName = entry.ProcessName;
+            mmf.ProcessID = entry.ProcessID.ToString();
+            mmf.ThreadID = entry.ThreadID.ToString();
+            mmf.UserName = entry.UserName;
+            mmf.MachineName = entry.MachineName;
+            mmf.Version = entry.Version;
             // This local shadows the field, so the assignment through r below is what actually
             // updates the field.
             MMFLogEntry mmfEntry = mmf;
