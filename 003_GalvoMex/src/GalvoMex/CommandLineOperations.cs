@@ -181,20 +181,20 @@ namespace GalvoMex
 			  })
 			  .ForEach(arg =>
 			  {
-				  switch (arg.PropertyAttribute.SwitchType)
+				  switch (arg.PropertyAttribute.ArgumentType)
 				  {
-					  case CmdLineSwitchType.KeyValue:
+					  case ArgType.KeyValue:
 						  arg.PropertyInfo.SetValue(
 							objectToFill,
 							ReadKeyValueArg(args,
-							  arg.PropertyAttribute.QualifiedName),
+							  arg.PropertyAttribute.KeyName),
 							null);
 						  break;
-					  case CmdLineSwitchType.Switch:
+					  case ArgType.Key:
 						  arg.PropertyInfo.SetValue(
 							objectToFill,
 							ReadArgExists(args,
-							  arg.PropertyAttribute.QualifiedName),
+							  arg.PropertyAttribute.KeyName),
 							null);
 						  break;
 				  }

@@ -44,8 +44,9 @@ namespace GalvoMex
             /// them as integers.
             /// </summary>
             Debug = 1,
-            Info = 2,
+            Information = 2,
             Status = 3,
+            Success = Status,
             Warning = 4,
             Error = 5,
             Critical = 6,
@@ -101,9 +102,14 @@ namespace GalvoMex
             // Changes under either hive's diagnostics key reload the options through
             // LoadLoggingOptions, so logging can be switched on or off while the process runs.
             _registrySettingsMonitor = new RegistryMonitor();
-            _registrySettingsMonitor.RegistryChanged += new EventHandler<RegistryChangedEventArgs>(_registrySettingsMonitor_RegistryChanged);
+            _registrySettingsMonitor.RegChanged += new EventHandler<RegistryChangedEventArgs>(_registrySettingsMonitor_RegistryChanged);
             _registrySettingsMonitor.RegisterKeyToMonitor(RegistryHive.LocalMachine, RegistryView.Registry32, ELROVANDiagnostics.ADVANCED_DIAGNOSTICS_SUBKEY);
             _registrySettingsMonitor.RegisterKeyToMonitor(RegistryHive.CurrentUser, RegistryView.Registry32, ELROVANDiagnostics.ADVANCED_DIAGNOSTICS_SUBKEY);
+            // The change notification goes through advapi32.dll, so it is started on Windows only.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                _registrySettingsMonitor.Start();
+            }
 
             _loggers = new Dictionary<string, Diagnostics.ILogger>();
             _typeCategoryAssociations = new Dictionary<Type, string>();
@@ -334,7 +340,7 @@ namespace GalvoMex
         }
 
         /// <summary>
-        /// Traces the given message - uses <see cref="LogSeverity.Info"/> level.
+        /// Traces the given message - uses <see cref="LogSeverity.Information"/> level.
         /// </summary>
         /// <param name="message">Message to trace (supports formatting).</param>
         /// <param name="args">When <paramref name="message"/> contains format items, this specifies the objects of which to denote the string value in the output.</param>
@@ -346,14 +352,14 @@ namespace GalvoMex
         }
 
         /// <summary>
-        /// Traces the given message - uses <see cref="LogSeverity.Info"/> level.
+        /// Traces the given message - uses <see cref="LogSeverity.Information"/> level.
         /// </summary>
         /// <param name="category">Category of message.</param>
         /// <param name="message">Message to trace (supports formatting).</param>
         /// <param name="args">When <paramref name="message"/> contains format items, this specifies the objects of which to denote the string value in the output.</param>
         public static void TraceWithCategory(string category, string message, params object[] args)
         {
-            Trace(LogSeverity.Info, category, message, args);
+            Trace(LogSeverity.Information, category, message, args);
         }
 
         /// <summary>
@@ -441,7 +447,7 @@ namespace GalvoMex
         }
 
         /// <summary>
-        /// Traces the given message - uses <see cref="LogSeverity.Info"/> level.
+        /// Traces the given message - uses <see cref="LogSeverity.Information"/> level.
         /// </summary>
         /// <param name="message">Message to trace (supports formatting).</param>
         /// <param name="args">When <paramref name="message"/> contains format items, this specifies the objects of which to denote the string value in the output.</param>
@@ -451,14 +457,14 @@ namespace GalvoMex
         }
 
         /// <summary>
-        /// Traces the given message - uses <see cref="LogSeverity.Info"/> level.
+        /// Traces the given message - uses <see cref="LogSeverity.Information"/> level.
         /// </summary>
         /// <param name="category">Category of message.</param>
         /// <param name="message">Message to trace (supports formatting).</param>
         /// <param name="args">When <paramref name="message"/> contains format items, this specifies the objects of which to denote the string value in the output.</param>
         public static void TraceInfoWithCategory(string category, string message, params object[] args)
         {
-            Trace(LogSeverity.Info, category, message, args);
+            Trace(LogSeverity.Information, category, message, args);
         }
 
         /// <summary>

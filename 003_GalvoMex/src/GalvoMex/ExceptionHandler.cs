@@ -66,7 +66,7 @@ namespace GalvoMex
 			// Initial and maximum count of one, so only one SinkDisabler can hold it at a time; a
 			// second one waits.
 			_semaphore = new SemaphoreSlim(1, 1);
-			ExceptionRethrowPolicy = ExceptionRethrowPolicy.Rethrow;
+			ExceptionRethrowPolicy = ExceptionRethrowPolicy.Spitz;
 
 			// Adding by default the MessageBoxSink to the ExceptionSink list.
 			AddExceptionSink(new MessageBoxExceptionSink());

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace GalvoMex
 {
-	public static class ExtensionMethods
+	public static class DependencyExtensionMethods
 	{
 		/// <summary>Sorts the collection from the "least dependent" items (items that no other item depends on) to the "most dependant" items (items that depends on other items).
 		///	The first item in the collection will be the "least dependent" item and the last item in the collection will be the "most dependant" item.

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32;
-using ELROVAN.Common;
 
 namespace GalvoMex {
     /// <summary>

@@ -322,7 +322,7 @@ namespace GalvoMex
 
 			var format = String.Empty;
 
-			// The format is chosen by length alone, and any length other than 8, 4, 17 or 21
+			// The format is chosen by length alone, and any length other than 8, 4, 17, 19 or 21
 			// returns the default. A 4-character input is given a 14-character pattern, so it can
 			// never match and falls back to the default.
 			switch (original.Length)
@@ -336,6 +336,10 @@ namespace GalvoMex
 				case 17:
 					format = "yyyyMMddhhmmssfff";
 					break;
+				case 19:
+					// The sortable form that DateTime.ToSortableString writes.
+					format = "yyyy/MM/dd HH:mm:ss";
+					break;
 				case 21:
 					format = "yyyy-MM-ddThh:mm:ss.FFFFFFFzzzzzz";
 					break;
@@ -347,7 +351,7 @@ namespace GalvoMex
 		}
 
 		/// <summary>
-		/// The default comes back on null, non-numeric or unmatched input. The catch swallows any
+		/// The default comes back on null or unmatched input. The catch swallows any
 		/// failure without reporting it.
 		/// </summary>
 		public static DateTime ToDate(this string original, string format, DateTime defaultValue)
@@ -356,15 +360,9 @@ namespace GalvoMex
 
 			try
 			{
-				decimal parsedDecimal;
-				// Only text that parses as a decimal in the current culture reaches TryParseExact.
-				// So a value with '-', 'T' or ':' always yields the default, whatever the format.
-				if (Decimal.TryParse(original, out parsedDecimal))
+				if (DateTime.TryParseExact(original, format, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out tempValue) == false)
 				{
-					if (DateTime.TryParseExact(original, format, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out tempValue) == false)
-					{
-						tempValue = defaultValue;
-					}
+					tempValue = defaultValue;
 				}
 			}
 			catch

@@ -13,6 +13,12 @@ public abstract class Task
 
     private OnTaskProgress progressCallback;
 
+    public event OnTaskProgress TaskProgress
+    {
+        add { progressCallback += value; }
+        remove { progressCallback -= value; }
+    }
+
     private BackgroundWorker worker;
 
     public ManualResetEvent Waiter { get; private set; }
@@ -28,8 +34,8 @@ public abstract class Task
     public Task()
     {
         Waiter = new ManualResetEvent(initialState: false);
-        State = TaskState.Undefined;
-        Outcome = TaskOutcome.Undefined;
+        State = TaskState.Idle;
+        Outcome = TaskOutcome.Unknown;
     }
 
     /// <summary>
@@ -84,13 +90,12 @@ public abstract class Task
     private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
         FireProgressChanged(new ProgressChangedEventArgs(100, $"更新任务 {Name} 已执行完成"));
-        // If Execute throws, e.Result throws on access, so Waiter is never set and any step
-        // waiting on this one blocks indefinitely.
-        Outcome = (((bool)e.Result) ? TaskOutcome.Success : TaskOutcome.Fail);
-        // Waiter is set before State becomes Completed, so a released waiter can briefly still see
+        // An Execute that throws counts as failed, so Waiter is still set.
+        Outcome = ((e.Error == null && (bool)e.Result) ? TaskOutcome.Success : TaskOutcome.Failed);
+        // Waiter is set before State becomes Finished, so a released waiter can briefly still see
         // Running.
         Waiter.Set();
-        State = TaskState.Completed;
+        State = TaskState.Finished;
     }
 
     protected void ReportProgress(int percentage, string message)

@@ -162,7 +162,8 @@ namespace GalvoMex.TaskSystem
             // start special task what will wait for regression end
             tasks.Add(typeof(WaitForAllTasks), _waiterTask);
             _waiterTask.TaskProgress += t_TaskProgress;
-            return _waiterTask.Run(null);
+            _waiterTask.Run(null);
+            return true;
         }
 
         public T GetTask<T>() where T : Task

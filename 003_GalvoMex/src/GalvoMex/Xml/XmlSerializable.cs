@@ -49,7 +49,7 @@ namespace GalvoMex.Xml
         /// Default constructor.
         /// </summary>
         protected XmlSerializable()
-            : this(XmlEncodingType.UTF8)
+            : this(XmlEncodingType.UTF_8)
         {
         }
 

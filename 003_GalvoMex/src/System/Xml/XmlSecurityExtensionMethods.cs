@@ -29,12 +29,7 @@ namespace System.Xml
                     
                     mac.Key = System.Text.Encoding.UTF8.GetBytes(SIGNKEY);
 
-                    System.Security.Cryptography.Xml.Reference r = new System.Security.Cryptography.Xml.Reference();
-                    r.Uri = "";
-                    
-                    signedXml.AddReference(r);
-
-                    // Check signature.
+                    // Check signature against the references the loaded signature carries.
                     retVal = signedXml.CheckSignature(mac);
                     if (!keepSignatureElement)
                         xml.DocumentElement.RemoveChild(sigXmlElem);

@@ -105,7 +105,7 @@ namespace VelviTro.WMSync
 			using(CryptoStream cso=new CryptoStream(bReader.BaseStream, cipher.CreateDecryptor(), CryptoStreamMode.Read))
 			{
 				if(fCompressed)
-					HighSpeedCompression.Compression.Decompress(cso, mstrDecrypted);
+					InflateHelper.CopyStream(cso, mstrDecrypted);
 				else
 					insecureDecompress(cso, mstrDecrypted);
 			}

@@ -53,7 +53,7 @@ namespace VelviTro.WMSync
         {
             if (e.ExceptionObject != null)
             {
-                MessageBox.Show("WMSync", "Unhandled exception");
+                MessageBox.Show("Unhandled exception", "WMSync");
                 try
                 {
                     // A new exception is thrown and caught so HandleException gets an exception
@@ -68,7 +68,7 @@ namespace VelviTro.WMSync
                 return;
             }
 
-            MessageBox.Show("WMSync", "Unhandled Exception");
+            MessageBox.Show("Unhandled Exception", "WMSync");
             try
             {
                 throw new InvalidOperationException();

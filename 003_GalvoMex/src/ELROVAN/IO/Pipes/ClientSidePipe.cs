@@ -96,9 +96,13 @@ namespace ELROVAN.IO.Pipes
             {
                 // Message mode lets IsMessageComplete mark where each message written by the
                 // server ends.
-                pipe.ReadMode = PipeTransmissionMode.Message;
+                // Under Mono named pipes have no message mode; ConnectedPipeState then finds the end
+                // of each frame itself.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    pipe.ReadMode = PipeTransmissionMode.Message;
 
                 _cps = new ConnectedPipeState();
+                _cps.ID = clientID;
                 _cps.Pipe = pipe;
 
                 // Raised before the first read is queued, so handlers run before any message can
@@ -206,7 +210,7 @@ namespace ELROVAN.IO.Pipes
                     cps.Message.AddRange(cps.ReadBuffer.ToList().GetRange(0, intReadBytes));
 
                 //completed reading a complete message
-                if (cps.Pipe.IsMessageComplete == true)
+                if (cps.IsMessageComplete == true)
                 {
                     //call the event for PipeMessageReceived
                     if (PipeMessageReceived != null)
@@ -219,7 +223,8 @@ namespace ELROVAN.IO.Pipes
 
                 //if PipeStream.BeginRead is called while the pipe is disconnected,
                 //the operation will immediately signal completion while the result of the read operation set to 0.
-                if (cps.Pipe.IsConnected == true)
+                //Under Mono IsConnected stays true after the server has closed, so a read of 0 ends it too.
+                if (cps.Pipe.IsConnected == true && intReadBytes > 0)
                 {
                     ELROVANDiagnostics.TraceDebug("Pipe still connected! More messages to receive.");
 

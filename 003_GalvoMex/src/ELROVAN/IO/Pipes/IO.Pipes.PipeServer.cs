@@ -27,6 +27,12 @@ namespace ELROVAN.IO.Pipes {
       SecurityIdentifier sec = null;
       NamedPipeServerStream nsp = null;
       try {
+        // Named pipes under Mono have neither message mode nor pipe security (a refused try still
+        // takes an instance): byte mode there, read frame by frame (ConnectedPipeState), and
+        // instances that may overlap for the handover in Close.
+        if (Environment.OSVersion.Platform != PlatformID.Win32NT) {
+          return new NamedPipeServerStream(pipeID.ToString(), PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 1024, 1024);
+        }
         PipeSecurity ps = new PipeSecurity();
         sec = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
         ps.AddAccessRule(new PipeAccessRule(sec, PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
@@ -45,6 +51,8 @@ namespace ELROVAN.IO.Pipes {
 
       public event EventHandler<PipeMessageReceivedEventArgs> ClientPipeMessageReceived;
 
+      public event EventHandler<PipeClosedEventArgs> ClientPipeClosed;
+
       internal void FireClientPipeConnected(PipeServer sender, PipeConnectedEventArgs eventArgs) {
         EventHandler<PipeConnectedEventArgs> pipeConnected = ClientPipeConnected;
         if (pipeConnected != null) {
@@ -58,6 +66,13 @@ namespace ELROVAN.IO.Pipes {
           dataReceived(sender, eventArgs);
         }
       }
+
+      internal void FireClientPipeClosed(PipeServer sender, PipeClosedEventArgs eventArgs) {
+        EventHandler<PipeClosedEventArgs> pipeClosed = ClientPipeClosed;
+        if (pipeClosed != null) {
+          pipeClosed(sender, eventArgs);
+        }
+      }
     }
 
     private NamedPipeServerStream _pipe;
@@ -67,6 +82,7 @@ namespace ELROVAN.IO.Pipes {
       bool result = false;
       try {
         if (_pipe != null) {
+          _replied = true;
           _pipe.BeginWrite(message, 0, message.Length, new AsyncCallback(WriteDone), _cps);
           result = true;
         }
@@ -78,7 +94,7 @@ namespace ELROVAN.IO.Pipes {
     private void WriteDone(IAsyncResult result) {
       try {
         _pipe.EndWrite(result);
-        _pipe.Close();
+        Close();
       } catch (Exception ex) {
         return;
       }

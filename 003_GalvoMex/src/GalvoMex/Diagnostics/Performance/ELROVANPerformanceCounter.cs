@@ -33,6 +33,11 @@ namespace GalvoMex.Diagnostics.Performance
 		/// <param name="readOnly">Identifies if this performance counter should be read only or not
 		/// (if not read only it can be incremented/decremented by calling the appropriate methods,
 		/// otherwise it is for queries only)</param>
+		internal string InstanceName
+		{
+			set { _pc.InstanceName = value; }
+		}
+
 		public ELROVANPerformanceCounter(string category, string name, string machinename, bool readOnly)
 		{
 			// The properties are set one by one; the counter is initialised lazily on first use,

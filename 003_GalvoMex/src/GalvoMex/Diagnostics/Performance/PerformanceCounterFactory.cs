@@ -15,6 +15,20 @@ namespace GalvoMex.Diagnostics.Performance
         }
 
         /// <summary>
+        /// A writable counter on the local machine for the given instance of a multi-instance category; an empty
+        /// instance name is for a single-instance category.
+        /// </summary>
+        public static IRESPerformanceCounter Create(string categoryName, string counterName, string instanceName)
+        {
+            IRESPerformanceCounter pc = Create(categoryName, counterName, ".", false);
+            if (pc is ELROVANPerformanceCounter counter)
+            {
+                counter.InstanceName = instanceName;
+            }
+            return pc;
+        }
+
+        /// <summary>
         /// Performance counter factory that accepts the category and counter and the machine description
         /// and readability
         /// </summary>

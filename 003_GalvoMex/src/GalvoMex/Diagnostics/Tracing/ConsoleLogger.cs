@@ -10,7 +10,7 @@ namespace GalvoMex.Diagnostics.Tracing
 		#region Constructors
 
 		public ConsoleLogger()
-			: base(LogSeverity.INFO)
+			: base(LogSeverity.Information)
 		{
 		}
 

@@ -11,9 +11,9 @@ namespace GalvoMex.Diagnostics.Tracing
 
 
 		/// <summary>
-		/// Uses the INFO threshold, like the console and file loggers.
+		/// Uses the Information threshold, like the console and file loggers.
 		/// </summary>
-		public DebugTraceLogger() : base( LogSeverity.INFO ) {}
+		public DebugTraceLogger() : base( LogSeverity.Information ) {}
 
 		#endregion Constructors
 
@@ -26,7 +26,7 @@ namespace GalvoMex.Diagnostics.Tracing
 		protected override void PerformLog(string formattedLogMessage)
 		{
 			// Goes to every listener registered with Trace, not only the debugger.
-			Trace.WriteLine( formattedLogMessage );
+			System.Diagnostics.Trace.WriteLine( formattedLogMessage );
 		}
 	
 		#endregion Overrides

@@ -17,7 +17,7 @@ namespace GalvoMex.Diagnostics.Tracing
 		/// </summary>
 		/// <param name="logfileFullName">log file name</param>
 		/// <param name="deleteIfExists">deletes an existing log file first</param>
-		public FileLogger(string logfileFullName, bool deleteIfExists) : base(LogSeverity.INFO)
+		public FileLogger(string logfileFullName, bool deleteIfExists) : base(LogSeverity.Information)
 		{
 			_filename = logfileFullName;
 

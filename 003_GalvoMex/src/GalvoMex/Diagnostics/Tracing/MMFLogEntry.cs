@@ -41,7 +41,7 @@ namespace GalvoMex.Diagnostics.Tracing
             var builder = new StringBuilder();
             // The compact form delimits text with single uncommon characters and no escaping, so
             // values must not contain them for an entry to split back correctly.
-            string propertySeparator = forView ? "\r\n" : "᧐";
+            string propertySeparator = forView ? "\r\n" : PROPERTY_SEPARATOR;
             string propertyValueSeparator = forView ? " = " : "ጸ";
             string traceEntrySeparator = forView ? "\r\n\r\n" : "ᔸ";
             foreach (var item in pairs)

@@ -5,6 +5,7 @@ namespace VelviTro.UserSettings.Sync
         Unknown = 0,
         RemoteToLocal = 1,
         LocalToRemote = 2,
-        BothWays = 3
+        BothWays = 3,
+        Bidirectional = BothWays
     }
 }

@@ -193,8 +193,10 @@ namespace VelviTro.UserSettings.Sync
         private void CombineFileName()
         {
             // Writes the backing field directly and does not call the Filename setter, so the
-            // split parts are not recomputed; only Extension is refreshed afterwards.
-            _filename = Path.ChangeExtension(FileNameWithoutExtension ?? Filename, string.Format(CommandLetConstants.FORMAT_STRING_AS_PARAMETER, FileExtensionWithoutHistorySuffix, HistorySuffix));
+            // split parts are not recomputed; only Extension is refreshed afterwards. The parts are
+            // joined, not passed to Path.ChangeExtension, which would drop a dotted part of the
+            // name ("a.b" + ".ext" must stay "a.b.ext").
+            _filename = (FileNameWithoutExtension ?? Filename) + string.Format(CommandLetConstants.FORMAT_STRING_AS_PARAMETER, FileExtensionWithoutHistorySuffix, HistorySuffix);
             ExtractExtension();
         }
 

@@ -28,6 +28,27 @@ namespace VelviTro.UserSettings.Sync
         /// <summary>
         /// Indicates a UPF restore file (i.e. data file restore script).
         /// </summary>
-        UPF_Restore          = 4
+        UPF_Restore          = 4,
+
+        /// <summary>
+        /// No group: turns the history date cut-off off.
+        /// </summary>
+        CompFiles            = Unknown,
+
+        /// <summary>
+        /// The capture sync passes, each main group followed by its restore group.
+        /// </summary>
+        Group1               = UPR,
+        Group2               = UPR_Restore,
+        Group3               = UPF,
+        Group4               = UPF_Restore,
+
+        /// <summary>
+        /// The groups a file digest takes from its extension, main and restore.
+        /// </summary>
+        Application          = Group1,
+        User                 = Group2,
+        Manifest             = Group3,
+        UserManifest         = Group4
 	}
 }

@@ -50,6 +50,17 @@ namespace VelviTro.UserSettings.Sync
         /// </summary>
         private System.Timers.Timer _refreshTimer;
 
+        /// <summary>
+        /// Creates a locker for the given path; the lock file is the path with the lock file extension, so a
+        /// locked manifest is never taken for its own lock.
+        /// </summary>
+        public Locker(string path)
+        {
+            _lockFile = path + LOCKFILE_EXTENSION;
+            _refreshTimer = new System.Timers.Timer(1000);
+            _refreshTimer.Elapsed += new System.Timers.ElapsedEventHandler(_refreshTimer_Elapsed);
+        }
+
         //============================================
         /// <summary>
         /// Internal method to check for the lock file.

@@ -47,9 +47,9 @@ namespace VelviTro.UserSettings.Sync
 
         /// <summary>
         /// Used with Directory.GetFiles in the manifest's folder. For example, a container pattern
-        /// "abc" gives "*abc*.upm".
+        /// "abc" gives "*abc*.upm*", which also lists the history files ("x.upm_lastsync2").
         /// </summary>
-        public virtual string FilePattern => string.Format("*{0}*{1}", Container.FilePattern, FILE_EXTENSION);
+        public virtual string FilePattern => string.Format("*{0}*{1}*", Container.FilePattern, FILE_EXTENSION);
 
         [XmlIgnore]
         public bool SignatureValid { get; private set; }
@@ -129,7 +129,8 @@ namespace VelviTro.UserSettings.Sync
             //
             List<String> filenames = System.IO.Directory.GetFiles(FolderName, FilePattern).ToList();
             filenames.Remove(FilePath);
-            filenames.RemoveAll(f => f.EndsWith(Manifest.FILE_EXTENSION_FOR_TRACKING, StringComparison.CurrentCultureIgnoreCase));
+            filenames.RemoveAll(f => f.EndsWith(Manifest.FILE_EXTENSION_FOR_TRACKING, StringComparison.CurrentCultureIgnoreCase)
+                || f.EndsWith(Locker.LOCKFILE_EXTENSION, StringComparison.CurrentCultureIgnoreCase));
             List<FileInfo> physicalFileInfos = filenames.Select(pf => new FileInfo(pf)).ToList();
 
             List<FileDigest> processedFiles = new List<FileDigest>();
@@ -237,6 +238,24 @@ namespace VelviTro.UserSettings.Sync
             ELROVANDiagnostics.TraceInfo(@"Location {0} field manifest {1}: {2}", this.Location, this.FilePath, allGood ? "all good" : fixProblems ? "fixed" : "not fixed");
 
             return allGood;
+        }
+
+        /// <summary>
+        /// Traces a file on disk that the manifest does not know; when fixing, adds it, with its hash where
+        /// the data can be read (Local) and an invalidated hash elsewhere.
+        /// </summary>
+        private void TraceUntrackedFile(FileInfo file, bool fix)
+        {
+            ELROVANDiagnostics.TraceInfo("Untracked file {0} for location {1}, manifest {2}{3}", file.Name, this.Location, this.FilePath, fix ? " (added)" : string.Empty);
+            if (!fix)
+                return;
+
+            FileDigest fd = new FileDigest(file.Name, file.Length, file.LastWriteTimeUtc);
+            if (this.Location == SyncLocation.Local)
+                fd.Hash = Utils.ComputeHash(file.FullName);
+            else
+                fd.InvalidateHash();
+            AddFile(fd);
         }
 
         public Manifest CreateShallowClone()

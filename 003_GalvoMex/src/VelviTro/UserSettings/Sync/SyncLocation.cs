@@ -13,6 +13,12 @@ namespace VelviTro.UserSettings.Sync
         /// <summary>
         /// This pertains to all remote files.
         /// </summary>
-        Remote    = 1
+        Remote    = 1,
+
+        /// <summary>
+        /// The side a file is read from, and both sides.
+        /// </summary>
+        Source    = 2,
+        Both      = 3
 	}
 }

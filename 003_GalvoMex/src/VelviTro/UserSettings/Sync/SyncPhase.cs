@@ -30,6 +30,45 @@ namespace VelviTro.UserSettings.Sync
 		SyncRemoteToLocal	    = 22,	// Download
 		DetectChanges		    = 23,
 		DeleteTrackingFiles	    = 24,
-		DeleteCaptureFiles	    = 25
+		DeleteCaptureFiles	    = 25,
+
+		// Capture: each phase names the step that runs next
+		LocalFolderUnavailable              = VerifyLocalFolder,
+		RemoteFolderUnavailable             = VerifyRemoteFolder,
+		Preparing                           = AcquireLocks,
+		ManifestsLoaded                     = VerifyLocal,
+		LocalManifestChecked                = VerifyRemote,
+		RemoteManifestChecked               = SyncUPR_H,
+		FileGroup1Synchronised              = SyncUPR_R,
+		FileGroup2Synchronised              = SyncUPF_H,
+		FileGroup3Synchronised              = SyncUPF_R,
+		FileGroup4Synchronised              = VerifyLocalAfterSync,
+		LocalManifestVerified               = VerifyRemoteAfterSync,
+		RemoteManifestVerified              = Save,
+		SynchronisedAndAligned              = ReleaseLocks,
+		ManifestsWritten                    = Finished,
+		PreparingDelete                     = DeleteCaptureFiles,
+
+		// Other files
+		FailedStartingSourceFolderNotExists = VerifyLocalFolder,
+		FailedStartingTargetFolderNotExists = VerifyRemoteFolder,
+		LaunchingSynchronizationProcess     = AcquireLocks,
+		CompletingSynchronizationProcess    = ReleaseLocks,
+		SynchronizationProcessCompleted     = Finished,
+		RetrievingCurrentSettings           = GettingLocalFiles,
+		RetrievingTargetSettings            = GettingRemoteFiles,
+		DetectingDifferences                = DetectChanges,
+		CleanupLocalFolder                  = SyncRemoteToLocal,
+		CleanupRemoteFolder                 = SyncLocalToRemote,
+
+		// Tracking
+		UNKNOWN_EMPTY                       = VerifyLocalFolder,
+		OUT_FAILEDFOLDERREMOTE              = VerifyRemoteFolder,
+		UNKNOWN_LOCK                        = AcquireLocks,
+		IN_SYNCHRONIZE_FILES                = SyncTrackingFiles,
+		IN_SYNCHRONIZE_REGISTRY             = SyncTrackingRegistry,
+		UNKNOWN_UNLOCK                      = ReleaseLocks,
+		IN_END                              = Finished,
+		IN_DELETE                           = DeleteTrackingFiles
 	}
 }

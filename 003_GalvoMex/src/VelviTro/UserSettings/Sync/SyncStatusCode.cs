@@ -5,6 +5,13 @@ namespace VelviTro.UserSettings.Sync
 		Failed = -1,
 		Unknown = 0,
 		Pending,
-		OK
+		OK,
+
+		Synchronising = Pending,
+		Running = Pending,
+		IN_PROGRESS = Pending,
+		Synchronised = OK,
+		Completed = OK,
+		Success = OK
 	}
 }

@@ -167,6 +167,21 @@ namespace VelviTro.UserSettings.Sync
                 _localLock = localLock;
                 _remoteLock = remoteLock;
             }
+
+            /// <summary>
+            /// Takes the local lock, then the remote one; if the remote one cannot be had, the local one is
+            /// released again.
+            /// </summary>
+            public bool Lock()
+            {
+                if (_localLock != null && !_localLock.TryLock())
+                    return false;
+                if (_remoteLock == null || _remoteLock.TryLock())
+                    return true;
+                if (_localLock != null)
+                    _localLock.Unlock();
+                return false;
+            }
             /// <summary>
             /// Unlocks local and global lock files.
             /// </summary>
@@ -196,6 +211,15 @@ namespace VelviTro.UserSettings.Sync
         /// The event handler for status changed events.
         /// </summary>
         private EventHandler<SynchronisationEventArgs> _statusChanged;
+
+        /// <summary>
+        /// Raised on each status or phase update.
+        /// </summary>
+        public event EventHandler<SynchronisationEventArgs> StatusChanged
+        {
+            add { _statusChanged += value; }
+            remove { _statusChanged -= value; }
+        }
     
 
     } // Class Synchroniser

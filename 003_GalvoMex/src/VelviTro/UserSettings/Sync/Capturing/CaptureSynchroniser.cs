@@ -86,6 +86,48 @@ namespace VelviTro.UserSettings.Sync.Capturing
         }
 
         /// <summary>
+        /// Syncs the capture files of the settings container between the two folders, keeping maxHistoryItems
+        /// history copies. Returns a Failed status without starting a task when either folder cannot be made
+        /// available; otherwise the status current once the task has started, or once it has finished when
+        /// wait is true.
+        /// </summary>
+        public SyncStatus SynchronizeForCapture(SettingContainer settingsContainer, string localFolder,
+            string remoteFolder, int maxHistoryItems, bool wait)
+        {
+            if (!EnsureFolderExists(localFolder))
+            {
+                return new SyncStatus { Status = SyncStatusCode.Failed, Phase = SyncPhase.LocalFolderUnavailable };
+            }
+            if (!EnsureFolderExists(remoteFolder))
+            {
+                return new SyncStatus { Status = SyncStatusCode.Failed, Phase = SyncPhase.RemoteFolderUnavailable };
+            }
+
+            CaptureTaskParameters syncTarea = new CaptureTaskParameters();
+            syncTarea.SettingsContainer = settingsContainer;
+            syncTarea.LocalFolder = localFolder;
+            syncTarea.RemoteFolder = remoteFolder;
+            syncTarea.NumberOfHistoryItemsToKeep = maxHistoryItems;
+            syncTarea.LocalManifestFile = Manifest.ConstructFileFullName(localFolder, settingsContainer, false);
+            syncTarea.RemoteManifestFile = Manifest.ConstructFileFullName(remoteFolder, settingsContainer, false);
+            this.Parameters = syncTarea;
+
+            UpdateSyncStatus(SyncStatusCode.Synchronising);
+            Task = new Task<SyncResult>(p => SynchroniseCaptureTask(p as CaptureTaskParameters), Parameters);
+            Task.ContinueWith((r) => SynchroniserManager.Instance.UnregisterRunning(settingsContainer.Setting));
+            SynchroniserManager.Instance.RegisterRunning(this);
+            if (wait)
+            {
+                Task.RunSynchronously();
+            }
+            else
+            {
+                Task.Start();
+            }
+            return _syncStatus;
+        }
+
+        /// <summary>
         /// Syncs file groups 1 to 4 in a fixed order under a lock held on both manifests. Returns
         /// null if locking fails or an exception is caught, and the status is set to Failed.
         /// </summary>
@@ -121,13 +163,16 @@ namespace VelviTro.UserSettings.Sync.Capturing
 
                         UpdateSyncPhase(SyncPhase.RemoteManifestChecked);
 
+                        // A failed file operation turns the outcome into Failed.
+                        bool executed = true;
+
                         // First pass: file group 1
                         FileGroup targetGroup = FileGroup.Group1;
                         ManifestSyncer syncer = new ManifestSyncer(targetGroup, parameters.NumberOfHistoryItemsToKeep);
                         ELROVANDiagnostics.TraceInfo("ManifestSync with FileGroup={0} HistoryItems={1} to Local '{2}' and Remote '{3}'", targetGroup, parameters.NumberOfHistoryItemsToKeep, localManifest.FilePath, remoteManifest.FilePath);
                         syncer.Prepare(localManifest, remoteManifest);
                         syncer.PrepareFileOperations();
-                        syncer.ExecuteSync(SimulationMode);
+                        executed &= syncer.ExecuteSync(SimulationMode);
                         if (!SimulationMode)
                         {
                             // Only save the manifests if we actually DID perform the sync - 
@@ -149,7 +194,7 @@ namespace VelviTro.UserSettings.Sync.Capturing
                         ELROVANDiagnostics.TraceInfo("ManifestSync with FileGroup={0} HistoryItems={1} to Local '{2}' and Remote '{3}'", targetGroup, parameters.NumberOfHistoryItemsToKeep, localManifest.FilePath, remoteManifest.FilePath);
                         syncer.Prepare(localManifest, remoteManifest);
                         syncer.PrepareFileOperations();
-                        syncer.ExecuteSync(SimulationMode);
+                        executed &= syncer.ExecuteSync(SimulationMode);
                         if (!SimulationMode)
                         {
                             syncer.SaveManifests();
@@ -164,7 +209,7 @@ namespace VelviTro.UserSettings.Sync.Capturing
                         ELROVANDiagnostics.TraceInfo("ManifestSync with FileGroup={0} HistoryItems={1} to Local '{2}' and Remote '{3}'", targetGroup, parameters.NumberOfHistoryItemsToKeep, localManifest.FilePath, remoteManifest.FilePath);
                         syncer.Prepare(localManifest, remoteManifest);
                         syncer.PrepareFileOperations();
-                        syncer.ExecuteSync(SimulationMode);
+                        executed &= syncer.ExecuteSync(SimulationMode);
                         if (!SimulationMode)
                         {
                             syncer.SaveManifests();
@@ -180,7 +225,7 @@ namespace VelviTro.UserSettings.Sync.Capturing
                         ELROVANDiagnostics.TraceInfo("ManifestSync with FileGroup={0} HistoryItems={1} to Local '{2}' and Remote '{3}'", targetGroup, parameters.NumberOfHistoryItemsToKeep, localManifest.FilePath, remoteManifest.FilePath);
                         syncer.Prepare(localManifest, remoteManifest);
                         syncer.PrepareFileOperations();
-                        syncer.ExecuteSync(SimulationMode);
+                        executed &= syncer.ExecuteSync(SimulationMode);
                         if (!SimulationMode)
                         {
                             syncer.SaveManifests();
@@ -208,7 +253,7 @@ namespace VelviTro.UserSettings.Sync.Capturing
                         locker.Unlock();
 
                         UpdateSyncPhase(SyncPhase.ManifestsWritten);
-                        UpdateSyncStatus(SyncStatusCode.Synchronised);
+                        UpdateSyncStatus(executed ? SyncStatusCode.Synchronised : SyncStatusCode.Failed);
 
                         // Only the result of the last pass is returned.
                         syncResult = syncer.Executed;

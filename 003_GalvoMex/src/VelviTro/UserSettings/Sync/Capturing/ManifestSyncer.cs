@@ -126,10 +126,10 @@ namespace VelviTro.UserSettings.Sync.Capturing
 
 				SyncWorkingSet.WorkingsetPart p = new SyncWorkingSet.WorkingsetPart();
 
-				// Matches by exact timestamp only, and takes the first file with that date. Each
-				// side keeps its own clone, so the manifests passed in are never changed.
-				p.LocalFile = local.Files.Where(lf => (lf.FileDateTimeUtc.Equals(date))).Select(lf => lf.Clone()).FirstOrDefault();
-				p.RemoteFile = remote.Files.Where(rf => (rf.FileDateTimeUtc.Equals(date))).Select(rf => rf.Clone()).FirstOrDefault();
+				// Matches by exact timestamp within the group, and takes the first file with that date.
+				// Each side keeps its own clone, so the manifests passed in are never changed.
+				p.LocalFile = local.Files.Where(lf => (lf.Group == _filegroup && lf.FileDateTimeUtc.Equals(date))).Select(lf => lf.Clone()).FirstOrDefault();
+				p.RemoteFile = remote.Files.Where(rf => (rf.Group == _filegroup && rf.FileDateTimeUtc.Equals(date))).Select(rf => rf.Clone()).FirstOrDefault();
 
 				// A hash mismatch is only traced. The plan below still treats both files as the
 				// same part, and the target comes from the local copy.
@@ -153,7 +153,7 @@ namespace VelviTro.UserSettings.Sync.Capturing
 				p.TargetFile = p.LocalFilePresent ? p.LocalFile.Clone() : p.RemoteFile.Clone();
 
 				// The suffix comes from the position in the date order. For example, the third
-				// newest (i = 2) becomes ".lastsync3" or ".restore3".
+				// newest (i = 2) becomes "_lastsync3" or "_restore3".
 				p.TargetFile.ChangeHistorySuffix(DetermineHistorySuffix(i, p.TargetFile));
 
 				//insert into the working set
@@ -172,19 +172,19 @@ namespace VelviTro.UserSettings.Sync.Capturing
 				}
 				else
 				{
-					// The index is zero-based, so the second newest (index 1) gets ".lastsync2".
-					return String.Format(".lastsync{0}", historyIndex + 1);
+					// The index is zero-based, so the second newest (index 1) gets "_lastsync2".
+					return String.Format("_lastsync{0}", historyIndex + 1);
 				}
 			}
 			else
 			{
 				if (file.IsRestoreFile)
 				{
-					return String.Format(".restore{0}", historyIndex + 1);
+					return String.Format("_restore{0}", historyIndex + 1);
 				}
 				else
 				{
-					return String.Format(".restore{0}", historyIndex + 1);
+					return String.Format("_restore{0}", historyIndex + 1);
 				}
 			}
 		}

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using GalvoMex;
+using VelviTro.UserSettings.Sync.Operations;
 #endregion
 
 namespace VelviTro.UserSettings.Sync.Capturing {
@@ -45,6 +46,14 @@ namespace VelviTro.UserSettings.Sync.Capturing {
     }
 
     #region Private Methods
+
+    private void Delete(SettingContainer container, string targetfolder, SyncLocation logicalLocation) {
+      foreach (string filter in FileFilters) {
+        ELROVANDiagnostics.TraceInfo("Delete file filter '{0}' in folder '{1}' for container '{2}'", filter, targetfolder, container.Setting);
+        foreach (FileInfo f in CreateFileInfoLists(container, filter, targetfolder, logicalLocation))
+          new DeleteOperation(logicalLocation, targetfolder, new MiniFileDigest(f.Name)).Execute(Simulate);
+      }
+    }
 
     #region CreateFileInfoLists
     private List<FileInfo> CreateFileInfoLists(SettingContainer container, string filter, string folder, SyncLocation logicalLocation) {

@@ -44,6 +44,7 @@ namespace VelviTro.UserSettings.Sync.Files
             this.UpdateSyncStatus(SyncStatusCode.Running);
 
             Task = new Task<SyncResult>(SynchroniseFilesTask, Parameters);
+            Task.ContinueWith(t => SynchroniserManager.Instance.UnregisterRunning(settingsContainer.Setting));
 
             Singleton<SynchroniserManager>.Instance.RegisterRunning(this);
 
@@ -135,14 +136,14 @@ namespace VelviTro.UserSettings.Sync.Files
             // excluded so that synchronisation bookkeeping is never copied or deleted as user
             // data.
             var localFiles = Directory.GetFiles(parameters.LocalFolder, "*", SearchOption.TopDirectoryOnly)
-                .Where(lck => !lck.EndsWith(".nsync", StringComparison.CurrentCultureIgnoreCase) && !lck.EndsWith(LOCKFILENAME, StringComparison.CurrentCultureIgnoreCase))
+                .Where(lck => !lck.EndsWith(".nsync", StringComparison.CurrentCultureIgnoreCase) && !lck.EndsWith(LOCKFILENAME + Locker.LOCKFILE_EXTENSION, StringComparison.CurrentCultureIgnoreCase))
                 .Select(@file => new FileInfo(@file))
                 .ToList();
 
             UpdateSyncPhase(SyncPhase.RetrievingTargetSettings);
 
             var remoteFiles = Directory.GetFiles(parameters.RemoteFolder, "*", SearchOption.TopDirectoryOnly)
-                .Where(lck => !lck.EndsWith(".nsync", StringComparison.CurrentCultureIgnoreCase) && !lck.EndsWith(LOCKFILENAME, StringComparison.CurrentCultureIgnoreCase))
+                .Where(lck => !lck.EndsWith(".nsync", StringComparison.CurrentCultureIgnoreCase) && !lck.EndsWith(LOCKFILENAME + Locker.LOCKFILE_EXTENSION, StringComparison.CurrentCultureIgnoreCase))
                 .Select(@file => new FileInfo(@file))
                 .ToList();
 
@@ -185,7 +186,7 @@ namespace VelviTro.UserSettings.Sync.Files
                 previousKnowledge = previousManifest.Files;
 
                 // The locally stored copy of the remote manifest describes the previously synchronized remote files.
-                ApplyPreviousKnowledge(remoteFiles, previousKnowledge);
+                ApplyPreviousKnowledge(remoteFiles, previousKnowledge, parameters.RemoteFolder);
             }
 
             UpdateSyncPhase(SyncPhase.DetectingDifferences);
@@ -242,14 +243,14 @@ namespace VelviTro.UserSettings.Sync.Files
         /// so they are treated as part of the sync. Files present but never known before are
         /// removed. Names are compared without regard to case.
         /// </summary>
-        private static void ApplyPreviousKnowledge(List<FileInfo> currentKnowledge, List<FileDigest> previousKnowledge)
+        private static void ApplyPreviousKnowledge(List<FileInfo> currentKnowledge, List<FileDigest> previousKnowledge, string folder)
         {
             // Add the previously known files which are missing from the current files.
             foreach (var prevFile in previousKnowledge)
             {
-                // Only the name part of the stored filename is used for matching, so a stored path
-                // and a bare name match the same file.
-                var prevRemoteFileInfo = new FileInfo(prevFile.Filename);
+                // The stored filename is taken relative to the target folder, so a file added back
+                // here is looked for, and deleted, in that folder.
+                var prevRemoteFileInfo = new FileInfo(Path.Combine(folder, prevFile.Filename));
 
                 // First, find the old file in the current files of the target storage..
                 var localFoundFile = currentKnowledge.Find(r => String.Equals(r.Name, prevRemoteFileInfo.Name, StringComparison.OrdinalIgnoreCase));
@@ -304,12 +305,10 @@ namespace VelviTro.UserSettings.Sync.Files
 
             // This compares names case-sensitively, unlike the case-insensitive matching used
             // elsewhere in this file.
-            var unknownList = fileNames.Where(fileInfo => skipFiles.Contains(fileInfo.Name) == false);
+            var unknownList = fileNames.Where(fileInfo => skipFiles.Contains(fileInfo.FullName.EndsWith(KLUDGED_PrinterPreferences_FILE) ? KLUDGED_PrinterPreferences_FILE : fileInfo.Name) == false);
 
             foreach (var file in unknownList)
             {
-                // Entries added back from previous knowledge can have a DirectoryName taken from
-                // the stored path, so their deletes are aimed at that directory.
                 detectedChanges.Add(
                     new DeleteOperation(
                         logicalLocation,
@@ -318,6 +317,28 @@ namespace VelviTro.UserSettings.Sync.Files
                         {
                             Filename = file.Name
                         }));
+            }
+        }
+
+        /// <summary>
+        /// Returns one operation per source file: a copy to the target folder, or nothing to do when the
+        /// target holds a file of that name with the same length and write time. The printer preferences
+        /// file keeps its relative path on the target.
+        /// </summary>
+        private static IEnumerable<FileOperationBase> DetectCopyOperations(
+            SyncLocation sourceLocation, List<FileInfo> sourceFiles,
+            SyncLocation targetLocation, string targetFolder, List<FileInfo> targetFiles)
+        {
+            foreach (var sourceFile in sourceFiles)
+            {
+                var targetName = sourceFile.FullName.EndsWith(KLUDGED_PrinterPreferences_FILE) ? KLUDGED_PrinterPreferences_FILE : sourceFile.Name;
+                var targetFile = targetFiles.Find(t => String.Equals(t.Name, sourceFile.Name, StringComparison.OrdinalIgnoreCase));
+
+                if (targetFile != null && targetFile.Exists && targetFile.Length == sourceFile.Length && targetFile.LastWriteTimeUtc == sourceFile.LastWriteTimeUtc)
+                    yield return new DoNothingOperation(targetLocation, targetFolder, new MiniFileDigest { Filename = targetName });
+                else
+                    yield return new CopyOperation(sourceLocation, sourceFile.DirectoryName, new MiniFileDigest { Filename = sourceFile.Name },
+                        targetLocation, targetFolder, new MiniFileDigest { Filename = targetName });
             }
         }
 

@@ -152,14 +152,14 @@ namespace VelviTro.UserSettings.Sync.Operations
                 }
             }
 
+            // The text is captured after execution, while ToString still describes the files. From
+            // then on ToString returns this stored line, with a simulation stamp and the success or
+            // failure word, instead of rebuilding it.
+            this._loggedExecution = string.Format(SyncElrovan.LogOperationExecutedFormat, (fake ? SyncElrovan.SimulationStamp : ""), (executed ? VelviTro.UserSettings.Sync.SyncElrovan.Success : VelviTro.UserSettings.Sync.SyncElrovan.Failed), this);
+
             // Set even after a failure, which means a failed operation cannot be retried on the
             // same instance.
             this.IsExecuted = true;
-
-            // The text is captured after execution. From then on ToString returns this stored
-            // line, with a simulation stamp and the success or failure word, instead of rebuilding
-            // it.
-            this._loggedExecution = string.Format(SyncElrovan.LogOperationExecutedFormat, (fake ? SyncElrovan.SimulationStamp : ""), (executed ? VelviTro.UserSettings.Sync.SyncElrovan.Success : VelviTro.UserSettings.Sync.SyncElrovan.Failed), this);
             ELROVANDiagnostics.Trace(((executed) ? (ELROVANDiagnostics.LogSeverity.Success) : (ELROVANDiagnostics.LogSeverity.Error)), "", this.ToString());
 
             return executed;

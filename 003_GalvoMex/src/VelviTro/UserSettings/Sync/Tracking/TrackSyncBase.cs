@@ -247,9 +247,7 @@ namespace VelviTro.UserSettings.Sync.Tracking
                 }
                 else
                 {
-                    // Four arguments are passed but the format string uses only {0}, {1} and {2}.
-                    // The second folder name fills {2} and the target flag is never printed.
-                    ELROVANDiagnostics.TraceWarning("Do NOT copy main file from '{0}' since exist status is {1}/{2}",
+                    ELROVANDiagnostics.TraceWarning("Do NOT copy main file from '{0}' to '{2}' since missing status is {1}/{3}",
                         sourceFileInfos.BaseFolder, sourceMainFile == null, targetFileInfos.BaseFolder, targetMainFile == null);
                 }
 

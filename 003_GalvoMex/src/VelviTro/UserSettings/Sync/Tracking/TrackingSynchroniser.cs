@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 using GalvoMex;
 using VelviTro.UserSettings.Sync.Capturing;
+using SyncTrackingTaskParameters = VelviTro.UserSettings.Sync.Files.FilesTaskParameters;
 
 namespace VelviTro.UserSettings.Sync.Tracking
 {

@@ -2,6 +2,7 @@ namespace VelviTro.WMSync.WMIntegration.Messages
 {
     using System;
     using System.Collections.Generic;
+    using GalvoMex.Reflection;
     using VelviTro.WMSync.WMIntegration.Messages.Base;
 
     /// <summary>
@@ -52,6 +53,54 @@ namespace VelviTro.WMSync.WMIntegration.Messages
             }
 
             return instance;
+        }
+
+        /// <summary>
+        /// Fills the maps from every message class and its MessageTypeAttribute, requests and
+        /// responses apart, so a request and a response may share a message type.
+        /// </summary>
+        public static void RegisterMessageTypes()
+        {
+            RegisterMessageTypes(typeof(RequestBaseMessage), _MessageTypeMapRequests, _TypeMessageMapRequests);
+            RegisterMessageTypes(typeof(ResponseBaseMessage), _MessageTypeMapResponses, _TypeMessageMapResponses);
+        }
+
+        private static void RegisterMessageTypes(
+            Type baseClass,
+            Dictionary<WMMessageType, Type> messageTypeMap,
+            Dictionary<Type, WMMessageType> typeMessageMap)
+        {
+            foreach (MessageTypeAttribute attribute in ReflectionHelper.GetELROVANAttributes<MessageTypeAttribute>(baseClass))
+            {
+                messageTypeMap[attribute.MessageType] = attribute.TechnicalClassType;
+                typeMessageMap[attribute.TechnicalClassType] = attribute.MessageType;
+            }
+        }
+
+        /// <summary>
+        /// Unknown for a class with no mapping in the given direction.
+        /// </summary>
+        public static WMMessageType LookupMessageType(
+            Type messageClass,
+            RequestResponse direction)
+        {
+            WMMessageType messageType;
+
+            switch (direction)
+            {
+                case RequestResponse.Request:
+                    if (_TypeMessageMapRequests.TryGetValue(messageClass, out messageType))
+                        return messageType;
+                    break;
+                case RequestResponse.Response:
+                    if (_TypeMessageMapResponses.TryGetValue(messageClass, out messageType))
+                        return messageType;
+                    break;
+                default:
+                    break;
+            }
+
+            return WMMessageType.Unknown;
         }
     }
 }

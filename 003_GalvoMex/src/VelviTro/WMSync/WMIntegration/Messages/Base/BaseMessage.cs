@@ -123,6 +123,29 @@ namespace VelviTro.WMSync.WMIntegration.Messages.Base
             }
         }
 
+        /// <summary>
+        /// Writes the frame that Deserialize reads: byte 0xFE, the XML (with the TestPurposeMessage
+        /// and CallerTraceInfo attributes) as a length-prefixed UTF-16 string, then byte 0xFF.
+        /// </summary>
+        public void Serialize(Stream outputStream)
+        {
+            XmlNode rootNode = ToXmlNode();
+            if (IsTestPurposeMessage)
+            {
+                XmlOperations.CreateAttribute(rootNode, "TestPurposeMessage");
+            }
+            if (!string.IsNullOrEmpty(CallerTraceInfo))
+            {
+                XmlOperations.CreateAttribute(rootNode, "CallerTraceInfo", CallerTraceInfo);
+            }
+
+            var outputStreamWriter = new BinaryWriter(outputStream, Encoding.Unicode);
+            outputStreamWriter.Write(BOM_MARKER);
+            outputStreamWriter.Write(rootNode.OuterXml);
+            outputStreamWriter.Write(EOM_MARKER);
+            outputStreamWriter.Flush();
+        }
+
         #endregion
 
 

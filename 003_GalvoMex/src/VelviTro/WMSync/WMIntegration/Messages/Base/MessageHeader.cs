@@ -22,7 +22,7 @@ namespace VelviTro.WMSync.WMIntegration.Messages.Base
 
         public override string ToString()
         {
-            return string.Format("<MessageType>{0}<\\MessageType>", MessageType.ToString());
+            return string.Format("<MessageType>{0}</MessageType>", MessageType.ToString());
         }
 
         public static MessageHeader FromBytes(byte[] headerbytes)

@@ -23,6 +23,27 @@ namespace VelviTro.WMSync.WMIntegration.Messages.Request
         public List<SyncCaptureRequest> SyncRequests { get; set; }
 
         /// <summary>
+        /// Every child of the SyncRequests node becomes one request, in document order; false when
+        /// that node is missing.
+        /// </summary>
+        public override bool FromXml(XmlNode body)
+        {
+            this.SyncRequests.Clear();
+            if (!XmlOperations.NodeExist(body, "SyncRequests"))
+            {
+                return false;
+            }
+
+            foreach (XmlNode childNode in body.SelectSingleNode("SyncRequests").ChildNodes)
+            {
+                var req = new SyncCaptureRequest();
+                req.FromXml(childNode);
+                this.SyncRequests.Add(req);
+            }
+            return true;
+        }
+
+        /// <summary>
         /// Each request becomes its own SyncRequest child under a single SyncRequests node, in list
         /// order.
         /// </summary>

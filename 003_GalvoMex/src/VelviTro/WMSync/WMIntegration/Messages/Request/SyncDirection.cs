@@ -5,6 +5,7 @@ namespace VelviTro.WMSync.WMIntegration.Messages.Request
 		None = 0,
 		Down,
 		Up,
-		Both
+		Both,
+		Bidirectional = Both
 	}
 }

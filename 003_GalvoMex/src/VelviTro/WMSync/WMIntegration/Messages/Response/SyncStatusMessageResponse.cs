@@ -39,7 +39,27 @@ namespace VelviTro.WMSync.WMIntegration.Messages.Response
         #region ResponseMessageBase overrides
 
         /// <summary>
-        /// Only serialisation is shown here. Each status becomes a guid element holding the
+        /// The inverse of ToXml: one status for each child of the guids element.
+        /// </summary>
+        public override bool FromXml(XmlNode body)
+        {
+            Statuses.Clear();
+            if (XmlOperations.NodeExist(body, Constants.SYNC_GUIDS_ELEMENT))
+            {
+                foreach (XmlNode syncStatus in body.SelectSingleNode(Constants.SYNC_GUIDS_ELEMENT).ChildNodes)
+                {
+                    Statuses.Add(new SyncStatus()
+                    {
+                        SettingsContainer = XmlOperations.GetGuidNodeValue(syncStatus, Constants.SYNC_GUID_ID_ELEMENT),
+                        Status = XmlOperations.GetEnumNodeValue<SyncStatusCode>(syncStatus, Constants.SYNC_STATUS_CODE_ELEMENT, SyncStatusCode.Unknown)
+                    });
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Each status becomes a guid element holding the
         /// container id and its status code as child elements.
         /// </summary>
         protected override void ToXml(XmlNode target)
