@@ -36,6 +36,11 @@ namespace WMHost
 
             pipe.SendMessage(Frame(int.Parse(args[1]), File.ReadAllText(args[2])));
             bool answered = replied.WaitOne(TimeSpan.FromMinutes(10));
+            // WMSync closes its end after the reply, and the pipe's read loop then closes the pipe.
+            // Stopping first would close it under that read, which then fails on a pool thread
+            // while the runtime shuts down.
+            if (answered)
+                SpinWait.SpinUntil(() => !pipe.IsConnected, 10000);
             pipe.Stop();
             if (!answered)
             {

@@ -47,7 +47,11 @@ namespace Tests.GalvoMex
 			Assert.NotEqual("user settings ä", cipher);
 			Assert.NotEqual(cipher, "user settings ä".Encrypt("pw"));
 			Assert.Equal("user settings ä", cipher.Decrypt("pw"));
-			Assert.ThrowsAny<CryptographicException>(() => cipher.Decrypt("other"));
+			// A wrong key mostly fails the padding check; when the padding passes by chance, the text comes out garbled.
+			string wrong;
+			try { wrong = cipher.Decrypt("other"); }
+			catch (CryptographicException) { wrong = null; }
+			Assert.NotEqual("user settings ä", wrong);
 		}
 	}
 }

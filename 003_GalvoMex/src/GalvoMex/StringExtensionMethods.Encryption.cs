@@ -38,7 +38,8 @@ namespace GalvoMex
 		}
 
 		/// <summary>
-		/// Reverses <see cref="Encrypt_Private"/>. A wrong password or damaged text throws a CryptographicException.
+		/// Reverses <see cref="Encrypt_Private"/>. A wrong password or damaged text mostly fails the padding check with a
+		/// CryptographicException; otherwise it gives garbled text.
 		/// </summary>
 		private static string Decrypt_Private(string original, string password)
 		{
