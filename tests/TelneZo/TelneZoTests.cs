@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using Xunit;
+using TaskOutcome = TelneZo::GalvoMex.TaskSystem.TaskOutcome;
 
 namespace Tests.TelneZo
 {
@@ -211,6 +212,31 @@ namespace Tests.TelneZo
             var (exit, job) = Run();
             Assert.Equal(9, exit);
             Assert.Single(Items(job, "Exception"));
+        }
+    }
+
+    // TelneZo's own copies of GalvoMex classes, called directly.
+    public class GalvoMexCopyTests
+    {
+        private class FailingTask : TelneZo::GalvoMex.TaskSystem.Task
+        {
+            public override string Name => "failing";
+
+            protected override bool Execute(object taskRunParameters)
+            {
+                throw new InvalidOperationException("failed");
+            }
+        }
+
+        [Fact]
+        public void TaskWhoseExecuteThrowsEndsFailedAndSetsItsWaiter()
+        {
+            var task = new FailingTask();
+
+            task.Run(null);
+
+            Assert.True(task.Waiter.WaitOne(10000));
+            Assert.Equal(TaskOutcome.Failed, task.Outcome);
         }
     }
 }

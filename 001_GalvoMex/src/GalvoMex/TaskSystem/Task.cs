@@ -153,9 +153,9 @@ namespace GalvoMex.TaskSystem
             // point; the task name is passed as the message.
             FireProgressChanged(new ProgressChangedEventArgs(100, Name));
 
-            // Result is null when Execute throws, so this cast throws too; Outcome stays Unknown,
-            // State stays Running and Waiter is never set, leaving any WaitFor caller blocked.
-            if ((bool) e.Result)
+            // Reading Result rethrows when Execute threw, so Error is checked first; such a run ends
+            // Failed and still sets Waiter, releasing any WaitFor caller.
+            if (e.Error == null && (bool) e.Result)
             {
                 this.Outcome = TaskOutcome.Success;
             }
