@@ -189,6 +189,18 @@ namespace Tests.TelneZo
         }
 
         [Fact]
+        public void UploadThenDownloadMakesAMissingLocalFolder()
+        {
+            Directory.Delete(Local);
+            Write(Remote, "a.txt");
+
+            // The new folder holds no identity file with a GUID yet, so the run stops at them (exit 9).
+            Assert.Equal(9, Run("s1450=\"s1474\"").Exit);
+
+            Assert.True(File.Exists(Path.Combine(Local, "js1900s1694s1896")));
+        }
+
+        [Fact]
         public void JobWithoutSessionExits2WithTheErrorInTheFile()
         {
             File.WriteAllText(Path.Combine(_dir, "job.xml"), "<job><other/></job>");

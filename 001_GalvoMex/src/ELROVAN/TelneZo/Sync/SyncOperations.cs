@@ -116,6 +116,12 @@ namespace ELROVAN.TelneZo.Sync
                             }
                             break;
                         case SyncDirectionOrder.UploadAndDownload:
+                            if (!Directory.Exists(localPath))
+                            {
+                                Directory.CreateDirectory(localPath);
+                                if (!Directory.Exists(localPath))
+                                    throw new ApplicationException("Error retrieving remote local path (" + localPath + ") registered");
+                            }
                             if (!Directory.Exists(remotePath))
                             {
                                 Directory.CreateDirectory(remotePath);
