@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using Xunit;
+using Crypto = TelneZo::GalvoMex.Obsolete.Crypto;
 using TaskOutcome = TelneZo::GalvoMex.TaskSystem.TaskOutcome;
 
 namespace Tests.TelneZo
@@ -249,6 +250,17 @@ namespace Tests.TelneZo
 
             Assert.True(task.Waiter.WaitOne(10000));
             Assert.Equal(TaskOutcome.Failed, task.Outcome);
+        }
+
+        [Fact]
+        public void ObsoleteCryptoDecryptsWhatItEncrypted()
+        {
+            // A password letter beyond ASCII takes the short form's sum past one byte.
+            Assert.Equal("abc", Crypto.Decrypt(Crypto.Encrypt("abc", "\u00e9\u00e9", true), "\u00e9\u00e9", true));
+
+            // Without the ANSI conversion the cipher bytes must come back from the string unchanged.
+            string text = "Gr\u00fc\u00dfe \u015c \u20ac";
+            Assert.Equal(text, Crypto.DecryptEx(Crypto.EncryptEx(text, 12345, false, false), 12345, false, false));
         }
     }
 }

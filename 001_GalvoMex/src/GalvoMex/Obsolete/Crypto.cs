@@ -82,7 +82,7 @@ namespace GalvoMex.Obsolete
 
                 encryptedValue = EncryptEx_Private(encryptedValue, key, salt);
                 encrypted = convertToANSI ?
-                    GalvoMex.ANSI.GetString(encryptedValue) : Utility.String.UTF8.GetString(encryptedValue);
+                    GalvoMex.ANSI.GetString(encryptedValue) : Encoding.GetEncoding(28591).GetString(encryptedValue);
             }
             catch (Exception ex) { System.Windows.Tracker.Instance.Report(ex); }
             return encrypted;
@@ -177,6 +177,7 @@ namespace GalvoMex.Obsolete
                             if (!int.TryParse(ELROVANString.Constant.N2 + value.Substring(i, 2), System.Globalization.NumberStyles.AllowHexSpecifier, Utility._Culture(), out valueAsciiCode))
                                 continue;
                             valueAsciiCode -= GalvoMex.ANSI.GetBytes(password.Substring((i / 2 + 1) % password.Length, 1))[0];
+                            if (valueAsciiCode < 0) valueAsciiCode += 256;
 
                             result.Append((char)(valueAsciiCode % 65535));
                         }
@@ -211,7 +212,7 @@ namespace GalvoMex.Obsolete
             try
             {
                 byte[] encryptedValue = convertToANSI ?
-                    GalvoMex.ANSI.GetBytes(encrypted) : Utility.String.UTF8.GetBytes(encrypted);
+                    GalvoMex.ANSI.GetBytes(encrypted) : Encoding.GetEncoding(28591).GetBytes(encrypted);
 
                 encryptedValue = DecryptEx_Private(encryptedValue, key, salt);
                 decrypted = convertToANSI ?
