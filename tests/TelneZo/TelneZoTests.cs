@@ -1,12 +1,15 @@
 extern alias TelneZo;
 
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using Xunit;
 using Crypto = TelneZo::GalvoMex.Obsolete.Crypto;
+using ELROVANDiagnostics = TelneZo::GalvoMex.ELROVANDiagnostics;
 using TaskOutcome = TelneZo::GalvoMex.TaskSystem.TaskOutcome;
 
 namespace Tests.TelneZo
@@ -241,6 +244,16 @@ namespace Tests.TelneZo
             }
         }
 
+        private class ListLogger : ELROVANDiagnostics
+        {
+            public readonly List<string> Lines = new List<string>();
+
+            protected override void PerformLog(string formattedLogMessage)
+            {
+                lock (Lines) Lines.Add(formattedLogMessage);
+            }
+        }
+
         [Fact]
         public void TaskWhoseExecuteThrowsEndsFailedAndSetsItsWaiter()
         {
@@ -250,6 +263,32 @@ namespace Tests.TelneZo
 
             Assert.True(task.Waiter.WaitOne(10000));
             Assert.Equal(TaskOutcome.Failed, task.Outcome);
+        }
+
+        [Fact]
+        public void DisposedLoggersGetNoMoreEntries()
+        {
+            var disposed = new ListLogger();
+            var added = new ListLogger();
+            ELROVANDiagnostics.EnableLogging = true;
+            try
+            {
+                ELROVANDiagnostics.AddLogger("disposed", disposed);
+                ELROVANDiagnostics.DisposeAllLoggers();
+                ELROVANDiagnostics.AddLogger("added", added);
+                ELROVANDiagnostics.Trace("after");
+                for (int i = 0; i < 200 && added.Lines.Count == 0; i++)
+                    Thread.Sleep(50);
+
+                Assert.Single(added.Lines);
+                Assert.Empty(disposed.Lines);
+            }
+            finally
+            {
+                ELROVANDiagnostics.EnableLogging = false;
+                ELROVANDiagnostics.RemoveLogger("added");
+                ELROVANDiagnostics.RemoveLogger("disposed");
+            }
         }
 
         [Fact]

@@ -317,10 +317,13 @@ namespace GalvoMex {
 
 		// Disposes off all registered loggers.
 		public static void DisposeAllLoggers() {
-			// Logger instances are disposed but stay registered, and the list is read here without
-			// _loggersLock.
-			foreach (ELROVANDiagnostics logger in _loggers.Values) {
-				logger.Dispose();
+			// Disposed and removed under _loggersLock, as in RemoveLogger, so the queue thread
+			// writes to none of them afterwards.
+			lock (_loggersLock) {
+				foreach (ELROVANDiagnostics logger in _loggers.Values) {
+					logger.Dispose();
+				}
+				_loggers.Clear();
 			}
 		}
 
