@@ -12,9 +12,9 @@ namespace ELROVAN.TelneZo.Sync
 
             for (Int32 i = 0; i < suffix.Length; i++, max /= 1024)
             {
-                // Strict comparison means exactly 1024 shows as "1024 bytes", while 1536 shows as
-                // "1.5 kB". Values of 1 or less, including negatives, fall through to "0 bytes".
-                if (bytes > max)
+                // Exactly 1024 shows as "1 kB" and 1536 as "1.5 kB". Values below 1, including
+                // negatives, fall through to "0 bytes".
+                if (bytes >= max)
                 {
                     return String.Format("{0:0.##} {1}", (Decimal)bytes / max, suffix[i]);
                 }
@@ -30,9 +30,9 @@ namespace ELROVAN.TelneZo.Sync
 
             for (Int32 i = 0; i < suffix.Length; i++, max /= 60)
             {
-                // With the same rule, 90 shows as "1.5 minuten" and 3600 as "60 minuten". Values
-                // of 1 or less return "0 seconden".
-                if (seconds > max)
+                // With the same rule, 90 shows as "1.5 minuten" and 3600 as "1 uren". Values
+                // below 1 return "0 seconden".
+                if (seconds >= max)
                 {
                     return String.Format("{0:0.##} {1}", (Decimal)seconds / max, suffix[i]);
                 }
