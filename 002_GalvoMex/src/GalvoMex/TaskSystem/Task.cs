@@ -227,8 +227,9 @@ namespace GalvoMex.TaskSystem
             // Set to 100% progress and a final message
             this.FireProgressChanged(new ProgressChangedEventArgs(100, string.Format("TaskComplete", this.Name)));
 
-            // Sets outcome
-            this.Outcome = e.Result != null && (bool)e.Result ? TaskOutcome.Success : TaskOutcome.Failed;
+            // Sets outcome; an Execute that threw counts as failed (reading Result would rethrow),
+            // so Waiter is still set below.
+            this.Outcome = e.Error == null && e.Result != null && (bool)e.Result ? TaskOutcome.Success : TaskOutcome.Failed;
 
             // Emit done by setting waiter and finished state
             this.Waiter.Set();

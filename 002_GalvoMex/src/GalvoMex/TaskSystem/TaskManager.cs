@@ -32,9 +32,9 @@ namespace GalvoMex.TaskSystem
             {
                 Type taskType = task_types[i];
                 // Every concrete Task subclass in the module is created through its parameterless
-                // constructor; the nested waiter is excluded only by being private, which GetTypes
-                // still returns, so it is created here as well.
-                if (taskType.IsAbstract || !typeof(Task).IsAssignableFrom(taskType))
+                // constructor, except the nested waiter: GetTypes returns it although it is
+                // private, and the manager adds its own waiter when it runs.
+                if (taskType.IsAbstract || !typeof(Task).IsAssignableFrom(taskType) || taskType == typeof(WaitForAllTasks))
                     continue;
 
                 Task task = (Task)Activator.CreateInstance(taskType);
@@ -54,9 +54,10 @@ namespace GalvoMex.TaskSystem
             Type elrovanTask = typeof(Task);
             foreach (Type task in tasks.Keys)
             {
-                // Every discovered task type must declare a private instance method named
-                // _dependencies; otherwise methodInfo is null and this throws.
+                // A task type without a private instance method named _dependencies, such as
+                // the waiter, lists none.
                 MethodInfo methodInfo = task.GetMethod("_dependencies", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (methodInfo == null) continue;
                 MethodBody methodBody = methodInfo.GetMethodBody();
 
                 // A dependency is read from the local variable types of that method, so a task
@@ -113,13 +114,15 @@ namespace GalvoMex.TaskSystem
         public bool Run(object taskRunParameters, bool waitForFinish)
         {
             foreach (Task t in tasks.Values)
-                t.Run(taskRunParameters);
+                if (t != _waiterTask)
+                    t.Run(taskRunParameters);
 
             if (waitForFinish)
             {
-                // Adding the waiter here means a second call with waitForFinish set throws,
-                // because the key is already in the dictionary.
-                tasks.Add(typeof(WaitForAllTasks), _waiterTask);
+                // The waiter is registered once, so a second call with waitForFinish set neither
+                // adds its key again nor attaches the handler twice; it is started only here.
+                tasks[typeof(WaitForAllTasks)] = _waiterTask;
+                _waiterTask.TaskProgress -= t_TaskProgress;
                 _waiterTask.TaskProgress += t_TaskProgress;
                 _waiterTask.Run(null);
             }

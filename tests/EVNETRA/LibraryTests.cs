@@ -1,0 +1,70 @@
+extern alias EVNETRA;
+
+using System;
+using System.Threading;
+using System.Xml;
+using Microsoft.Win32;
+using Xunit;
+using Crypto = EVNETRA::GalvoMex.Obsolete.Crypto;
+using EventOperations = EVNETRA::GalvoMex.EventOperations;
+using RegistryOperations = EVNETRA::GalvoMex.RegistryOperations;
+using StringExtensionMethods = EVNETRA::GalvoMex.StringExtensionMethods;
+using Task = EVNETRA::GalvoMex.TaskSystem.Task;
+using TaskManager = EVNETRA::GalvoMex.TaskSystem.TaskManager;
+using TaskOutcome = EVNETRA::GalvoMex.TaskSystem.TaskOutcome;
+using XmlOperations = EVNETRA::GalvoMex.XmlOperations;
+
+namespace Tests.EVNETRA
+{
+    // EVNETRA's own copy of the GalvoMex helper library (internal to EVNETRA.exe), called directly.
+    internal class FailingTask : Task
+    {
+        public override string Name { get { return "fails"; } }
+
+        protected override bool Execute(object taskRunParameters)
+        {
+            throw new InvalidOperationException("task broke");
+        }
+    }
+
+    public class LibraryTests
+    {
+        private static bool Wait(ManualResetEvent done)
+        {
+            return done.WaitOne(10000);
+        }
+
+        [Fact]
+        public void TaskManagerOverItsOwnModuleRunsAndWaitsAgain()
+        {
+            // EVNETRA's module holds no task of its own, only the manager's private waiter.
+            var manager = TaskManager.CreateManager(typeof(Task).Assembly);
+            var done = new ManualResetEvent(false);
+            int completed = 0;
+            manager.AllTasksCompleted += (s, e) => { Interlocked.Increment(ref completed); done.Set(); };
+
+            Assert.Empty(manager.GetDependencies());
+            Assert.True(manager.Run(null, true));
+            Assert.True(Wait(done));
+            Assert.Empty(manager.GetDependencies());
+
+            done.Reset();
+            Assert.True(manager.Run(null, true));
+            Assert.True(Wait(done));
+            Thread.Sleep(200);
+            Assert.Equal(2, completed);
+        }
+
+        [Fact]
+        public void ATaskThatThrowsFailsAndReleasesTheWaiter()
+        {
+            var manager = TaskManager.CreateManager(typeof(FailingTask).Assembly);
+            var done = new ManualResetEvent(false);
+            manager.AllTasksCompleted += (s, e) => done.Set();
+
+            Assert.True(manager.Run(null, true));
+            Assert.True(Wait(done));
+            Assert.Equal(TaskOutcome.Failed, manager.GetTask<FailingTask>().Outcome);
+        }
+    }
+}
