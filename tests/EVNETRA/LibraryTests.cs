@@ -66,5 +66,24 @@ namespace Tests.EVNETRA
             Assert.True(Wait(done));
             Assert.Equal(TaskOutcome.Failed, manager.GetTask<FailingTask>().Outcome);
         }
+
+        [Fact]
+        public void XmlReadersKeepDefaultsAndReadWhatTheWritersWrite()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<root><mode>Nonsense</mode></root>");
+            XmlNode root = doc.DocumentElement;
+
+            Assert.Equal(DayOfWeek.Friday, XmlOperations.GetEnumNodeValueFromStringNode(root, "mode", DayOfWeek.Friday));
+            Assert.Equal(DayOfWeek.Friday, XmlOperations.GetEnumNodeValue(root, "missing", DayOfWeek.Friday));
+            Assert.Equal(DayOfWeek.Friday, XmlOperations.GetEnumAttributeValue(root, "missing", DayOfWeek.Friday));
+
+            XmlOperations.SetDoubleNodeValue(root, "small", 0.00001);
+            XmlOperations.SetDoubleAttributeValue(root, "large", 1e20);
+            Assert.Equal(0.00001, XmlOperations.GetDoubleNodeValue(root, "small", -1));
+            Assert.Equal(1e20, XmlOperations.GetDoubleAttributeValue(root, "large", -1));
+
+            Assert.Equal(DateTime.MaxValue, StringExtensionMethods.ToDate(null, DateTime.MaxValue));
+        }
     }
 }

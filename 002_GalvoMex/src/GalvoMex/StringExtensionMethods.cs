@@ -378,7 +378,7 @@ namespace GalvoMex
 			string format = string.Empty;
 
 			//We'll assume that the string is formatted using one of the .NET DateTime default formatting strings, to salvage the conversion
-			switch (original.Length)
+			switch ((original ?? string.Empty).Length)
 			{
 				case 14:
 					// The date part of the full format is cut to the length of the date-only

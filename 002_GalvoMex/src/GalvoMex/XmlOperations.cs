@@ -923,9 +923,9 @@ namespace GalvoMex
 
                 // Parsing uses the invariant culture so that files read the same on every machine.
                 // "1.5" parses, but "1,5" is read with ',' as a group separator and does not yield
-                // one and a half. NumberStyles.Number allows a sign, a decimal point and group
-                // separators, but not an exponent, so "1E3" falls back to the default.
-                if (!Double.TryParse(strValue, System.Globalization.NumberStyles.Number, CultureInfo.InvariantCulture.NumberFormat, out dblReturn))
+                // one and a half. A sign, a decimal point, group separators and an exponent are
+                // allowed, so "1E-05" as the double writers give it reads back.
+                if (!Double.TryParse(strValue, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, CultureInfo.InvariantCulture.NumberFormat, out dblReturn))
                 {
                     // TryParse leaves 0 in the out value when it fails, so the default is restored
                     // here.
@@ -1042,7 +1042,7 @@ namespace GalvoMex
             try
             {
                 // Get the numeric representation of the evaluated value.
-                int intReturn = XmlOperations.GetIntAttributeValue(parentNode, name);
+                int intReturn = XmlOperations.GetIntAttributeValue(parentNode, name, Convert.ToInt32(defaultValue));
                 
                 // Convert the number into a reference matching object. 
                 enReturn = IntExtensionMethods.ToAnEnum<T>(intReturn);
@@ -1226,7 +1226,7 @@ namespace GalvoMex
             try
             {
                 // Get the numeric representation of the evaluated value.
-                int intReturn = XmlOperations.GetIntNodeValue(parentNode, name);
+                int intReturn = XmlOperations.GetIntNodeValue(parentNode, name, Convert.ToInt32(defaultValue));
                 
                 // Convert the number into a reference matching object. 
                 enReturn = IntExtensionMethods.ToAnEnum<T>(intReturn);
@@ -1269,7 +1269,7 @@ namespace GalvoMex
                 string strReturn = XmlOperations.GetNodeValue(parentNode, name);
                 
                 // Convert the string into a reference matching object. 
-                enReturn = StringExtensionMethods.ToEnum<T>(strReturn, true, default(T));
+                enReturn = StringExtensionMethods.ToEnum<T>(strReturn, true, defaultValue);
             }
             catch (Exception e)
             {
@@ -1503,9 +1503,9 @@ namespace GalvoMex
                 string strValue = XmlOperations.GetNodeValue(parentNode, name);
 
                 // Same invariant-culture rule as the attribute reader: '.' is the decimal point,
-                // group separators are accepted and exponent notation is not. A value that fails
-                // to parse returns the default.
-                if (!Double.TryParse(strValue, System.Globalization.NumberStyles.Number, CultureInfo.InvariantCulture.NumberFormat, out dblReturn))
+                // group separators and exponent notation are accepted. A value that fails to
+                // parse returns the default.
+                if (!Double.TryParse(strValue, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, CultureInfo.InvariantCulture.NumberFormat, out dblReturn))
                 {
                     // TryParse leaves 0 in the out value when it fails, so the default is restored
                     // here.
