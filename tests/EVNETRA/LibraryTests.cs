@@ -85,5 +85,32 @@ namespace Tests.EVNETRA
 
             Assert.Equal(DateTime.MaxValue, StringExtensionMethods.ToDate(null, DateTime.MaxValue));
         }
+
+        [Fact]
+        public void RemoveCallersClearsTheCallersEvent()
+        {
+            EventHandler<EventArgs> handlers = null;
+            handlers += (s, e) => { };
+            handlers += (s, e) => { };
+
+            EventOperations.RemoveCallers(ref handlers);
+
+            Assert.Null(handlers);
+        }
+
+        [Fact]
+        public void MultiStringIsWritten()
+        {
+            const string key = @"Software\EVNETRATests";
+            try
+            {
+                Assert.True(RegistryOperations.SetMultiString(RegistryHive.CurrentUser, key, "m", new[] { "x", "y" }));
+                Assert.Equal(new[] { "x", "y" }, (string[])RegistryOperations.GetRegistryObject(RegistryHive.CurrentUser, key, "m", null));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(key, false);
+            }
+        }
     }
 }

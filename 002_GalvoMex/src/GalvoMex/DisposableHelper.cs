@@ -25,9 +25,8 @@ namespace GalvoMex
         private static readonly Dictionary<IDisposable, Object> _disposables = new Dictionary<IDisposable, Object>(new ObjectReferenceEqualityComparer<IDisposable>());
 
         /// <summary>
-        /// Hooks the exit report once per AppDomain, the first time the type is touched. A
-        /// non-default AppDomain hooks ProcessExit on itself; the default domain hooks the Exited
-        /// event of the current Process object.
+        /// Hooks the exit report once per AppDomain, the first time the type is touched, on the
+        /// ProcessExit event of the current AppDomain, default or not.
         /// </summary>
         static DisposableHelper()
         {
@@ -38,7 +37,7 @@ namespace GalvoMex
             }
             else
             {
-                Process.GetCurrentProcess().Exited += OnExit;
+                AppDomain.CurrentDomain.ProcessExit += OnExit;
             }
         }
 
@@ -114,9 +113,9 @@ namespace GalvoMex
                 {
                     throw new ArgumentNullException("obj");
                 }
-                // The hash still comes from the object's own GetHashCode. An object whose hash
-                // changes while registered may then fail to be found by Unregister.
-                return obj.GetHashCode();
+                // The hash comes from the reference too, so an object whose own hash changes
+                // while registered is still found by Unregister.
+                return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
             }
 
             #endregion Methods 

@@ -91,7 +91,7 @@ namespace GalvoMex
         /// the event.
         /// </typeparam>
         /// <param name="handler">The handler to be cleaned-up.</param>
-        public static void RemoveCallers<T>(EventHandler<T> handler)
+        public static void RemoveCallers<T>(ref EventHandler<T> handler)
             where T : EventArgs
         {
             // A null chain means there are no subscribers, so there is nothing to do.
@@ -108,8 +108,8 @@ namespace GalvoMex
                     var eventInvoke = invoke as EventHandler<T>;
                     if (eventInvoke != null)
                     {
-                        // This reassigns only the local parameter. The event field the caller
-                        // passed in keeps its subscribers.
+                        // handler is passed by reference, so the caller's event field loses its
+                        // subscribers.
                         handler -= eventInvoke;
                     }
                 }

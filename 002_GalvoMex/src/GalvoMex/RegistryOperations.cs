@@ -104,7 +104,7 @@ namespace GalvoMex {
     /// Writes a custom multi-string value into the specified key in a hive. If key or value
     /// do not exist, they will be created first.
     /// </summary>
-    public static bool SetMultiString(RegistryHive hive, string key, string name, string value) {
+    public static bool SetMultiString(RegistryHive hive, string key, string name, string[] value) {
       var result = false;
 
       try {
