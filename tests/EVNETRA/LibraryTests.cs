@@ -112,5 +112,14 @@ namespace Tests.EVNETRA
                 Registry.CurrentUser.DeleteSubKeyTree(key, false);
             }
         }
+
+        [Fact]
+        public void CryptoDecryptsWhatItEncrypted()
+        {
+            // Short form with a Latin letter; a sum past 65535 in the long form; scrambled bytes as chars.
+            Assert.Equal("\u00e9t\u00e9", Crypto.Decrypt(Crypto.Encrypt("\u00e9t\u00e9", "ab", true), "ab", true));
+            Assert.Equal("\uff9d", Crypto.Decrypt(Crypto.Encrypt("\uff9d", "bb"), "bb"));
+            Assert.Equal("Geheimnis 42", Crypto.DecryptEx(Crypto.EncryptEx("Geheimnis 42", 1, false, false), 1, false, false));
+        }
     }
 }

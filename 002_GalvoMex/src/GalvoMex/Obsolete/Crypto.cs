@@ -109,7 +109,13 @@ namespace GalvoMex.Obsolete
                 if (convertToANSI)
                     returnString = Encoding.Default.GetString(b);
                 else
-                    returnString = Encoding.Unicode.GetString(b);
+                {
+                    // Each byte pair is kept as one char, unchecked: decoding scrambled bytes as
+                    // UTF-16 would replace a lone surrogate and lose those bytes.
+                    char[] chars = new char[b.Length / 2];
+                    Buffer.BlockCopy(b, 0, chars, 0, chars.Length * 2);
+                    returnString = new String(chars);
+                }
             }
             catch (Exception e)
             {
@@ -236,8 +242,8 @@ namespace GalvoMex.Obsolete
                                 //remove the decimal value of our password character
                                 ulngCharValue -= (long)(password.Substring((i / 2 + 1) % password.Count(), 1).ToCharArray()[0]);
 
-                                //add it to the stringbuidler
-                                sb.Append((char)(ulngCharValue % 65535));
+                                //add it to the stringbuidler; only the low byte of the sum was kept
+                                sb.Append((char)(ulngCharValue & 0xFF));
                             }
                         }
                     }
@@ -252,8 +258,8 @@ namespace GalvoMex.Obsolete
                             {
                                 //remove the decimal value of our password character
                                 ulngCharValue -= (long)(password.Substring((i / 4 + 1) % password.Count(), 1).ToCharArray()[0]);
-                                //add it to the stringbuidler
-                                sb.Append((char)(ulngCharValue % 65535));
+                                //add it to the stringbuidler; a sum that wrapped at 65535 is unwrapped
+                                sb.Append((char)((ulngCharValue + 65535) % 65535));
                             }
                         }
                     }
@@ -282,7 +288,11 @@ namespace GalvoMex.Obsolete
                 if (convertToANSI)
                     b = Encoding.Default.GetBytes(encrypted);
                 else
-                    b = Encoding.Unicode.GetBytes(encrypted);
+                {
+                    // The chars are taken back as EncryptEx made them, lone surrogates included.
+                    b = new byte[encrypted.Length * 2];
+                    Buffer.BlockCopy(encrypted.ToCharArray(), 0, b, 0, b.Length);
+                }
 
                 b = Crypto.DecryptEx(b, key, salt);
                 if (convertToANSI)
