@@ -18,7 +18,9 @@ namespace GalvoMex
             var returnValue = string.Empty;
             try
             {
-                if (!attributeValueCache.TryGetValue(property, out returnValue))
+                bool cached;
+                lock (attributeValueCache) cached = attributeValueCache.TryGetValue(property, out returnValue);
+                if (!cached)
                 {
                     returnValue = string.Empty;
                     if (assembly == null)
@@ -72,7 +74,9 @@ namespace GalvoMex
                 var returnValue = string.Empty;
                 try
                 {
-                    if (!attributeValueCache.TryGetValue("Version", out returnValue))
+                    bool cached;
+                    lock (attributeValueCache) cached = attributeValueCache.TryGetValue("Version", out returnValue);
+                    if (!cached)
                     {
                         returnValue = string.Empty;
                         if (assembly == null)

@@ -294,9 +294,15 @@ namespace GalvoMex
 
         public static void DisposeAllLoggers()
         {
-            foreach (ELROVANDiagnostics logger in _loggers.Values)
+            // Under the lock, and the disposed loggers are taken out of the map, so the queue
+            // never writes to one of them.
+            lock (_loggersLock)
             {
-                logger.Dispose();
+                foreach (ELROVANDiagnostics logger in _loggers.Values)
+                {
+                    logger.Dispose();
+                }
+                _loggers.Clear();
             }
         }
 

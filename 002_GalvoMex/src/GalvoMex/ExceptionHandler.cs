@@ -121,9 +121,11 @@ namespace GalvoMex
         {
             Trace.WriteLine(message, source);
 
-            // Reads the list without taking _lockMe, so adding or removing a sink while this loop
-            // runs can throw from the enumerator.
-            foreach (var sink in _exceptionSinks)
+            // The list is copied under _lockMe, so adding or removing a sink meanwhile does not
+            // break this loop.
+            ExceptionSink[] sinks;
+            lock (_lockMe) sinks = _exceptionSinks.ToArray();
+            foreach (var sink in sinks)
             {
                 sink.LogException(message, source);
             }
@@ -148,12 +150,12 @@ namespace GalvoMex
             {
                 // Any failure while building the report, such as a null StackTrace or TargetSite
                 // on an exception that was never thrown, is swallowed and nothing is logged.
-                int i = ex.StackTrace.IndexOf(" at ");
+                int i = ex.StackTrace.IndexOf(":line ");
                 if (i > -1)
                 {
-                    // Trim does not remove the trailing text after the number, so TryParse fails
-                    // on ordinary trace text and lineNumber becomes 0.
-                    Int32.TryParse(ex.StackTrace.Substring(i + 6).Trim(), out lineNumber);
+                    // Only the digits after the first frame's line marker are read; the rest of
+                    // the trace follows them.
+                    Int32.TryParse(new String(ex.StackTrace.Substring(i + 6).TakeWhile(Char.IsDigit).ToArray()), out lineNumber);
                 }
 
                 extra = String.Concat(extraInfo, ResourceStringProvider.awo(370), ex.Message);

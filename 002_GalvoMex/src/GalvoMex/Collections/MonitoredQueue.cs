@@ -195,9 +195,10 @@ namespace GalvoMex.Collections
                     }
                     catch (Exception ex)
                     {
-                        // An exception from ItemDequeued ends only the current drain; the thread
-                        // keeps waiting for the next signal.
+                        // An exception from ItemDequeued ends only the current drain; the event is
+                        // set again so the items still queued are drained on the next pass.
                         System.Diagnostics.Trace.WriteLine(ex);
+                        _entryAdded.Set();
                     }
                 }
             }
