@@ -1,7 +1,8 @@
 // Stand-in for System.Management.Automation, the Windows PowerShell 5.1 hosting API, together with the
 // application-server farm that its snap-ins command. Neither runs here, so this holds no farm: it carries only the
 // members that XenApp6 calls, traces each command with its parameters to the console, keeps that trace in Invoked,
-// and Invoke returns only the objects that a test's own Queue call set for that command (else none).
+// and Invoke returns only the objects that a test's own Queue call set for that command (else none), or fails when
+// it queued null; Undisposed counts the objects made and not yet disposed.
 namespace System.Management.Automation
 {
     using System.Collections;
@@ -13,10 +14,12 @@ namespace System.Management.Automation
     {
         static readonly Dictionary<string, Queue<PSObject[]>> queued = new Dictionary<string, Queue<PSObject[]>>();
         static readonly List<string> invoked = new List<string>();
+        static int undisposed;
 
         readonly Runspace runspace = new Runspace();
         readonly List<string> commands = new List<string>();
         string line = string.Empty;
+        bool disposed;
 
         private PowerShell()
         {
@@ -24,10 +27,12 @@ namespace System.Management.Automation
 
         public static PowerShell Create()
         {
+            lock (invoked) undisposed++;
             return new PowerShell();
         }
 
-        /// <summary>Stand-in only: the next Invoke of this command returns these objects.</summary>
+        /// <summary>Stand-in only: the next Invoke of this command returns these objects; null makes it
+        /// throw, as a failing farm command does.</summary>
         public static void Queue(string command, params PSObject[] results)
         {
             lock (queued)
@@ -44,11 +49,17 @@ namespace System.Management.Automation
             get { lock (invoked) return new List<string>(invoked); }
         }
 
-        /// <summary>Stand-in only: forgets what was queued and invoked.</summary>
+        /// <summary>Stand-in only: how many objects made by Create are not disposed yet.</summary>
+        public static int Undisposed
+        {
+            get { lock (invoked) return undisposed; }
+        }
+
+        /// <summary>Stand-in only: forgets what was queued and invoked, and the objects not disposed.</summary>
         public static void Reset()
         {
             lock (queued) queued.Clear();
-            lock (invoked) invoked.Clear();
+            lock (invoked) { invoked.Clear(); undisposed = 0; }
         }
 
         public Runspace Runspace
@@ -93,7 +104,10 @@ namespace System.Management.Automation
             {
                 if (queued.ContainsKey(command) && queued[command].Count > 0)
                 {
-                    foreach (PSObject result in queued[command].Dequeue())
+                    PSObject[] next = queued[command].Dequeue();
+                    if (next == null)
+                        throw new InvalidOperationException(this.line);
+                    foreach (PSObject result in next)
                         results.Add(result);
                 }
             }
@@ -102,6 +116,12 @@ namespace System.Management.Automation
 
         public void Dispose()
         {
+            lock (invoked)
+            {
+                if (!this.disposed)
+                    undisposed--;
+                this.disposed = true;
+            }
         }
     }
 

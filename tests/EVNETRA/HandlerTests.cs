@@ -83,6 +83,7 @@ namespace Tests.EVNETRA
             Assert.Equal("s1589/Apps", Text(folders, "s1474/s1557/s1672"));
             Assert.Equal("key", Text(farm, "s1474/s1741"));
             Assert.Equal("Word_b", Text(apps, "s1474/s2741/s2157"));
+            Assert.Equal(0, PowerShell.Undisposed);
         }
 
         [Fact]
@@ -104,6 +105,7 @@ namespace Tests.EVNETRA
             Assert.StartsWith("s2301 -s1848 3 ", Invoked("s2301"));
 
             Assert.False(_xa.Publish(Request("")));
+            Assert.Equal(0, PowerShell.Undisposed);
         }
 
         [Fact]
@@ -131,6 +133,7 @@ namespace Tests.EVNETRA
             Assert.Equal("s4079 -s2157 Word_b -s1952 ok", Invoked("s4079"));
             Assert.Equal("bad", Text(ram, "s1474/s2724/s4296"));
             Assert.Equal("Gone", Text(ram, "s1474/s4304/s4323"));
+            Assert.Equal(0, PowerShell.Undisposed);
         }
 
         [Fact]
@@ -159,6 +162,14 @@ namespace Tests.EVNETRA
 
             Assert.False(_xa.Logoff(Request("<s2062><s2003 s1189=\"s1919\">five</s2003></s2062>")));
             Assert.Single(PowerShell.Invoked);
+
+            // A publish whose parameters cannot be built is not sent and fails with its error.
+            XmlNode publish = Request("<s2062><s2118>s1589/Apps/Calc</s2118><s2281>Calc</s2281><s1578>s1589/Apps</s1578>"
+                + "<s2003 s1189=\"s1919\">five</s2003></s2062>");
+            Assert.False(_xa.Publish(publish));
+            Assert.Null(Invoked("s2301"));
+            Assert.NotNull(Text(publish, "s1183"));
+            Assert.Equal(0, PowerShell.Undisposed);
         }
 
         [Fact]
@@ -187,6 +198,7 @@ namespace Tests.EVNETRA
             XmlNode noInputs = Request("");
             Assert.False(_xa.Disconnect(noInputs));
             Assert.Equal("s2073", Text(noInputs, "s1183"));
+            Assert.Equal(0, PowerShell.Undisposed);
         }
 
         [Fact]
@@ -210,6 +222,34 @@ namespace Tests.EVNETRA
                 Registry.LocalMachine.DeleteSubKeyTree("s3296pdf", false);
                 Registry.LocalMachine.DeleteSubKeyTree("s3315PDFs3245", false);
                 Registry.LocalMachine.DeleteSubKeyTree("s3315PDFs3245s3376", false);
+            }
+        }
+
+        [Fact]
+        public void FileTypeKeysAreRestoredWhenTheFarmFails()
+        {
+            // rtf is registered on the server already; the association command fails.
+            Registry.LocalMachine.CreateSubKey("s3249rtf").Close();
+            Registry.LocalMachine.CreateSubKey("s3296rtf").SetValue("", "old");
+            PowerShell.Queue("s3809", App("Word", "Word_b"));
+            PowerShell.Queue("s3489", null);
+            XmlNode publish = Request("<s2062><s2118>s1589/Apps/Word</s2118><s2281>Word</s2281><s1578>s1589/Apps</s1578>"
+                + "<s2710><t>rtf</t></s2710></s2062>");
+
+            try
+            {
+                Assert.True(_xa.Publish(publish));
+                Assert.Equal("s3489 -s2157 Word_b -s2710 RTFs3245", Invoked("s3489"));
+                Assert.Equal("old", Registry.LocalMachine.OpenSubKey("s3296rtf").GetValue(""));
+                Assert.Null(Registry.LocalMachine.OpenSubKey("s3315RTFs3245"));
+                Assert.Equal(0, PowerShell.Undisposed);
+            }
+            finally
+            {
+                foreach (string key in new[] { "s3249rtf", "s3296rtf", "s3315RTFs3245", "s3315RTFs3245s3376" })
+                {
+                    Registry.LocalMachine.DeleteSubKeyTree(key, false);
+                }
             }
         }
     }

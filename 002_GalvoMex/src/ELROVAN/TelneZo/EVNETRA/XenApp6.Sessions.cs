@@ -223,6 +223,11 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             finally
             {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+
                 if (!string.IsNullOrEmpty(errMsg))
                 {
                     XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);

@@ -100,6 +100,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             {
                 ExceptionHandler.HandleException(ex);
             }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+            }
             return success;
         }
 
@@ -148,6 +155,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
+            }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
             }
             return success;
         }
@@ -212,6 +226,11 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             finally
             {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+
                 if (!string.IsNullOrEmpty(errMsg))
                 {
                     XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
@@ -280,6 +299,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             {
                 ExceptionHandler.HandleException(ex);
             }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+            }
             return success;
         }
 
@@ -326,6 +352,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                         ps.AddCommand(ResourceStringProvider.awo(1835));
                         ps.AddParameter(ResourceStringProvider.awo(1578), relPath);
                         ps.Invoke();
+                        ps.Dispose();
                     }
 
                     success = true;
@@ -334,6 +361,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
+            }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
             }
             return success;
         }
@@ -528,6 +562,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             {
                 ExceptionHandler.HandleException(ex);
             }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+            }
 
             return success;
         }
@@ -619,6 +660,11 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             finally
             {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+
                 if (!string.IsNullOrEmpty(errMsg))
                 {
                     XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
@@ -814,6 +860,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                     }
 
                     ps.Invoke();
+                    ps.Dispose();
 
                     // Move an existing application when it lives in another folder.
                     if (!createNew && !this.IsSameFolderPath(folderPath, appName))
@@ -832,6 +879,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                             ps.AddParameter(ResourceStringProvider.awo(2157), browserName);
                             ps.AddParameter(ResourceStringProvider.awo(2595), folderPath);
                             ps.Invoke();
+                            ps.Dispose();
                         }
                     }
 
@@ -928,6 +976,16 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             finally
             {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+
+                if (psCommon != null)
+                {
+                    psCommon.Dispose();
+                }
+
                 if (!string.IsNullOrEmpty(errMsg))
                 {
                     XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
@@ -965,6 +1023,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
+            }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
             }
             return success;
         }
@@ -1078,6 +1143,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             {
                 ExceptionHandler.HandleException(ex);
             }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+            }
 
             success = true;
             return success;
@@ -1133,54 +1205,66 @@ namespace ELROVAN.TelneZo.EVNETRA
 
                 updated = true;
 
-                if (registered)
+                // The registry is restored and the temporary keys are deleted even when a farm
+                // command throws.
+                try
                 {
-                    if (this.GetPowerShellObject(out ps))
+                    if (registered)
                     {
-                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3408) + Environment.MachineName);
-                        ps.AddCommand(ResourceStringProvider.awo(3432));
-                        ps.AddParameter(ResourceStringProvider.awo(3450), Environment.MachineName);
+                        if (this.GetPowerShellObject(out ps))
+                        {
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3408) + Environment.MachineName);
+                            ps.AddCommand(ResourceStringProvider.awo(3432));
+                            ps.AddParameter(ResourceStringProvider.awo(3450), Environment.MachineName);
+                            ps.Invoke();
+                            // Gives the farm time to take up the server's file types before the
+                            // application is associated with the ProgIDs.
+                            Thread.Sleep(2000);
+                            ps.Dispose();
+                        }
+                        else
+                        {
+                            // Without a refreshed server, the association step is skipped and the
+                            // method returns false.
+                            updated = false;
+                        }
+                    }
+
+                    if (updated && this.GetPowerShellObject(out ps))
+                    {
+                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3461) + browserName + ResourceStringProvider.awo(2500));
+                        ps.AddCommand(ResourceStringProvider.awo(3489));
+                        ps.AddParameter(ResourceStringProvider.awo(2157), browserName);
+                        ps.AddParameter(ResourceStringProvider.awo(2710), progIds);
                         ps.Invoke();
-                        // Gives the farm time to take up the server's file types before the
-                        // application is associated with the ProgIDs.
-                        Thread.Sleep(2000);
+                        success = true;
+                    }
+                }
+                finally
+                {
+                    if (ps != null)
+                    {
                         ps.Dispose();
                     }
-                    else
+
+                    // Restore the registry as it was.
+                    if (previousValues.Count > 0)
                     {
-                        // Without a refreshed server, the association step is skipped and the
-                        // method returns false.
-                        updated = false;
+                        foreach (KeyValuePair<string, string> previous in previousValues)
+                        {
+                            RegistryOperations.SetString(RegistryHive.LocalMachine, ResourceStringProvider.awo(3296) + previous.Key, "", previous.Value);
+                        }
                     }
-                }
 
-                if (updated && this.GetPowerShellObject(out ps))
-                {
-                    ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3461) + browserName + ResourceStringProvider.awo(2500));
-                    ps.AddCommand(ResourceStringProvider.awo(3489));
-                    ps.AddParameter(ResourceStringProvider.awo(2157), browserName);
-                    ps.AddParameter(ResourceStringProvider.awo(2710), progIds);
-                    ps.Invoke();
-                    success = true;
-                }
-
-                // Restore the registry as it was.
-                if (previousValues.Count > 0)
-                {
-                    foreach (KeyValuePair<string, string> previous in previousValues)
+                    if (keysToRemove.Count > 0)
                     {
-                        RegistryOperations.SetString(RegistryHive.LocalMachine, ResourceStringProvider.awo(3296) + previous.Key, "", previous.Value);
-                    }
-                }
-
-                if (keysToRemove.Count > 0)
-                {
-                    foreach (string key in keysToRemove)
-                    {
-                        ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3515) + key + ResourceStringProvider.awo(2500));
-                        // Deletes each queued key under the same root path used to create the
-                        // ProgID keys.
-                        Registry.LocalMachine.DeleteSubKeyTree(ResourceStringProvider.awo(3315) + key);
+                        foreach (string key in keysToRemove)
+                        {
+                            ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3515) + key + ResourceStringProvider.awo(2500));
+                            // Deletes each queued key under the same root path used to create the
+                            // ProgID keys.
+                            Registry.LocalMachine.DeleteSubKeyTree(ResourceStringProvider.awo(3315) + key);
+                        }
                     }
                 }
             }
@@ -1215,6 +1299,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
+            }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
             }
             return success;
         }
@@ -1470,6 +1561,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             {
                 ExceptionHandler.HandleException(ex);
             }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+            }
             ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3929));
             return exists;
         }
@@ -1544,6 +1642,8 @@ namespace ELROVAN.TelneZo.EVNETRA
                             htoldprops.Add(accountName.ToLower(), accountValue);
                         }
 
+                        ps.Dispose();
+
                         // The accounts requested.
                         foreach (XmlNode nodeAccount in nodeAccounts.ChildNodes)
                         {
@@ -1583,6 +1683,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                                 ps.AddParameter(ResourceStringProvider.awo(2157), browserName);
                                 ps.AddParameter(ResourceStringProvider.awo(1952), accountsAdd.ToArray());
                                 ps.Invoke();
+                                ps.Dispose();
                             }
                             else
                             {
@@ -1637,6 +1738,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
+            }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
             }
             return success;
         }
@@ -1798,6 +1906,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                                     ps.AddParameter(ResourceStringProvider.awo(2157), browserName);
                                     ps.AddParameter(ResourceStringProvider.awo(1952), accepted.ToArray());
                                     ps.Invoke();
+                                    ps.Dispose();
                                     continue;
                                 }
 
@@ -1848,6 +1957,11 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             finally
             {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+
                 if (!string.IsNullOrEmpty(errMsg))
                 {
                     XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
@@ -1916,6 +2030,8 @@ namespace ELROVAN.TelneZo.EVNETRA
                         XmlOperations.CreateNode(nodeAccount, ResourceStringProvider.awo(4392), pso.Properties[ResourceStringProvider.awo(4404)].Value.ToString());
                         XmlOperations.CreateNode(nodeAccount, ResourceStringProvider.awo(4416), pso.Properties[ResourceStringProvider.awo(4428)].Value.ToString());
                     }
+
+                    ps.Dispose();
                 }
 
                 if (validated && !this.GetPowerShellObject(out ps))
@@ -1932,6 +2048,8 @@ namespace ELROVAN.TelneZo.EVNETRA
                     {
                         XmlOperations.CreateNode(nodeList, ResourceStringProvider.awo(2741), pso.Properties[ResourceStringProvider.awo(3450)].Value.ToString());
                     }
+
+                    ps.Dispose();
                 }
 
                 if (validated && !this.GetPowerShellObject(out ps))
@@ -1961,6 +2079,11 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             finally
             {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+
                 if (!string.IsNullOrEmpty(errMsg))
                 {
                     XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
@@ -2026,6 +2149,11 @@ namespace ELROVAN.TelneZo.EVNETRA
             }
             finally
             {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
+
                 if (!string.IsNullOrEmpty(errMsg))
                 {
                     XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1183), errMsg);
@@ -2063,6 +2191,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
+            }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
             }
             return success;
         }
@@ -2116,6 +2251,13 @@ namespace ELROVAN.TelneZo.EVNETRA
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
+            }
+            finally
+            {
+                if (ps != null)
+                {
+                    ps.Dispose();
+                }
             }
             return success;
         }
