@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Xml;
+using ELROVAN.IO.Pipes;
 using VelviTro.WMSync.WMIntegration.Messages;
 using VelviTro.WMSync.WMIntegration.Messages.Base;
 using VelviTro.WMSync.WMIntegration.Messages.Request;
@@ -59,6 +61,30 @@ namespace Tests.WMSync
 
                 Assert.Equal("ELROVAN.Response.5", Xml(wmsync.Send(5, "<ELROVAN.Request.5><SyncGuids /></ELROVAN.Request.5>")).Name);
             }
+        }
+
+        [Fact]
+        public void ClientPipeStopsWhenAStartFailsOrTheServerCloses_AndStartsAgain()
+        {
+            Guid pipeId = Guid.NewGuid();
+            var client = new ClientSidePipe();
+            Assert.False(client.Start(pipeId));
+            Assert.False(client.Start(pipeId));
+
+            // A server that answers each message with itself, then closes its end.
+            var handlers = new PipeServer.EventHandlers();
+            handlers.ClientPipeMessageReceived += (sender, e) => e.Pipe.SendMessage(e.Message);
+            var closed = new ManualResetEvent(false);
+            client.PipeClosed += (sender, e) => closed.Set();
+            new PipeServer(pipeId, handlers);
+            Assert.True(client.Start(pipeId));
+            client.SendMessage(WMSyncProcess.Frame(5, "<ELROVAN.Request.5 />"));
+            Assert.True(closed.WaitOne(TimeSpan.FromSeconds(30)));
+
+            new PipeServer(pipeId, handlers);
+            Assert.True(client.Start(pipeId));
+            Assert.True(client.IsConnected);
+            client.Stop();
         }
 
         [Fact]

@@ -26,8 +26,8 @@ namespace ELROVAN.IO.Pipes
         public event EventHandler<PipeConnectedEventArgs> PipeMessageSent;
 
         /// <summary>
-        /// Starts true so Start runs only once until Stop is called; Stop and the ping loop both
-        /// read it.
+        /// Starts true so Start runs only once until the pipe stops (Stop, a failed Start or the
+        /// server closing it); Stop and the ping loop both read it.
         /// </summary>
         private bool _isStopped;
 
@@ -123,6 +123,8 @@ namespace ELROVAN.IO.Pipes
 
                 ELROVANDiagnostics.TraceWarning("Failed to connect to Guid {0}", clientID);
 
+                // Not started, so a later Start tries to connect again.
+                _isStopped = true;
                 result = false;
             }
 
@@ -237,9 +239,9 @@ namespace ELROVAN.IO.Pipes
                 {
                     ELROVANDiagnostics.TraceDebug("Pipe was disconnected by the client!");
 
-                    // Only the pipe is closed here; _isStopped stays false and PipeClosed is not
-                    // raised.
-                    cps.Pipe.Close();
+                    // Stopped like a local Stop: the pipe is closed, PipeClosed is raised and a
+                    // later Start connects again.
+                    Stop();
                 }
             }
 
