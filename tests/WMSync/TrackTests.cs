@@ -112,6 +112,17 @@ namespace Tests.WMSync
         }
 
         [Fact]
+        public void AMainFileRenamedFromItsMarkedNameIsStillUpdatedFromANewerSource()
+        {
+            Write(_local, "main_1.file.xml", "old", 10);
+            Write(_remote, "main.file.xml", "newer and longer", 1);
+
+            Assert.Equal(SyncStatusCode.OK, Track(DirectionTypes.RemoteToLocal));
+            Assert.Equal("main.file.xml", Entries(_local));
+            Assert.Equal("newer and longer", File.ReadAllText(PathOf(_local, "main.file.xml")));
+        }
+
+        [Fact]
         public void DeleteRemovesTheTrackFilesOnTheSidesTheDirectionNames()
         {
             foreach (var folder in new[] { _local, _remote })

@@ -183,9 +183,8 @@ namespace VelviTro.UserSettings.Sync.Tracking
 
                         // The entry is renamed even when the rename was skipped or simulated, so
                         // the copy and delete passes below treat the file as already renamed. The
-                        // new FileInfo holds only the bare name, relative to the working
-                        // directory.
-                        currentFile.FileInfo = new FileInfo(renameFilename);
+                        // new FileInfo points at the new name in the target folder.
+                        currentFile.FileInfo = new FileInfo(Path.Combine(targetFileInfos.BaseFolder, renameFilename));
                     }
                 }
 
