@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using VelviTro.UserSettings.Sync;
 using VelviTro.UserSettings.Sync.Capturing;
+using VelviTro.UserSettings.Sync.Operations;
 using Xunit;
 
 namespace Tests.WMSync
@@ -101,6 +102,21 @@ namespace Tests.WMSync
             loaded = Manifest.Load(manifest.FilePath, SyncLocation.Local, out signatureOk);
             Assert.False(signatureOk);
             Assert.Equal(5, loaded.Files.Single().Length);
+        }
+
+        [Fact]
+        public void CopyWithoutATargetDigest_KeepsTheSourceName_AndCopyAndHashStoresTheHash()
+        {
+            Tests.GalvoMex.Lib.Init();
+            Write(Local, Name(""), "data", 1);
+            Assert.True(new CopyOperation(SyncLocation.Local, Local, new FileDigest(Name(""), 4, DateTime.UtcNow), SyncLocation.Remote, Remote, null).Execute(false));
+            Assert.Equal("data", Read(Remote, Name("")));
+
+            FileDigest source = new FileDigest(Name(""), 4, DateTime.UtcNow);
+            source.InvalidateHash();
+            string copy = Path.Combine(_root, "copy");
+            Assert.True(new CopyAndHashOperation(SyncLocation.Remote, Remote, source, SyncLocation.Local, copy, null).Execute(false));
+            Assert.Equal(Utils.ComputeHash(Path.Combine(copy, Name(""))), source.Hash);
         }
 
         [Fact]

@@ -42,13 +42,13 @@ namespace VelviTro.UserSettings.Sync.Operations
                        ? Utils.ComputeHash(this.SourcePath)
                        : Utils.ComputeHash(this.TargetPath);
 
-            // These casts need FileDigest instances. The constructor only accepts FileDigest for
-            // the source, so a null target makes the assignment below throw, which Execute catches
-            // and reports as a failure.
+            // These casts need FileDigest instances, which the constructor only accepts. A null
+            // target (a copy under the source's name) has no digest to take the hash.
             var source = Source as FileDigest;
             var target = Target as FileDigest;
 
-            target.Hash = hash;
+            if (target != null)
+                target.Hash = hash;
             source.Hash = hash;
 
             return executed;

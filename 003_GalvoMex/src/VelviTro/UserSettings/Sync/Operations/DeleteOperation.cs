@@ -30,7 +30,7 @@ namespace VelviTro.UserSettings.Sync.Operations
         protected override bool ExecuteImpl()
         {
             // Only the source path is used. The base constructor receives an empty target folder
-            // and a null target, so TargetPath stays empty for deletes.
+            // and a null target, so TargetPath is only the file name for deletes.
             return FileOperations.DeleteFile(SourcePath);
         }
 

@@ -102,9 +102,10 @@ namespace VelviTro.UserSettings.Sync.Operations
         {
             get
             {
-                // An empty path instead of throwing when there is no target, as with deletes.
+                // Without a target the file keeps the source's name in the target folder, as
+                // NewFileName gives it.
                 if (this.Target == null)
-                    return "";
+                    return System.IO.Path.Combine(this.TargetFolder, this.NewFileName);
                 else
                     return System.IO.Path.Combine(this.TargetFolder, this.Target.Filename);
             }
