@@ -66,6 +66,28 @@ namespace Tests.WMSync
         }
 
         [Fact]
+        public void UpLooksForAFileKnownFromTheLastDownInTheRemoteFolderOnly()
+        {
+            string name = "gone-" + Guid.NewGuid().ToString("N") + ".xml";
+            Write(_remote, name);
+            Other(DirectionTypes.RemoteToLocal);
+            File.Delete(Path.Combine(_local, name));
+            File.Delete(Path.Combine(_remote, name));
+
+            string stray = Path.Combine(Environment.CurrentDirectory, name);
+            Write(Environment.CurrentDirectory, name, "not synced");
+            try
+            {
+                Assert.Equal(SyncStatusCode.OK, Other(DirectionTypes.LocalToRemote));
+                Assert.Equal("not synced", File.ReadAllText(stray));
+            }
+            finally
+            {
+                File.Delete(stray);
+            }
+        }
+
+        [Fact]
         public void UpNeedsAnEarlierDownAndBidirectionalRunsUpThenDown()
         {
             Write(_local, "a.xml");
