@@ -92,10 +92,13 @@ namespace VelviTro.UserSettings.Sync
 
                     //We declare ourselves the "owner" of the lock.
                     //Need to continue and try to write our owning state
-                    FileOperations.DeleteFile(_lockFile);
+                    //Only the stale file seen above is deleted, not a lock another process has just written.
+                    if (File.GetLastWriteTimeUtc(_lockFile) == localFileInfo.LastWriteTimeUtc)
+                        FileOperations.DeleteFile(_lockFile);
                     // Recurses so the take-over goes through the normal write path. If another
                     // process recreates the file in between, the call sees a fresh future
-                    // timestamp and fails instead of stealing it.
+                    // timestamp, or the exclusive create below throws, and it fails instead of
+                    // stealing it.
                     return TryLockInternal();
                 }
                 else
@@ -111,7 +114,9 @@ namespace VelviTro.UserSettings.Sync
             // The "STALE IN 10 HOURS" text is for readers only; staleness is decided purely by the
             // file's last-write time, which is kept at most about 4 seconds ahead of now.
             string contents2 = string.Format("{3} Locked at {0} by {1}:{2}. STALE IN 10 HOURS", DateTime.UtcNow.ToSortableString(), Environment.MachineName, currentProcess.SessionId, currentProcess.Id);
-            File.WriteAllText(_lockFile, contents2);
+            // Created exclusively, so of two processes that both found no lock file only one writes it.
+            using (StreamWriter writer = new StreamWriter(new FileStream(_lockFile, FileMode.CreateNew)))
+                writer.Write(contents2);
             // The last-write time is set into the future on purpose. Other processes treat the
             // lock as live only while this time is still ahead of their clock, so a holder that
             // stops refreshing goes stale about 4 seconds later.
