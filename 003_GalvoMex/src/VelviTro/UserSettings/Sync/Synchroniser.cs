@@ -152,8 +152,8 @@ namespace VelviTro.UserSettings.Sync
             /// </summary>
             public LockerHelper(string localLockFile, string remoteLockFile)
             {
-                // The local lock is taken before the remote one. If the remote constructor throws,
-                // the local lock stays held, because the helper is never returned to be disposed.
+                // The lockers only name their lock files here; Lock takes the local lock before
+                // the remote one and releases the local one again when the remote one fails.
                 _localLock = new Locker(localLockFile);
                 
                 _remoteLock = new Locker(remoteLockFile);
