@@ -78,25 +78,26 @@ namespace VelviTro.WMSync
 			byte[] encSigKey=new byte[encSigSiz];
 			rderDecryptKey.Read(encSigKey, 0, encSigSiz);
 
-			// the key is not part of the file - derive it from the assembly's public key and verify the signature
+			// the signature is verified with the assembly's public key, whether the key is part of the file or not
+			System.Reflection.Assembly elrovanWMAssembly=System.Reflection.Assembly.GetExecutingAssembly();
+			System.Reflection.AssemblyName elrovanWMAssemblyName=elrovanWMAssembly.GetName();
+			byte[] publicKeyBlob=elrovanWMAssemblyName.GetPublicKey();
+
+			if(publicKeyBlob==null || (publicKeyBlob.Length!=160))
+			{
+				// this WM executable has no public key, which is not allowed for encrypted files.
+				throw new InvalidOperationException();
+			}
+
+			// the key is not part of the file - derive it from the assembly's public key
 			if(!fKeyIncluded)
 			{
-				System.Reflection.Assembly elrovanWMAssembly=System.Reflection.Assembly.GetExecutingAssembly();
-				System.Reflection.AssemblyName elrovanWMAssemblyName=elrovanWMAssembly.GetName();
-				byte[] publicKeyBlob=elrovanWMAssemblyName.GetPublicKey();
-
-				if(publicKeyBlob==null || (publicKeyBlob.Length!=160))
-				{
-					// this WM executable has no public key, which is not allowed for encrypted files.
-					throw new InvalidOperationException();
-				}
-
 				System.Buffer.BlockCopy(publicKeyBlob, 12, keyBytes, 0, cbKey);
                 keyBytes[5] |= (byte)(1 << 7);
-
-				rsa=new RSACryptoServiceProvider();
-				rsa.ImportParameters(getRSAParameters(publicKeyBlob));
 			}
+
+			rsa=new RSACryptoServiceProvider();
+			rsa.ImportParameters(getRSAParameters(publicKeyBlob));
 
 			cipher.Key=keyBytes;
 
