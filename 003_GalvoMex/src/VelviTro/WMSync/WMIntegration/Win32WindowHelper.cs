@@ -13,9 +13,9 @@ namespace VelviTro.WMSync.WMIntegration
         /// SetLastError lets a failed or timed-out call be read through Marshal.GetLastWin32Error.
         /// </summary>
         [DllImport("user32.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.Winapi, EntryPoint = "SendMessageTimeout", SetLastError = true)]
-        static extern int SendMessageTimeoutAPI(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam, int uflags, int uTimeout, ref int returnVal);
+        static extern int SendMessageTimeoutAPI(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam, int uflags, int uTimeout, ref IntPtr returnVal);
 
-        public static int  SendMessageTimeout(
+        public static IntPtr  SendMessageTimeout(
                                 IntPtr windowHandle,
                                 int msg,
                                 IntPtr wparam,
@@ -23,7 +23,7 @@ namespace VelviTro.WMSync.WMIntegration
                                 SendMessageTimeoutFlags flags,
                                 int timeout)
         {
-            int elrovan = 0;
+            IntPtr elrovan = IntPtr.Zero;
             // The API's own return value, which is zero on failure or timeout, is dropped; only
             // the window's reply is returned, staying 0 when no reply arrives.
             SendMessageTimeoutAPI(windowHandle, msg, wparam, lparam, (int)flags, timeout, ref elrovan);
