@@ -288,9 +288,10 @@ namespace VelviTro.UserSettings.Sync
                 }
 
                 //Sign the document
+                bool signatureOK = false;
                 if (sign)
                 {
-                    bool signatureOK = xmlDoc.Sign();
+                    signatureOK = xmlDoc.Sign();
                     if (!signatureOK)
                     {
                         ELROVANDiagnostics.TraceCritical("Signature of the manifest failed {0} for location {1}", FilePath, this.Location);
@@ -306,8 +307,8 @@ namespace VelviTro.UserSettings.Sync
                     fs.Close();
                 }
 
-                // Set after any successful write, even when sign was false or signing failed.
-                SignatureValid = true;
+                // Set after a successful write: valid only when the document was signed.
+                SignatureValid = signatureOK;
 
                 saved = true;
             }
