@@ -148,7 +148,7 @@ namespace VelviTro.UserSettings.Sync
             private readonly Locker _remoteLock;
 
             /// <summary>
-            /// Attempts to create and obtain lock files.
+            /// Names the local and remote lock files; Lock obtains them.
             /// </summary>
             public LockerHelper(string localLockFile, string remoteLockFile)
             {
