@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using GalvoMex;
 using Microsoft.Win32;
 using Xunit;
@@ -65,6 +66,24 @@ namespace Tests.GalvoMex
 				monitor.Start();
 				Assert.True(monitor.IsMonitoring);
 				Assert.True(monitor.UnregisterKeyFromMonitor(RegistryHive.CurrentUser, _key));
+			}
+		}
+
+		[Fact]
+		public void MonitorUnregistersAFullKeyNameAndStartsAgainAfterStop()
+		{
+			using (var monitor = new RegistryMonitor())
+			{
+				monitor.RegisterKeyToMonitor(@"HKEY_CURRENT_USER\" + _key);
+				Assert.True(monitor.UnregisterKeyFromMonitor(@"HKEY_CURRENT_USER\" + _key));
+				monitor.Start();
+				Thread.Sleep(200);
+				monitor.Stop();
+				Assert.False(monitor.IsMonitoring);
+				monitor.Start();
+				Assert.True(monitor.IsMonitoring);
+				// The new thread rebuilds its wait list instead of failing on an empty one.
+				Assert.False(Lib.WaitFor(() => CollectSink.Has("WaitHandle.WaitAny"), 500));
 			}
 		}
 	}

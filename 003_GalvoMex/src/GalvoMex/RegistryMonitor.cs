@@ -101,7 +101,7 @@ namespace GalvoMex
 		}
 		public bool UnregisterKeyFromMonitor(string fullRegistryKey)
 		{
-			return RemoveMonitorItem(fullRegistryKey);
+			return RemoveMonitorItem(new RegistryLocation(fullRegistryKey).UniqueID);
 		}
 
 		//Start monitoring
@@ -116,6 +116,8 @@ namespace GalvoMex
 					if (!IsMonitoring)
 					{
 						_eventTerminate.Reset();
+						// A new thread starts with an empty map, so it rebuilds it from the list.
+						_eventReInit.Set();
 						_thread = new Thread(new ThreadStart(MonitorThreaded));
 						_thread.Name = "RegistryMonitor";
 						_thread.IsBackground = true;
@@ -144,6 +146,7 @@ namespace GalvoMex
 						// the old one shuts down.
 						_eventTerminate.Set();
 						_thread.Join();
+						_thread = null;
 					}
 				}
 			}
