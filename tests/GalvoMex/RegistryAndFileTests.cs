@@ -47,6 +47,36 @@ namespace Tests.GalvoMex
 		}
 
 		[Fact]
+		public void CopiesKeepValueKindsAndARenameThatCannotCopyKeepsTheSource()
+		{
+			var hive = RegistryHive.CurrentUser;
+			string a = _key + @"\A";
+			Assert.True(RegistryOperations.SetExpandString(hive, a, "e", "%HOME%"));
+			Assert.True(RegistryOperations.CopySubKeyTree(hive, a, hive, _key + @"\B"));
+			Assert.Equal(RegistryValueKind.ExpandString, RegistryOperations.GetValueKind(hive, _key + @"\B", "e"));
+
+			// A key cannot be copied onto itself, so renaming it onto itself leaves it in place.
+			Assert.False(RegistryOperations.RenameRegistrykey(hive, a, hive, a));
+			Assert.True(RegistryOperations.ValueExists(hive, a, "e"));
+		}
+
+		// Mono keeps volatile keys in a store of their own beside the file-backed registry.
+		static bool IsVolatile(string key) => Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
+			".mono", "registry", "volatile-keys", "CurrentUser", key.ToLowerInvariant().Replace('\\', Path.DirectorySeparatorChar)));
+
+		[Fact]
+		public void SettersAndCopiesAskedForVolatileKeysCreateThem()
+		{
+			var hive = RegistryHive.CurrentUser;
+			Assert.True(RegistryOperations.SetDWord(hive, _key + @"\A", "d", 1));
+			Assert.False(IsVolatile(_key + @"\A"));
+			Assert.True(RegistryOperations.SetDWord(hive, _key + @"\V", "d", 1, createVolatile: true));
+			Assert.True(IsVolatile(_key + @"\V"));
+			Assert.True(RegistryOperations.CopySubKeyTree(hive, _key + @"\A", hive, _key + @"\W", createVolatile: true));
+			Assert.True(IsVolatile(_key + @"\W"));
+		}
+
+		[Fact]
 		public void FullKeyNamesSplitIntoHiveAndKey()
 		{
 			Assert.True(RegistryOperations.SplitFullRegKey(@"HKEY_CURRENT_USER\Software\X", out RegistryHive hive, out string key));

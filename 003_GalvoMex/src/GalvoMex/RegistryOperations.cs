@@ -221,8 +221,8 @@ namespace GalvoMex
                 }
 
                 // The target is opened with create-if-missing, so the key and any missing parents
-                // are created at the target path.
-                if (!OpenRegKey(targetHive, targetView, targetKeyName, true, out targetRegistryKey))
+                // are created at the target path, volatile when createVolatile is set.
+                if (!OpenRegKey(targetHive, targetView, targetKeyName, true, out targetRegistryKey, createVolatile))
                 {
                     string exceptionMessage = string.Format("Destinationview: {0}\r\nDestinationhive: {1}\r\nDestinationKeyname: {2}\r\n",
                         targetView.ToString(),
@@ -244,9 +244,9 @@ namespace GalvoMex
                     // Values that read back as null are skipped rather than written.
                     if (value != null)
                     {
-                        // SetValue is called without a value kind, so the written kind is inferred
-                        // from the .NET type of the value read.
-                        targetRegistryKey.SetValue(valueName, value);
+                        // The source's value kind is written with it, so ExpandString and QWord
+                        // values keep their kind.
+                        targetRegistryKey.SetValue(valueName, value, sourceRegistryKey.GetValueKind(valueName));
                     }
                 }
 
@@ -319,10 +319,11 @@ namespace GalvoMex
             try
             {
                 /* 1. Copy the registry key */
-                CopySubKeyTree(sourceHive, sourceView, sourceKeyName, targetHive, targetView, targetKeyName, createVolatile);
-
-                /* 2. Delete the source registry key */
-                returnValue = DeleteKey(sourceHive, sourceView, sourceKeyName);
+                if (CopySubKeyTree(sourceHive, sourceView, sourceKeyName, targetHive, targetView, targetKeyName, createVolatile))
+                {
+                    /* 2. Delete the source registry key */
+                    returnValue = DeleteKey(sourceHive, sourceView, sourceKeyName);
+                }
             }
             catch (Exception)
             {
@@ -1461,8 +1462,8 @@ namespace GalvoMex
             try
             {
                 // The key is created if it is missing, so a set never fails just because the path
-                // does not exist yet. createVolatile is not forwarded to this open.
-                if (OpenRegKey(hive, view, key, true, out registryKey))
+                // does not exist yet; createVolatile decides whether a created key is volatile.
+                if (OpenRegKey(hive, view, key, true, out registryKey, createVolatile))
                 {
                     // SetValue replaces any existing value of the same name, including one of a
                     // different kind.
