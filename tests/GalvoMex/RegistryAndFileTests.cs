@@ -155,6 +155,21 @@ namespace Tests.GalvoMex
 		}
 
 		[Fact]
+		public void AMoveThatCannotHappenKeepsTheDestination()
+		{
+			string a = Path.Combine(_dir, "a.txt"), b = Path.Combine(_dir, "b.txt");
+			File.WriteAllText(a, "new");
+			File.WriteAllText(b, "old");
+			Assert.False(FileOperations.MoveFile(Path.Combine(_dir, "none.txt"), b));
+			Assert.Equal("old", File.ReadAllText(b));
+			Assert.True(FileOperations.MoveFile(a, a));
+			Assert.Equal("new", File.ReadAllText(a));
+			Assert.True(FileOperations.MoveFile(a, b));
+			Assert.Equal("new", File.ReadAllText(b));
+			Assert.Equal(new[] { b }, Directory.GetFiles(_dir));
+		}
+
+		[Fact]
 		public void SpecialPathsExpandAndExecuteReturnsTheExitCode()
 		{
 			string sep = Path.DirectorySeparatorChar.ToString();

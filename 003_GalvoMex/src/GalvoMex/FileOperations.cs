@@ -235,12 +235,19 @@ namespace GalvoMex
             bool success = false;
             try
             {
-                // The destination is cleared first because File.Move fails when the target exists.
-                // If the move then fails, the old destination is already gone.
+                // The source is first moved beside the destination, so a missing or locked source
+                // fails before anything is deleted. The destination is then cleared because
+                // File.Move fails when the target exists.
+                string movedFileName = destinationFileName + "." + Guid.NewGuid().ToString("N");
+                File.Move(sourceFileName, movedFileName);
                 if (DeleteFile(destinationFileName))
                 {
-                    File.Move(sourceFileName, destinationFileName);
+                    File.Move(movedFileName, destinationFileName);
                     success = true;
+                }
+                else
+                {
+                    File.Move(movedFileName, sourceFileName);
                 }
             }
             catch (Exception ex)
