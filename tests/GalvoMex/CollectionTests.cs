@@ -47,6 +47,8 @@ namespace Tests.GalvoMex
 
 		class PriorityCollector : MonitoredPriorityQueue<int, string>
 		{
+			public PriorityCollector() { }
+			public PriorityCollector(int priority, IEnumerable<string> items) : base(priority, items) { }
 			public readonly List<string> Seen = new List<string>();
 			protected override void ItemDequeued(string entry) { lock (Seen) Seen.Add(entry); }
 		}
@@ -76,6 +78,16 @@ namespace Tests.GalvoMex
 			prioritized.Enqueue(5, "then");
 			Assert.True(Lib.WaitFor(() => { lock (prioritized.Seen) return prioritized.Seen.Count == 3; }));
 			Assert.Equal("first", prioritized.Seen[0]);
+			prioritized.StopMonitoring();
+		}
+
+		[Fact]
+		public void MonitoredPriorityQueueStartsWithItsInitialItems()
+		{
+			var prioritized = new PriorityCollector(1, new[] { "a", "b" });
+			prioritized.StartMonitoring();
+			Assert.True(Lib.WaitFor(() => { lock (prioritized.Seen) return prioritized.Seen.Count == 2; }));
+			Assert.Equal(new[] { "a", "b" }, prioritized.Seen);
 			prioritized.StopMonitoring();
 		}
 

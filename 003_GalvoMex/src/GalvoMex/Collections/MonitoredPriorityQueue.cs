@@ -20,11 +20,13 @@ namespace GalvoMex.Collections
             this._lockMe = new object();
         }
 
-        public MonitoredPriorityQueue(P priority, IEnumerable<T> collection) : base(priority, collection)
+        public MonitoredPriorityQueue(P priority, IEnumerable<T> collection)
         {
             this._entryAdded = new ManualResetEvent(false);
             this._stop = new ManualResetEvent(false);
             this._lockMe = new object();
+            // Enqueued here, once the lock and events exist, not by the base constructor.
+            this.Enqueue(priority, new List<T>(collection));
         }
 
         public void StartMonitoring()
