@@ -21,6 +21,13 @@ namespace Tests.GalvoMex
 		protected override bool Execute(object taskRunParameters) { WaitFor<OkTask>(); throw new InvalidOperationException("task broke"); }
 	}
 
+	public class GateTask : Task
+	{
+		public static readonly ManualResetEvent Gate = new ManualResetEvent(true);
+		public override string Name => "gate";
+		protected override bool Execute(object taskRunParameters) { return Gate.WaitOne(10000); }
+	}
+
 	[Collection("GalvoMex")]
 	public class HandlingTests
 	{
@@ -65,6 +72,34 @@ namespace Tests.GalvoMex
 			// Progress arrives from worker threads in any order; 150 is reported as 100.
 			Assert.True(Lib.WaitFor(() => { lock (progress) return progress.Count == 3; }));
 			lock (progress) { progress.Sort(); Assert.Equal(new[] { 0, 100, 100 }, progress); }
+		}
+
+		[Fact]
+		public void ASecondRunWaitsForItsOwnTasks()
+		{
+			var manager = TaskManager.CreateManager(typeof(OkTask).Assembly);
+			int completed = 0;
+			manager.AllTasksCompleted += (s, e) => Interlocked.Increment(ref completed);
+			Assert.True(manager.Run("go", true));
+			Assert.True(Lib.WaitFor(() => completed == 1));
+			GateTask.Gate.Reset();
+			try
+			{
+				Assert.True(manager.Run("go", true));
+				Thread.Sleep(300);
+				Assert.Equal(1, completed);
+			}
+			finally { GateTask.Gate.Set(); }
+			Assert.True(Lib.WaitFor(() => completed == 2));
+			Thread.Sleep(300);
+			Assert.Equal(2, completed);
+
+			// The library's own assembly holds only the manager's waiter, which is no task to wait for.
+			var own = TaskManager.CreateManager(typeof(TaskManager).Assembly);
+			var ownDone = new ManualResetEvent(false);
+			own.AllTasksCompleted += (s, e) => ownDone.Set();
+			Assert.True(own.Run(null, true));
+			Assert.True(ownDone.WaitOne(10000));
 		}
 
 		class Value : ICheck

@@ -51,6 +51,10 @@ namespace GalvoMex.TaskSystem
                 if (currentType.IsAbstract)
                     continue;
 
+                // The manager's own waiter is not one of the tasks it waits for.
+                if (currentType == typeof(WaitForAllTasks))
+                    continue;
+
                 if (!typeof(Task).IsAssignableFrom(currentType))
                     continue;
 
@@ -151,17 +155,28 @@ namespace GalvoMex.TaskSystem
 
         public bool Run(object taskRunParameters, bool waitForFinish)
         {
+            // A later run waits for its own completions, not for those of the run before.
+            foreach (Task task in tasks.Values)
+            {
+                task.Waiter.Reset();
+            }
+
             // start all tasks 
             foreach (Task task in tasks.Values)
             {
-                task.Run(taskRunParameters);
+                // The waiter, kept from an earlier run, is started below, after the tasks.
+                if (task != _waiterTask)
+                    task.Run(taskRunParameters);
             }
             
             // Without waiting, the call returns true as soon as every task has been started.
             if (!waitForFinish) return true;
-            // start special task what will wait for regression end
-            tasks.Add(typeof(WaitForAllTasks), _waiterTask);
-            _waiterTask.TaskProgress += t_TaskProgress;
+            // start special task what will wait for regression end; it is added once
+            if (!tasks.ContainsKey(typeof(WaitForAllTasks)))
+            {
+                tasks.Add(typeof(WaitForAllTasks), _waiterTask);
+                _waiterTask.TaskProgress += t_TaskProgress;
+            }
             _waiterTask.Run(null);
             return true;
         }
