@@ -102,6 +102,15 @@ namespace Tests.GalvoMex
 			Assert.True(ownDone.WaitOne(10000));
 		}
 
+		[Fact]
+		public void RemoveCallersEmptiesTheCallersEvent()
+		{
+			EventHandler<EventArgs> handler = (s, e) => { };
+			handler += (s, e) => { };
+			EventOperations.RemoveCallers(ref handler);
+			Assert.Null(handler);
+		}
+
 		class Value : ICheck
 		{
 			readonly bool _value;

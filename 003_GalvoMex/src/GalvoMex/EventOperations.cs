@@ -34,7 +34,7 @@ namespace GalvoMex
             }
         }
 
-        public static void RemoveCallers<T>(EventHandler<T> handler)
+        public static void RemoveCallers<T>(ref EventHandler<T> handler)
             where T: EventArgs {
             if (handler == null) {
                 return;
@@ -47,8 +47,8 @@ namespace GalvoMex
                     EventHandler<T> subscriber = delegates[i] as EventHandler<T>;
 
                     if (subscriber != null) {
-                        // This only rebinds the local parameter; the caller's event field keeps
-                        // its subscribers.
+                        // The handler is passed by reference, so this removes the subscriber
+                        // from the caller's event field.
                         handler -= subscriber;
                     }
                 }
