@@ -34,6 +34,8 @@ namespace GalvoMex.Collections
                 catch (Exception e)
                 {
                     ExceptionHandler.HandleException(e);
+                    // Wakes the reader again for the items after the one that failed.
+                    this._entryAdded.Set();
                 }
             }
         }

@@ -107,8 +107,8 @@ namespace GalvoMex.Collections
 							break;
 						}
 						T entry = Dequeue();
-						// An exception here aborts the rest of this batch; the remaining items
-						// wait for the next Enqueue.
+						// An exception here aborts the rest of this batch; the catch below wakes
+						// the reader again for the remaining items.
 						ItemDequeued(entry);
 					}
 				} 
@@ -117,6 +117,7 @@ namespace GalvoMex.Collections
 					// we do not want this polling device to die,
 					// exceptions are passed on to the handler
 					ExceptionHandler.HandleException(e);
+					_entryAdded.Set();
 				}
 				// keep on polling
 			}
