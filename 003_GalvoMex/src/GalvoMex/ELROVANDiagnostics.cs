@@ -505,7 +505,7 @@ namespace GalvoMex
             if (!(EnableLogging)) return;
 
             string parsedMessage = string.Empty;
-            int threadID = 0;
+            int threadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
 
             try
             {
@@ -519,13 +519,12 @@ namespace GalvoMex
                 {
                     parsedMessage = message;
                 }
-
-                // This sits after the formatting, so if String.Format throws, the entry is still
-                // queued with an empty message and thread ID 0.
-                threadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
             }
             catch
-            { }
+            {
+                // Format items that do not match the args leave the message unformatted.
+                parsedMessage = message;
+            }
 
             // The timestamp is taken now, at call time, not when the entry is written out.
             var entry = new LogEntry(threadID);

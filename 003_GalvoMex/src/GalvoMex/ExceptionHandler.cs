@@ -202,9 +202,14 @@ namespace GalvoMex
 			// Adds it to all the ExceptionSinks if sinks are enabled.
 			if(_sinksEnabled)
 			{
-				// Enumerated without taking _lockMe, so adding or removing a sink on another
-				// thread at the same time can make this loop throw.
-				foreach(ExceptionSink exSink in _exceptionSinks)
+				// A copy taken under _lockMe is enumerated, so adding or removing a sink on another
+				// thread at the same time cannot make this loop throw.
+				ExceptionSink[] exceptionSinks;
+				lock(_lockMe)
+				{
+					exceptionSinks = _exceptionSinks.ToArray();
+				}
+				foreach(ExceptionSink exSink in exceptionSinks)
 				{
 					exSink.LogException(message, source);
 				}
