@@ -23,7 +23,7 @@ namespace GalvoMex {
                     throw new ArgumentNullException("obj");
                 }
 
-                return obj.GetHashCode();
+                return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
             }
         }
 
@@ -35,6 +35,7 @@ namespace GalvoMex {
             // Built once in the static constructor; every Register and Unregister call shares this
             // one dictionary.
             _disposables = new Dictionary<IDisposable, object>(new ObjectReferenceEqualityComparer<IDisposable>());
+            Install();
         }
 
         [Conditional("DEBUG")]

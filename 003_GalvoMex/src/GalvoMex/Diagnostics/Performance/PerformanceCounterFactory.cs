@@ -44,9 +44,8 @@ namespace GalvoMex.Diagnostics.Performance
             IRESPerformanceCounter pc = null;
             try
             {
-                // Category existence is checked on the local machine, even when the counter lookup
-                // below uses the given machine.
-                if (PerformanceCounterCategory.Exists(categoryName))
+                // Category and counter are both looked up on the given machine.
+                if (PerformanceCounterCategory.Exists(categoryName, machine))
                 {
                     if (PerformanceCounterCategory.CounterExists(counterName, categoryName, machine))
                     {
