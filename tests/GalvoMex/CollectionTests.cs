@@ -29,6 +29,10 @@ namespace Tests.GalvoMex
 			var items = Items(new Item { Name = "app", Needs = new[] { "lib" } }, new Item { Name = "lib", Needs = new[] { "core" } }, new Item { Name = "core" });
 			Assert.Equal("core,lib,app", string.Join(",", items.SortTopologically()));
 			Assert.Equal("app,lib,core", string.Join(",", items.SortTopologically(reverse: true)));
+			// Two subjects needing the same one is no cycle.
+			var diamond = Items(new Item { Name = "app", Needs = new[] { "lib", "util" } }, new Item { Name = "lib", Needs = new[] { "core" } },
+				new Item { Name = "util", Needs = new[] { "core" } }, new Item { Name = "core" });
+			Assert.Equal("core,lib,util,app", string.Join(",", diamond.SortTopologically(throwOnError: true)));
 
 			var missing = Items(new Item { Name = "app", Needs = new[] { "gone" } });
 			Assert.Equal("app", string.Join(",", missing.SortTopologically()));

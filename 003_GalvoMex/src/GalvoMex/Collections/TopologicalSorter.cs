@@ -74,8 +74,8 @@ namespace GalvoMex.Collections
 
         /// <summary>
         /// Depth-first walk that adds a node to list only after all its dependencies. Returns true
-        /// for a node first reached now, or one reached earlier under another root, and false for
-        /// one already reached under this root.
+        /// for a node first reached now, one reached earlier under another root, or one already
+        /// added, and false for one reached under this root and not yet added (a cycle).
         /// </summary>
         private static bool Visit<T>(Node<T> n, List<Node<T>> list, Node<T> root, bool throwOnError)
         {
@@ -84,7 +84,7 @@ namespace GalvoMex.Collections
             {
                 // A node already visited is never added again, so each subject appears once in the
                 // output.
-                return n.Root != root;
+                return n.Root != root || list.Contains(n);
             }
 
             n.Visited = true;
