@@ -74,6 +74,8 @@ namespace Tests.GalvoMex
 			Assert.True(IsVolatile(_key + @"\V"));
 			Assert.True(RegistryOperations.CopySubKeyTree(hive, _key + @"\A", hive, _key + @"\W", createVolatile: true));
 			Assert.True(IsVolatile(_key + @"\W"));
+			// Mono keeps the volatile keys' parents in that store too, and drops them at a second delete (the one in Dispose).
+			Assert.True(RegistryOperations.DeleteKey(hive, _key));
 		}
 
 		[Fact]
