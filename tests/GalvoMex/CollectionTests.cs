@@ -29,6 +29,10 @@ namespace Tests.GalvoMex
 			var items = Items(new Item { Name = "app", Needs = new[] { "lib" } }, new Item { Name = "lib", Needs = new[] { "core" } }, new Item { Name = "core" });
 			Assert.Equal("core,lib,app", string.Join(",", items.SortTopologically()));
 			Assert.Equal("app,lib,core", string.Join(",", items.SortTopologically(reverse: true)));
+			// Two subjects needing the same one is no cycle.
+			var diamond = Items(new Item { Name = "app", Needs = new[] { "lib", "util" } }, new Item { Name = "lib", Needs = new[] { "core" } },
+				new Item { Name = "util", Needs = new[] { "core" } }, new Item { Name = "core" });
+			Assert.Equal("core,lib,util,app", string.Join(",", diamond.SortTopologically(throwOnError: true)));
 
 			var missing = Items(new Item { Name = "app", Needs = new[] { "gone" } });
 			Assert.Equal("app", string.Join(",", missing.SortTopologically()));
@@ -47,6 +51,8 @@ namespace Tests.GalvoMex
 
 		class PriorityCollector : MonitoredPriorityQueue<int, string>
 		{
+			public PriorityCollector() { }
+			public PriorityCollector(int priority, IEnumerable<string> items) : base(priority, items) { }
 			public readonly List<string> Seen = new List<string>();
 			protected override void ItemDequeued(string entry) { lock (Seen) Seen.Add(entry); }
 		}
@@ -76,6 +82,16 @@ namespace Tests.GalvoMex
 			prioritized.Enqueue(5, "then");
 			Assert.True(Lib.WaitFor(() => { lock (prioritized.Seen) return prioritized.Seen.Count == 3; }));
 			Assert.Equal("first", prioritized.Seen[0]);
+			prioritized.StopMonitoring();
+		}
+
+		[Fact]
+		public void MonitoredPriorityQueueStartsWithItsInitialItems()
+		{
+			var prioritized = new PriorityCollector(1, new[] { "a", "b" });
+			prioritized.StartMonitoring();
+			Assert.True(Lib.WaitFor(() => { lock (prioritized.Seen) return prioritized.Seen.Count == 2; }));
+			Assert.Equal(new[] { "a", "b" }, prioritized.Seen);
 			prioritized.StopMonitoring();
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using GalvoMex;
 using Microsoft.Win32;
 using Xunit;
@@ -46,6 +47,38 @@ namespace Tests.GalvoMex
 		}
 
 		[Fact]
+		public void CopiesKeepValueKindsAndARenameThatCannotCopyKeepsTheSource()
+		{
+			var hive = RegistryHive.CurrentUser;
+			string a = _key + @"\A";
+			Assert.True(RegistryOperations.SetExpandString(hive, a, "e", "%HOME%"));
+			Assert.True(RegistryOperations.CopySubKeyTree(hive, a, hive, _key + @"\B"));
+			Assert.Equal(RegistryValueKind.ExpandString, RegistryOperations.GetValueKind(hive, _key + @"\B", "e"));
+
+			// A key cannot be copied onto itself, so renaming it onto itself leaves it in place.
+			Assert.False(RegistryOperations.RenameRegistrykey(hive, a, hive, a));
+			Assert.True(RegistryOperations.ValueExists(hive, a, "e"));
+		}
+
+		// Mono keeps volatile keys in a store of their own beside the file-backed registry.
+		static bool IsVolatile(string key) => Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
+			".mono", "registry", "volatile-keys", "CurrentUser", key.ToLowerInvariant().Replace('\\', Path.DirectorySeparatorChar)));
+
+		[Fact]
+		public void SettersAndCopiesAskedForVolatileKeysCreateThem()
+		{
+			var hive = RegistryHive.CurrentUser;
+			Assert.True(RegistryOperations.SetDWord(hive, _key + @"\A", "d", 1));
+			Assert.False(IsVolatile(_key + @"\A"));
+			Assert.True(RegistryOperations.SetDWord(hive, _key + @"\V", "d", 1, createVolatile: true));
+			Assert.True(IsVolatile(_key + @"\V"));
+			Assert.True(RegistryOperations.CopySubKeyTree(hive, _key + @"\A", hive, _key + @"\W", createVolatile: true));
+			Assert.True(IsVolatile(_key + @"\W"));
+			// Mono keeps the volatile keys' parents in that store too, and drops them at a second delete (the one in Dispose).
+			Assert.True(RegistryOperations.DeleteKey(hive, _key));
+		}
+
+		[Fact]
 		public void FullKeyNamesSplitIntoHiveAndKey()
 		{
 			Assert.True(RegistryOperations.SplitFullRegKey(@"HKEY_CURRENT_USER\Software\X", out RegistryHive hive, out string key));
@@ -65,6 +98,24 @@ namespace Tests.GalvoMex
 				monitor.Start();
 				Assert.True(monitor.IsMonitoring);
 				Assert.True(monitor.UnregisterKeyFromMonitor(RegistryHive.CurrentUser, _key));
+			}
+		}
+
+		[Fact]
+		public void MonitorUnregistersAFullKeyNameAndStartsAgainAfterStop()
+		{
+			using (var monitor = new RegistryMonitor())
+			{
+				monitor.RegisterKeyToMonitor(@"HKEY_CURRENT_USER\" + _key);
+				Assert.True(monitor.UnregisterKeyFromMonitor(@"HKEY_CURRENT_USER\" + _key));
+				monitor.Start();
+				Thread.Sleep(200);
+				monitor.Stop();
+				Assert.False(monitor.IsMonitoring);
+				monitor.Start();
+				Assert.True(monitor.IsMonitoring);
+				// The new thread rebuilds its wait list instead of failing on an empty one.
+				Assert.False(Lib.WaitFor(() => CollectSink.Has("WaitHandle.WaitAny"), 500));
 			}
 		}
 	}
@@ -103,6 +154,21 @@ namespace Tests.GalvoMex
 			Assert.True(FolderOperations.DeleteFolder(copy));
 			Assert.False(FolderOperations.FolderExists(copy));
 			Assert.False(FileOperations.CopyFile(Path.Combine(_dir, "none.txt"), a));
+		}
+
+		[Fact]
+		public void AMoveThatCannotHappenKeepsTheDestination()
+		{
+			string a = Path.Combine(_dir, "a.txt"), b = Path.Combine(_dir, "b.txt");
+			File.WriteAllText(a, "new");
+			File.WriteAllText(b, "old");
+			Assert.False(FileOperations.MoveFile(Path.Combine(_dir, "none.txt"), b));
+			Assert.Equal("old", File.ReadAllText(b));
+			Assert.True(FileOperations.MoveFile(a, a));
+			Assert.Equal("new", File.ReadAllText(a));
+			Assert.True(FileOperations.MoveFile(a, b));
+			Assert.Equal("new", File.ReadAllText(b));
+			Assert.Equal(new[] { b }, Directory.GetFiles(_dir));
 		}
 
 		[Fact]
