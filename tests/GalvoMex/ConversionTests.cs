@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Security.Cryptography;
 using GalvoMex;
 using GalvoMex.ExtensionMethods;
@@ -38,6 +39,28 @@ namespace Tests.GalvoMex
 			Assert.Equal("ab", "abcd".Left(2));
 			Assert.Equal("cd", "abcd".Right(2));
 			Assert.Equal("xBCx", "abcA".ReplaceCaseInsensitive("a", "x").Replace("bc", "BC"));
+		}
+
+		[Fact]
+		public void TimestampsOfEveryLengthReadAfternoonHoursAndWriteTheSameInAnyCulture()
+		{
+			var afternoon = new DateTime(2026, 1, 2, 13, 4, 5);
+			Assert.Equal(afternoon, "20260102130405".ToDate());
+			Assert.Equal(afternoon.AddMilliseconds(123), "20260102130405123".ToDate());
+			Assert.Equal(afternoon.AddMilliseconds(100), "2026-01-02T13:04:05.1".ToDate());
+			Assert.Equal(afternoon.AddMilliseconds(123), "20260102130405123".ToDateFromFileTime());
+
+			var culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				Assert.Equal("2026/01/02 13:04:05", afternoon.ToSortableString());
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
+
+			// 1 to 3 January 2027 are in the last full Monday week of 2026.
+			Assert.Equal(202652, new DateTime(2027, 1, 1).ToYearWeekNumber(CultureInfo.InvariantCulture));
+			Assert.Equal(202701, new DateTime(2027, 1, 4).ToYearWeekNumber(CultureInfo.InvariantCulture));
 		}
 
 		[Fact]

@@ -41,10 +41,9 @@ namespace GalvoMex
         /// scripts</returns>
         public static string ToSortableString(this DateTime dateTime)
         {
-            // The format string has no fixed culture, so the current culture's date separator
-            // replaces "/"; in a culture that uses "." the output is 2024.03.05 14:07:09. HH gives
-            // a 24-hour clock.
-            return dateTime.ToString("yyyy/MM/dd HH:mm:ss");
+            // The invariant culture keeps "/" and ":" and the Gregorian calendar whatever the
+            // current culture is. HH gives a 24-hour clock.
+            return dateTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -64,8 +63,7 @@ namespace GalvoMex
                                        CultureInfo cultureInfo)
         {
             // Weeks start on Monday, and week 1 is the first full Monday-to-Sunday week. Days
-            // before it belong to the last week of the previous year, numbered 52 or 53, while
-            // Year below still takes the new year.
+            // before it belong to the last week of the previous year, numbered 52 or 53.
             return cultureInfo.Calendar.GetWeekOfYear(date,
                                    CalendarWeekRule.FirstFullWeek,
                                    DayOfWeek.Monday);
@@ -80,15 +78,17 @@ namespace GalvoMex
         /// <returns>integer of the year * 100s and week number</returns>
         public static int ToYearWeekNumber(this DateTime date)
         {
-            // Year times 100 plus week, e.g. 2024 and week 7 give 202407. Because of the week
-            // rule, early January can yield values like 202453.
-            return (date.Year * 100) + date.ToWeekNumber();
+            // Year times 100 plus week, e.g. 2024 and week 7 give 202407. Early January days in
+            // the previous year's last week count to that year, e.g. 202352.
+            int week = date.ToWeekNumber();
+            return ((date.Month == 1 && week > 50 ? date.Year - 1 : date.Year) * 100) + week;
         }
 
         public static int ToYearWeekNumber(this DateTime date,
                                             CultureInfo cultureInfo)
         {
-            return (date.Year * 100) + date.ToWeekNumber(cultureInfo);
+            int week = date.ToWeekNumber(cultureInfo);
+            return ((date.Month == 1 && week > 50 ? date.Year - 1 : date.Year) * 100) + week;
         }
     }
 }

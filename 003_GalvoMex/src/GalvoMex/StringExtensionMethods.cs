@@ -322,26 +322,25 @@ namespace GalvoMex
 
 			var format = String.Empty;
 
-			// The format is chosen by length alone, and any length other than 8, 4, 17, 19 or 21
-			// returns the default. A 4-character input is given a 14-character pattern, so it can
-			// never match and falls back to the default.
+			// The format is chosen by length alone, and any length other than 8, 14, 17, 19 or 21
+			// returns the default.
 			switch (original.Length)
 			{
 				case 8:
 					format = "yyyyMMdd";
 					break;
-				case 4:
-					format = "yyyyMMddhhmmss";
+				case 14:
+					format = "yyyyMMddHHmmss";
 					break;
 				case 17:
-					format = "yyyyMMddhhmmssfff";
+					format = "yyyyMMddHHmmssfff";
 					break;
 				case 19:
 					// The sortable form that DateTime.ToSortableString writes.
 					format = "yyyy/MM/dd HH:mm:ss";
 					break;
 				case 21:
-					format = "yyyy-MM-ddThh:mm:ss.FFFFFFFzzzzzz";
+					format = "yyyy-MM-ddTHH:mm:ss.FFFFFFFK";
 					break;
 				default:
 					return defaultValue;
@@ -374,11 +373,11 @@ namespace GalvoMex
 
 		public static DateTime ToDateFromFileTime(this string fileTimeDate)
 		{
-			// A 17-character value is taken as a timestamp of the form "yyyyMMddhhmmssfff", not as
-			// hex. "hh" is the 12-hour clock, so hours 13 to 23 make ParseExact throw.
+			// A 17-character value is taken as a timestamp of the form "yyyyMMddHHmmssfff", not as
+			// hex.
 			if (fileTimeDate.Length == 17)
 			{
-				return DateTime.ParseExact(fileTimeDate, "yyyyMMddhhmmssfff", CultureInfo.InvariantCulture);
+				return DateTime.ParseExact(fileTimeDate, "yyyyMMddHHmmssfff", CultureInfo.InvariantCulture);
 			}
 
 			// Any other length is read as two 16-digit hex halves, the high and low 32-bit parts
