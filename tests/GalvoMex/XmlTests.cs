@@ -53,6 +53,7 @@ namespace Tests.GalvoMex
 			Assert.Equal(DayOfWeek.Friday, XmlOperations.GetEnumNodeValue(root, "day", DayOfWeek.Monday));
 
 			Assert.Equal(-1, XmlOperations.GetIntNodeValue(root, "missing", -1));
+			Assert.Equal(DayOfWeek.Monday, XmlOperations.GetEnumNodeValueFromStringNode(root, "bad", DayOfWeek.Monday));
 			Assert.Equal(-1, XmlOperations.GetIntNodeValue(root, "bad", -1));
 			Assert.Equal(Guid.Empty, XmlOperations.GetGuidNodeValue(root, "bad"));
 			Assert.Equal(DateTime.MinValue, XmlOperations.GetDateTimeNodeValue(root, "bad"));
@@ -73,6 +74,9 @@ namespace Tests.GalvoMex
 				Assert.Contains("encoding=\"ISO-8859-1\"", File.ReadAllText(path));
 				Assert.Contains((byte)0xE9, bytes);
 				Assert.Equal("é", XmlOperations.CreateDocumentFromFile(path).DocumentElement.InnerText);
+
+				Assert.True(XmlOperations.CreateDocument("<a>x</a>", XmlEncodingType.EUC_JP).TrySave(path));
+				Assert.Contains("encoding=\"EUC-JP\"", File.ReadAllText(path));
 			}
 			finally { File.Delete(path); }
 		}

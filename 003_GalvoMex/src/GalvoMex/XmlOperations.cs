@@ -339,7 +339,7 @@ namespace GalvoMex
                 case XmlEncodingType.ISO_8859_9: return "ISO-8859-9";
                 case XmlEncodingType.ISO_2022_JP: return "ISO-2022-JP";
                 case XmlEncodingType.Shift_JIS: return "Shift_JIS";
-                case XmlEncodingType.EUC_JP: return "EUC_JP";
+                case XmlEncodingType.EUC_JP: return "EUC-JP";
             }
 
             // Any value without a mapping, including a value cast from an integer, throws.
@@ -931,7 +931,7 @@ namespace GalvoMex
             {
                 var valueString = XmlOperations.GetNodeValue(parentNode, name);
 
-                value = valueString.ToEnum<T>(true, default(T));
+                value = valueString.ToEnum<T>(true, defaultValue);
             }
             catch (Exception exception)
             {
