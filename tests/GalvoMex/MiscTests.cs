@@ -64,6 +64,10 @@ namespace Tests.GalvoMex
 
 			Assert.Equal("GalvoMex", new AssemblyInfo(typeof(TimeOfDay).Assembly).Company);
 			Assert.Equal("unknown", new AssemblyInfo(typeof(TimeOfDay).Assembly).Copyright);
+			var mscorlib = typeof(object).Assembly;
+			var info = new AssemblyInfo(mscorlib);
+			Assert.Equal(mscorlib.GetCustomAttribute<AssemblyFileVersionAttribute>().Version, info.FileVersion);
+			Assert.Equal(mscorlib.GetName().Version.ToString(), info.Version);
 
 			Assert.Equal(0, PerformanceCounterFactory.Create("GalvoMex no such category", "none").Increment());
 			Assert.IsType<NullPerformanceCounter>(PerformanceCounterFactory.Create("GalvoMex no such category", "none", string.Empty));

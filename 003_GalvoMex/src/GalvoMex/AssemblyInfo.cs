@@ -19,7 +19,10 @@ namespace GalvoMex
 			string val = String.Empty;
 			try
 			{
-				if (!_attributeValueCache.TryGetValue(property, out val))
+				bool cached;
+				lock (_attributeValueCacheLock)
+					cached = _attributeValueCache.TryGetValue(typeof(T).Name, out val);
+				if (!cached)
 				{
 					// Get the attributes.
 					if (this._assembly != null)
@@ -43,9 +46,9 @@ namespace GalvoMex
 						}
 						lock (_attributeValueCacheLock)
 						{
-							if (!_attributeValueCache.ContainsKey(property))
+							if (!_attributeValueCache.ContainsKey(typeof(T).Name))
 							{
-								_attributeValueCache.Add(property, val);
+								_attributeValueCache.Add(typeof(T).Name, val);
 							}
 						}
 					}
@@ -92,7 +95,10 @@ namespace GalvoMex
 				string val = String.Empty;
 				try
 				{
-					if (!_attributeValueCache.TryGetValue(@"Version", out val))
+					bool cached;
+					lock (_attributeValueCacheLock)
+						cached = _attributeValueCache.TryGetValue(@"Version", out val);
+					if (!cached)
 					{
 						// Get the attributes.
 						if (this._assembly != null)
