@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Security.Cryptography;
 using GalvoMex;
 using GalvoMex.ExtensionMethods;
+using GalvoMex.Obsolete;
 using Xunit;
 
 namespace Tests.GalvoMex
@@ -61,6 +62,16 @@ namespace Tests.GalvoMex
 			// 1 to 3 January 2027 are in the last full Monday week of 2026.
 			Assert.Equal(202652, new DateTime(2027, 1, 1).ToYearWeekNumber(CultureInfo.InvariantCulture));
 			Assert.Equal(202701, new DateTime(2027, 1, 4).ToYearWeekNumber(CultureInfo.InvariantCulture));
+		}
+
+		[Fact]
+		public void ObsoleteCryptoGivesBackWhatItEncrypted()
+		{
+			Assert.Equal("Settings 42", Crypto.Decrypt(Crypto.Encrypt("Settings 42", "key"), "key"));
+			Assert.Equal("Settings 42", Crypto.Decrypt(Crypto.Encrypt("Settings 42", "key", true), "key", true));
+			// Scrambled with key 1, the UTF-16 bytes hold a lone surrogate and the ANSI ones (UTF-8 under Mono) no valid text.
+			Assert.Equal("Settings 42 ä", Crypto.DecryptEx(Crypto.EncryptEx("Settings 42 ä", 1, false, false), 1, false, false));
+			Assert.Equal("Settings 42 ä", Crypto.DecryptEx(Crypto.EncryptEx("Settings 42 ä", 1, false, true), 1, false, true));
 		}
 
 		[Fact]

@@ -67,10 +67,10 @@ namespace GalvoMex.Obsolete
                             e += password.Substring((i + 1) % password.Length, 1).ToCharArray()[0];
                             String enc;
                             if (shortEncryption) {
-                              enc = string.Format("{0:D9}", e % 41);
+                              enc = string.Format("{0:X9}", e);
                               enc = enc.Substring(enc.Length - 2, 2);
                             } else {
-                              enc = string.Format("{0:D13}", e % 41);
+                              enc = string.Format("{0:X13}", e);
                               enc = enc.Substring(enc.Length - 4);
                             }
                             sb.Append(enc);
@@ -112,10 +112,16 @@ namespace GalvoMex.Obsolete
                 byte[] encrypted =
                     (convertToANSI ? Encoding.Default.GetBytes(value) : Encoding.Unicode.GetBytes(value));
                 encrypted = EncryptEx_Private(encrypted, key, salt);
+                // The scrambled bytes are no valid text, so each byte (ANSI) or byte pair (Unicode)
+                // becomes one char as it is, and DecryptEx gets the same bytes back.
                 if (convertToANSI)
-                    returnValue = Encoding.Default.GetString(encrypted);
+                    returnValue = Encoding.GetEncoding(28591).GetString(encrypted);
                 else
-                    returnValue = Encoding.Unicode.GetString(encrypted);
+                {
+                    char[] chars = new char[encrypted.Length / 2];
+                    Buffer.BlockCopy(encrypted, 0, chars, 0, encrypted.Length);
+                    returnValue = new string(chars);
+                }
             }
             catch (Exception exception)
             {
@@ -238,12 +244,12 @@ namespace GalvoMex.Obsolete
                             {
                                 int e;
                                 if (Int32.TryParse(string.Format("{0:D9}",value.Substring(i,2)),
-                                        System.Globalization.NumberStyles.Integer,
+                                        System.Globalization.NumberStyles.HexNumber,
                                         System.Globalization.CultureInfo.InvariantCulture,
                                         out e))
                                 {
                                     e -= password.Substring((i / 2 + 1) % password.Length, 1).ToCharArray()[0];
-                                    sb.Append((char)(e % 41));
+                                    sb.Append((char)(e & 0xFF));
                                 }
                             }
                         }
@@ -253,12 +259,12 @@ namespace GalvoMex.Obsolete
                             {
                                 int e;
                                 if (Int32.TryParse(string.Format("{0:D13}",value.Substring(i,4)),
-                                        System.Globalization.NumberStyles.Integer,
+                                        System.Globalization.NumberStyles.HexNumber,
                                         System.Globalization.CultureInfo.InvariantCulture,
                                         out e))
                                 {
                                     e -= password.Substring((i / 4 + 1) % password.Length, 1).ToCharArray()[0];
-                                    sb.Append((char)(e % 41));
+                                    sb.Append((char)(e & 0xFFFF));
                                 }
                             }
                         }
@@ -295,7 +301,9 @@ namespace GalvoMex.Obsolete
             try
             {
                 byte[] cleartext =
-                    (convertToANSI ? Encoding.Default.GetBytes(encrypted) : Encoding.Unicode.GetBytes(encrypted));
+                    (convertToANSI ? Encoding.GetEncoding(28591).GetBytes(encrypted) : new byte[encrypted.Length * 2]);
+                if (!convertToANSI)
+                    Buffer.BlockCopy(encrypted.ToCharArray(), 0, cleartext, 0, cleartext.Length);
                 cleartext = DecryptEx_Private(cleartext, key, salt);
                 if (convertToANSI)
                     returnValue = Encoding.Default.GetString(cleartext);
