@@ -164,8 +164,8 @@ namespace GalvoMex
 		  IEnumerable<string> args)
 		{
 			// Only public properties carrying CmdLineArgAttribute are filled. KeyValue properties
-			// receive a string and Switch properties a bool, so the property types must match or
-			// SetValue throws. Any other switch type leaves the property untouched.
+			// receive a string and Key properties a bool, so the property types must match or
+			// SetValue throws. Any other argument type leaves the property untouched.
 			objectToFill.GetType().GetProperties()
 			  .Select(p => new
 			  {
