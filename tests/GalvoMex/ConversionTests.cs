@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.Security.Cryptography;
 using GalvoMex;
 using GalvoMex.ExtensionMethods;
+using GalvoMex.Obsolete;
 using Xunit;
 
 namespace Tests.GalvoMex
@@ -38,6 +40,38 @@ namespace Tests.GalvoMex
 			Assert.Equal("ab", "abcd".Left(2));
 			Assert.Equal("cd", "abcd".Right(2));
 			Assert.Equal("xBCx", "abcA".ReplaceCaseInsensitive("a", "x").Replace("bc", "BC"));
+		}
+
+		[Fact]
+		public void TimestampsOfEveryLengthReadAfternoonHoursAndWriteTheSameInAnyCulture()
+		{
+			var afternoon = new DateTime(2026, 1, 2, 13, 4, 5);
+			Assert.Equal(afternoon, "20260102130405".ToDate());
+			Assert.Equal(afternoon.AddMilliseconds(123), "20260102130405123".ToDate());
+			Assert.Equal(afternoon.AddMilliseconds(100), "2026-01-02T13:04:05.1".ToDate());
+			Assert.Equal(afternoon.AddMilliseconds(123), "20260102130405123".ToDateFromFileTime());
+
+			var culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				Assert.Equal("2026/01/02 13:04:05", afternoon.ToSortableString());
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
+
+			// 1 to 3 January 2027 are in the last full Monday week of 2026.
+			Assert.Equal(202652, new DateTime(2027, 1, 1).ToYearWeekNumber(CultureInfo.InvariantCulture));
+			Assert.Equal(202701, new DateTime(2027, 1, 4).ToYearWeekNumber(CultureInfo.InvariantCulture));
+		}
+
+		[Fact]
+		public void ObsoleteCryptoGivesBackWhatItEncrypted()
+		{
+			Assert.Equal("Settings 42", Crypto.Decrypt(Crypto.Encrypt("Settings 42", "key"), "key"));
+			Assert.Equal("Settings 42", Crypto.Decrypt(Crypto.Encrypt("Settings 42", "key", true), "key", true));
+			// Scrambled with key 1, the UTF-16 bytes hold a lone surrogate and the ANSI ones (UTF-8 under Mono) no valid text.
+			Assert.Equal("Settings 42 ä", Crypto.DecryptEx(Crypto.EncryptEx("Settings 42 ä", 1, false, false), 1, false, false));
+			Assert.Equal("Settings 42 ä", Crypto.DecryptEx(Crypto.EncryptEx("Settings 42 ä", 1, false, true), 1, false, true));
 		}
 
 		[Fact]
