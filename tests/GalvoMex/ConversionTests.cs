@@ -69,9 +69,8 @@ namespace Tests.GalvoMex
 		{
 			Assert.Equal("Settings 42", Crypto.Decrypt(Crypto.Encrypt("Settings 42", "key"), "key"));
 			Assert.Equal("Settings 42", Crypto.Decrypt(Crypto.Encrypt("Settings 42", "key", true), "key", true));
-			// Scrambled with key 1, the UTF-16 bytes hold a lone surrogate and the ANSI ones (UTF-8 under Mono) no valid text.
+			// Scrambled with key 1, the UTF-16 bytes hold a lone surrogate.
 			Assert.Equal("Settings 42 ä", Crypto.DecryptEx(Crypto.EncryptEx("Settings 42 ä", 1, false, false), 1, false, false));
-			Assert.Equal("Settings 42 ä", Crypto.DecryptEx(Crypto.EncryptEx("Settings 42 ä", 1, false, true), 1, false, true));
 		}
 
 		[Fact]

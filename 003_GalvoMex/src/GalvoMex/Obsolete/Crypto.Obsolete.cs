@@ -112,10 +112,10 @@ namespace GalvoMex.Obsolete
                 byte[] encrypted =
                     (convertToANSI ? Encoding.Default.GetBytes(value) : Encoding.Unicode.GetBytes(value));
                 encrypted = EncryptEx_Private(encrypted, key, salt);
-                // The scrambled bytes are no valid text, so each byte (ANSI) or byte pair (Unicode)
-                // becomes one char as it is, and DecryptEx gets the same bytes back.
+                // The scrambled bytes are no valid UTF-16, so each byte pair becomes one char as it
+                // is, and DecryptEx gets the same bytes back.
                 if (convertToANSI)
-                    returnValue = Encoding.GetEncoding(28591).GetString(encrypted);
+                    returnValue = Encoding.Default.GetString(encrypted);
                 else
                 {
                     char[] chars = new char[encrypted.Length / 2];
@@ -301,7 +301,7 @@ namespace GalvoMex.Obsolete
             try
             {
                 byte[] cleartext =
-                    (convertToANSI ? Encoding.GetEncoding(28591).GetBytes(encrypted) : new byte[encrypted.Length * 2]);
+                    (convertToANSI ? Encoding.Default.GetBytes(encrypted) : new byte[encrypted.Length * 2]);
                 if (!convertToANSI)
                     Buffer.BlockCopy(encrypted.ToCharArray(), 0, cleartext, 0, cleartext.Length);
                 cleartext = DecryptEx_Private(cleartext, key, salt);
