@@ -113,6 +113,10 @@ namespace GalvoMex.TaskSystem
 
         public bool Run(object taskRunParameters, bool waitForFinish)
         {
+            // A later run waits for its own completions, not for those of the run before.
+            foreach (Task t in tasks.Values)
+                t.Waiter.Reset();
+
             foreach (Task t in tasks.Values)
                 if (t != _waiterTask)
                     t.Run(taskRunParameters);
