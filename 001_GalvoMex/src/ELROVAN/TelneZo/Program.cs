@@ -16,12 +16,12 @@ namespace ELROVAN.TelneZo
                 sync.ProcessSyncDocument(Path.GetFullPath(args[0]));
                 GalvoMex.ELROVANDiagnostics.Trace("Synchronisatie met de FileShare server geslaagd.");
                 // Success exits with code 255, not 0.
-                Environment.Exit(255);
+                Environment.Exit(ExceptionOperations.EXITCODE_SUCCESS);
             }
             catch (Exception exc)
             {
                 GalvoMex.ELROVANDiagnostics.Trace(UtilityException.BuildErrorMessage(exc));
-                Environment.Exit(1);
+                Environment.Exit(ExceptionOperations.EXITCODE_FAILEDINIT);
             }
         }
     }

@@ -50,7 +50,7 @@ namespace ELROVAN.TelneZo.Sync
             catch (Exception ex)
             {
                 // Exit code 5 covers failures while loading or saving the job file.
-                HandleException(ex, 5);
+                HandleException(ex, ExceptionOperations.EXITCODE_FAILEDPROCESSSYNCDOCUMENT);
             }
         }
 
@@ -208,7 +208,7 @@ namespace ELROVAN.TelneZo.Sync
 	        }
 	        catch (Exception ex)
 	        {
-		        HandleException(ex, 2);
+		        HandleException(ex, ExceptionOperations.EXITCODE_FAILEDPROCESSSYNCTASK);
 	        }
         }
 
@@ -245,7 +245,7 @@ namespace ELROVAN.TelneZo.Sync
             }
             catch (Exception ex)
             {
-                HandleException(ex, 3);
+                HandleException(ex, ExceptionOperations.EXITCODE_FAILEDSTARTSYNCRONIZE);
             }
         }
 
@@ -416,7 +416,7 @@ namespace ELROVAN.TelneZo.Sync
                 }
                 catch (Exception ex)
                 {
-                    HandleException(ex, 10);
+                    HandleException(ex, ExceptionOperations.EXITCODE_FAILEDSTARTSYNCPROVIDER);
                 }
             }
             finally
@@ -450,7 +450,7 @@ namespace ELROVAN.TelneZo.Sync
             }
             catch (Exception ex)
             {
-                HandleException(ex, 16);
+                HandleException(ex, ExceptionOperations.EXITCODE_FAILEDCOPYFILE);
             }
         }
 	
@@ -549,11 +549,11 @@ namespace ELROVAN.TelneZo.Sync
             {
                 // Exit code 11 distinguishes a missing directory from other identity failures,
                 // which use 9.
-                HandleException(ex, 11);
+                HandleException(ex, ExceptionOperations.EXITCODE_FAILEDDIRECTORYNOTFOUND);
             }
             catch (Exception ex)
             {
-                HandleException(ex, 9);
+                HandleException(ex, ExceptionOperations.EXITCODE_FAILEDGETSYNCID);
             }
 
             return syncId;
@@ -586,7 +586,7 @@ namespace ELROVAN.TelneZo.Sync
             {
                 // Exit code 4 tells HandleException not to log through this method again, which
                 // would loop.
-                HandleException(ex, 4);
+                HandleException(ex, ExceptionOperations.EXITCODE_FAILEDADDRESULTLOGITEM);
             }
         }
 
@@ -677,7 +677,7 @@ namespace ELROVAN.TelneZo.Sync
             }
             catch (Exception ex)
             {
-                HandleException(ex, 6);
+                HandleException(ex, ExceptionOperations.EXITCODE_FAILEDAPPLIEDCHANGEEVENT);
             }
         }
 
@@ -724,7 +724,7 @@ namespace ELROVAN.TelneZo.Sync
             }
             catch (Exception ex)
             {
-                HandleException(ex, 17);
+                HandleException(ex, ExceptionOperations.EXITCODE_FAILEDAPPLYINGCHANGEEVENT);
             }
         }
 
@@ -756,7 +756,7 @@ namespace ELROVAN.TelneZo.Sync
             }
             catch (Exception ex)
             {
-                HandleException(ex, 17);
+                HandleException(ex, ExceptionOperations.EXITCODE_FAILEDAPPLYINGCHANGEEVENT);
             }
         }
 
@@ -779,7 +779,7 @@ namespace ELROVAN.TelneZo.Sync
             }
             catch (Exception ex)
             {
-                HandleException(ex, 7);
+                HandleException(ex, ExceptionOperations.EXITCODE_FAILEDSKIPPEDCHANGEEVENT);
             }
         }
 	
@@ -791,7 +791,7 @@ namespace ELROVAN.TelneZo.Sync
 		{
 			try
             {
-                if (exitCode != 4 && _syncDocument != null)
+                if (exitCode != ExceptionOperations.EXITCODE_FAILEDADDRESULTLOGITEM && _syncDocument != null)
                 {
                     AddResultLogItem("Exception", UtilityException.BuildErrorMessage(exception));
                 }
