@@ -1,19 +1,7 @@
 using System;
-using System.Globalization;
-using System.Text;
 
 namespace GalvoMex
 {
-    /// <summary>
-    /// The system's ANSI code page, which Crypto works in.
-    /// </summary>
-    static class ANSI
-    {
-        public static byte[] GetBytes(string value) { return Encoding.Default.GetBytes(value); }
-
-        public static string GetString(byte[] value) { return Encoding.Default.GetString(value); }
-    }
-
     static class ELROVANString
     {
         public static class Constant
@@ -24,21 +12,6 @@ namespace GalvoMex
             public const string Hexa = "0000";
             public const string X = "X";
         }
-    }
-
-    static class Utility
-    {
-        public static class String
-        {
-            public static Encoding UTF8 { get { return Encoding.UTF8; } }
-        }
-
-        public static class Date
-        {
-            public static int TicksOfNow { get { return (int)DateTime.Now.Ticks; } }
-        }
-
-        public static IFormatProvider _Culture() { return CultureInfo.InvariantCulture; }
     }
 }
 

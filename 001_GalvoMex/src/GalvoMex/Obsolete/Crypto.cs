@@ -39,8 +39,8 @@ namespace GalvoMex.Obsolete
                     result = new StringBuilder();
                     for (int i = 0; i < value.Length; i++)
                     {
-                        valueAsciiCode = GalvoMex.ANSI.GetBytes(value.Substring(i, 1))[0];
-                        valueAsciiCode += GalvoMex.ANSI.GetBytes(password.Substring((i + 1) % password.Length, 1))[0];
+                        valueAsciiCode = Encoding.Default.GetBytes(value.Substring(i, 1))[0];
+                        valueAsciiCode += Encoding.Default.GetBytes(password.Substring((i + 1) % password.Length, 1))[0];
 
                         if (shortEncryption)
                         {
@@ -78,11 +78,11 @@ namespace GalvoMex.Obsolete
             {
                 //Encrypt 8 bit per time.
                 byte[] encryptedValue = convertToANSI ?
-                    GalvoMex.ANSI.GetBytes(value) : Utility.String.UTF8.GetBytes(value);
+                    Encoding.Default.GetBytes(value) : Encoding.UTF8.GetBytes(value);
 
                 encryptedValue = EncryptEx_Private(encryptedValue, key, salt);
                 encrypted = convertToANSI ?
-                    GalvoMex.ANSI.GetString(encryptedValue) : Encoding.GetEncoding(28591).GetString(encryptedValue);
+                    Encoding.Default.GetString(encryptedValue) : Encoding.GetEncoding(28591).GetString(encryptedValue);
             }
             catch (Exception ex) { System.Windows.Tracker.Instance.Report(ex); }
             return encrypted;
@@ -113,7 +113,7 @@ namespace GalvoMex.Obsolete
                     Array.Resize(ref value, saltIndex2 + 1);
                     Array.Copy(value, saltIndex1, value, saltIndex1 + 2, value.Length - 4);
 
-                    Random r = new Random(Utility.Date.TicksOfNow);
+                    Random r = new Random((int)DateTime.Now.Ticks);
                     value[saltIndex1 + 0] = (byte)r.Next(0, 255);
                     value[saltIndex1 + 1] = (byte)r.Next(0, 255);
                     value[saltIndex2 - 1] = (byte)r.Next(0, 255);
@@ -174,9 +174,9 @@ namespace GalvoMex.Obsolete
                     {
                         for (int i = 0; i < value.Length; i += 2)
                         {
-                            if (!int.TryParse(ELROVANString.Constant.N2 + value.Substring(i, 2), System.Globalization.NumberStyles.AllowHexSpecifier, Utility._Culture(), out valueAsciiCode))
+                            if (!int.TryParse(ELROVANString.Constant.N2 + value.Substring(i, 2), System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture, out valueAsciiCode))
                                 continue;
-                            valueAsciiCode -= GalvoMex.ANSI.GetBytes(password.Substring((i / 2 + 1) % password.Length, 1))[0];
+                            valueAsciiCode -= Encoding.Default.GetBytes(password.Substring((i / 2 + 1) % password.Length, 1))[0];
                             if (valueAsciiCode < 0) valueAsciiCode += 256;
 
                             result.Append((char)(valueAsciiCode % 65535));
@@ -186,9 +186,9 @@ namespace GalvoMex.Obsolete
                     {
                         for (int i = 0; i < value.Length; i += 4)
                         {
-                            if (!int.TryParse(ELROVANString.Constant.Hexa + value.Substring(i, 4), System.Globalization.NumberStyles.AllowHexSpecifier, Utility._Culture(), out valueAsciiCode))
+                            if (!int.TryParse(ELROVANString.Constant.Hexa + value.Substring(i, 4), System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture, out valueAsciiCode))
                                 continue;
-                            valueAsciiCode -= GalvoMex.ANSI.GetBytes(password.Substring((i / 4 + 1) % password.Length, 1))[0];
+                            valueAsciiCode -= Encoding.Default.GetBytes(password.Substring((i / 4 + 1) % password.Length, 1))[0];
 
                             result.Append((char)(valueAsciiCode % 65535));
                         }
@@ -212,11 +212,11 @@ namespace GalvoMex.Obsolete
             try
             {
                 byte[] encryptedValue = convertToANSI ?
-                    GalvoMex.ANSI.GetBytes(encrypted) : Encoding.GetEncoding(28591).GetBytes(encrypted);
+                    Encoding.Default.GetBytes(encrypted) : Encoding.GetEncoding(28591).GetBytes(encrypted);
 
                 encryptedValue = DecryptEx_Private(encryptedValue, key, salt);
                 decrypted = convertToANSI ?
-                    GalvoMex.ANSI.GetString(encryptedValue) : Utility.String.UTF8.GetString(encryptedValue);
+                    Encoding.Default.GetString(encryptedValue) : Encoding.UTF8.GetString(encryptedValue);
             }
             catch (Exception ex) { System.Windows.Tracker.Instance.Report(ex); }
             return decrypted;
