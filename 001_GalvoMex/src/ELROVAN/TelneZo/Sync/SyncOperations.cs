@@ -61,7 +61,7 @@ namespace ELROVAN.TelneZo.Sync
 	        // Defaults to two-way download-then-upload when the session gives no mode or an
 	        // unrecognized one.
 	        var direction = SyncDirectionOrder.DownloadAndUpload;
-	        bool isHidden = false;
+	        bool previewMode = false;
 	        string pfguid;
 	        var options = FileSyncOptions.None;
 	        FileSyncScopeFilter filter = null;
@@ -74,7 +74,7 @@ namespace ELROVAN.TelneZo.Sync
 			        pfguid = XmlOperations.GetAttributeValue(sessionNode, "pfguid");
                     localPath = XmlOperations.GetAttributeValue(sessionNode, ResourceStrings.GetString(1413));
                     remotePath = XmlOperations.GetAttributeValue(sessionNode, ResourceStrings.GetString(1425));
-                    isHidden = XmlOperations.GetBoolAttributeValue(sessionNode, ResourceStrings.GetString(1438), false);
+                    previewMode = XmlOperations.GetBoolAttributeValue(sessionNode, ResourceStrings.GetString(1438), false);
                     _localPath = localPath;
                     _remotePath = remotePath;
 
@@ -197,7 +197,7 @@ namespace ELROVAN.TelneZo.Sync
 			        }
 
 			        //Perform file synchronization
-			        StartSyncronize(pfguid, localPath, remotePath, direction, options, filter, isHidden);
+			        StartSyncronize(pfguid, localPath, remotePath, direction, options, filter, previewMode);
 		        }
 		        else
 		        {
@@ -255,10 +255,10 @@ namespace ELROVAN.TelneZo.Sync
         {
             // Both providers share one filter instance, so exclusions apply on both sides alike.
             FileSyncProvider localProvider = null, remoteProvider = null;
-            string localPathPrefix = string.Empty;
-            string localPathRoot = string.Empty;
-            string remotePathPrefix = string.Empty;
-            string remotePathRoot = string.Empty;
+            string localMetadataFileName = string.Empty;
+            string localMetadataDirectory = string.Empty;
+            string remoteMetadataFileName = string.Empty;
+            string remoteMetadataDirectory = string.Empty;
             string metadataFile = string.Empty;
             string remoteMetadataFile = string.Empty;
 
@@ -282,10 +282,10 @@ namespace ELROVAN.TelneZo.Sync
                     switch (direction)
                     {
                         case SyncDirectionOrder.DownloadAndUpload:
-                            localPathRoot = localPath;
-                            localPathPrefix = pfguid + ResourceStrings.GetString(1707);
-                            remotePathRoot = localPath;
-                            remotePathPrefix = pfguid + ResourceStrings.GetString(1719);
+                            localMetadataDirectory = localPath;
+                            localMetadataFileName = pfguid + ResourceStrings.GetString(1707);
+                            remoteMetadataDirectory = localPath;
+                            remoteMetadataFileName = pfguid + ResourceStrings.GetString(1719);
                             break;
                         case SyncDirectionOrder.Upload:
                         case SyncDirectionOrder.Download:
@@ -309,13 +309,13 @@ namespace ELROVAN.TelneZo.Sync
                                     File.Delete(localPath + ResourceStrings.GetString(581) + pfguid + ResourceStrings.GetString(1719));
                                 }
                             }
-                            localPathRoot = localPath;
-                            localPathPrefix = pfguid + ResourceStrings.GetString(1707);
-                            remotePathRoot = localPath;
-                            remotePathPrefix = pfguid + ResourceStrings.GetString(1719);
+                            localMetadataDirectory = localPath;
+                            localMetadataFileName = pfguid + ResourceStrings.GetString(1707);
+                            remoteMetadataDirectory = localPath;
+                            remoteMetadataFileName = pfguid + ResourceStrings.GetString(1719);
 
-                            metadataFile = localPathRoot + ResourceStrings.GetString(581) + localPathPrefix;
-                            remoteMetadataFile = remotePathRoot + ResourceStrings.GetString(581) + remotePathPrefix;
+                            metadataFile = localMetadataDirectory + ResourceStrings.GetString(581) + localMetadataFileName;
+                            remoteMetadataFile = remoteMetadataDirectory + ResourceStrings.GetString(581) + remoteMetadataFileName;
                             // Metadata present on only one side cannot describe a shared history,
                             // so that lone file is deleted and both sides start fresh.
                             if (File.Exists(metadataFile) && !File.Exists(remoteMetadataFile))
@@ -328,15 +328,15 @@ namespace ELROVAN.TelneZo.Sync
                             }
                             break;
                         case SyncDirectionOrder.UploadAndDownload:
-                            localPathRoot = localPath;
-                            localPathPrefix = pfguid + ResourceStrings.GetString(1707);
-                            remotePathRoot = localPath;
-                            remotePathPrefix = pfguid + ResourceStrings.GetString(1719);
+                            localMetadataDirectory = localPath;
+                            localMetadataFileName = pfguid + ResourceStrings.GetString(1707);
+                            remoteMetadataDirectory = localPath;
+                            remoteMetadataFileName = pfguid + ResourceStrings.GetString(1719);
                             break;
                     }
                     // Keeps the remote provider's metadata file, which lies in the local folder,
                     // out of the synchronized content.
-                    filter.FileNameExcludes.Add(remotePathPrefix);
+                    filter.FileNameExcludes.Add(remoteMetadataFileName);
 	                // Cleared before both passes. A delete seen while the remote root is missing
 	                // sets it, and that then blocks the real pass below.
 	                _abortedSync = false;
@@ -345,8 +345,8 @@ namespace ELROVAN.TelneZo.Sync
                     // Adds stream comparison to whatever options the session chose.
                     options = options | FileSyncOptions.CompareFileStreams;
 
-                    localProvider = new FileSyncProvider(localSyncId.GetGuidId(), localPath, filter, options, localPathRoot, localPathPrefix, localPath, null);
-                    remoteProvider = new FileSyncProvider(remoteSyncId.GetGuidId(), remotePath, filter, options, remotePathRoot, remotePathPrefix, remotePath, null);
+                    localProvider = new FileSyncProvider(localSyncId.GetGuidId(), localPath, filter, options, localMetadataDirectory, localMetadataFileName, localPath, null);
+                    remoteProvider = new FileSyncProvider(remoteSyncId.GetGuidId(), remotePath, filter, options, remoteMetadataDirectory, remoteMetadataFileName, remotePath, null);
 
                     localProvider.SkippedChange += SkippedChange;
                     localProvider.CopyingFile += CopyFile;
@@ -394,8 +394,8 @@ namespace ELROVAN.TelneZo.Sync
 
                     // The metadata files exist only after the preview pass has run, so they are
                     // hidden here and not earlier.
-                    File.SetAttributes(Path.Combine(localPathRoot, localPathPrefix), FileAttributes.Hidden);
-                    File.SetAttributes(Path.Combine(remotePathRoot, remotePathPrefix), FileAttributes.Hidden);
+                    File.SetAttributes(Path.Combine(localMetadataDirectory, localMetadataFileName), FileAttributes.Hidden);
+                    File.SetAttributes(Path.Combine(remoteMetadataDirectory, remoteMetadataFileName), FileAttributes.Hidden);
 
                     // If the preview pass found the remote root missing, the real pass never runs,
                     // so no deletes are applied to the other side.
