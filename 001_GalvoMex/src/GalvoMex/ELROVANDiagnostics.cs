@@ -395,7 +395,6 @@ namespace GalvoMex {
 			/// threshold, so one entry may reach some loggers and not others.
 			/// </summary>
 			protected override void ItemDequeued(LogEntry entry) {
-				string formattedMessage = "";
 				if (entry != null) {
 					// Send entry to all available loggers for logging.
 					lock (_loggersLock) {
@@ -403,8 +402,7 @@ namespace GalvoMex {
 						// other implementation would throw an InvalidCastException here.
 						foreach (ELROVANDiagnostics logger in _loggers.Values) {
 							if (logger.ShouldLog(entry.Severity)) {
-								formattedMessage = logger.FormatMessage(entry, FORMAT_SEPARATOR);
-								logger.PerformLog(formattedMessage);
+								logger.PerformLog(logger.FormatMessage(entry, FORMAT_SEPARATOR));
 							}
 						}
 					}

@@ -17,8 +17,7 @@ namespace GalvoMex {
             bool retVal = false;
             try
             {
-                ServiceController sc = null;
-                sc = new ServiceController(serviceName);
+                ServiceController sc = new ServiceController(serviceName);
                 if (sc != null)
                 {
                     // Only a service in the Stopped state is started; a service in any pending
@@ -52,8 +51,7 @@ namespace GalvoMex {
         public static bool StopService(string serviceName) {
             bool retVal = false;
             try {
-                ServiceController sc = null;
-                sc = new ServiceController(serviceName);
+                ServiceController sc = new ServiceController(serviceName);
                 if (sc != null)
                 {
                     // The mirror of StartService: only a running service is stopped, and a service

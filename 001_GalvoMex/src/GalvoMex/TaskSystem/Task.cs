@@ -114,16 +114,12 @@ namespace GalvoMex.TaskSystem
 
         private void bw_DoWork(object sender, DoWorkEventArgs e)
         {
-            bool execute = false;
-
             // call task-specific task.
             ReportProgress(0, Name);
 
             // Runs on a thread-pool thread; the returned bool becomes Outcome once the run
             // completes.
-            execute = this.Execute(e.Argument);
-
-            e.Result = execute;
+            e.Result = this.Execute(e.Argument);
         }
 
         private void bw_ProgressChanged(object sender, ProgressChangedEventArgs e)

@@ -407,8 +407,7 @@ namespace ELROVAN.TelneZo.Sync
                         remoteProvider.PreviewMode = previewMode;
                         agent.Synchronize();
 
-                        DateTime endTime = DateTime.Now;
-                        runTime = endTime - stTime;
+                        runTime = DateTime.Now - stTime;
 
                         AddResultLogItem(ResourceStrings.GetString(1845), string.Format(ResourceStrings.GetString(1850),
                             status, UtilityString.RemoveDoubleWhitespace(FormatOperations.FormatTime(runTime.TotalSeconds))));
@@ -434,7 +433,6 @@ namespace ELROVAN.TelneZo.Sync
         {
             string message = string.Empty;
             string status = string.Empty;
-            string file = string.Empty;
             int done = 0;
 
             try
@@ -444,8 +442,7 @@ namespace ELROVAN.TelneZo.Sync
                 done = _totalChanges - _changeCount.TotalChanges();
                 done++;
                 message = string.Format(ResourceStrings.GetString(1861), done, _totalChanges);
-                file = e.FilePath;
-                status = string.Format(ResourceStrings.GetString(1872), message, file, e.PercentCopied);
+                status = string.Format(ResourceStrings.GetString(1872), message, e.FilePath, e.PercentCopied);
                 SetMemoryMappedMessage(status);
             }
             catch (Exception ex)
@@ -523,8 +520,7 @@ namespace ELROVAN.TelneZo.Sync
                             try
                             {
                                 syncId = new SyncId(Guid.NewGuid());
-                                string guidFileText = syncId.GetGuidId().ToString(ResourceStrings.GetString(1902));
-                                sw.WriteLine(guidFileText);
+                                sw.WriteLine(syncId.GetGuidId().ToString(ResourceStrings.GetString(1902)));
                             }
                             finally
                             {
