@@ -38,7 +38,7 @@ namespace GalvoMex {
             Install();
         }
 
-        [Conditional("DEBUG")]
+        [Conditional(CONDITIONAL_SYMBOL)]
         private static void Install() {
             AppDomain.CurrentDomain.DomainUnload += OnExit;
             AppDomain.CurrentDomain.ProcessExit += OnExit;
@@ -63,13 +63,13 @@ namespace GalvoMex {
             }
         }
 
-        [Conditional("DEBUG")]
+        [Conditional(CONDITIONAL_SYMBOL)]
         public static void Register(IDisposable disposable) {
             // The indexer overwrites, so registering the same object twice keeps a single entry.
             _disposables[disposable] = null;
         }
 
-        [Conditional("DEBUG")]
+        [Conditional(CONDITIONAL_SYMBOL)]
         public static void Unregister(IDisposable disposable) {
             // Removing an object that was never registered has no effect.
             _disposables.Remove(disposable);

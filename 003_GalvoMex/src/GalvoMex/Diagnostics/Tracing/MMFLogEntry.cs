@@ -42,8 +42,8 @@ namespace GalvoMex.Diagnostics.Tracing
             // The compact form delimits text with single uncommon characters and no escaping, so
             // values must not contain them for an entry to split back correctly.
             string propertySeparator = forView ? "\r\n" : PROPERTY_SEPARATOR;
-            string propertyValueSeparator = forView ? " = " : "ጸ";
-            string traceEntrySeparator = forView ? "\r\n\r\n" : "ᔸ";
+            string propertyValueSeparator = forView ? " = " : PROPERTY_NAME_VALUE_SEPARATOR;
+            string traceEntrySeparator = forView ? "\r\n\r\n" : TRACEENTRY_SEPARATOR;
             foreach (var item in pairs)
             {                
                 builder.Append(item.Key);
