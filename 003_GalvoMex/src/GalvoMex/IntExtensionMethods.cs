@@ -17,8 +17,7 @@ namespace GalvoMex
       {
         // Enum.ToObject accepts undefined numeric values, so only a non-enum T reaches the catch
         // and returns defaultValue.
-        T tempResult = (T) Enum.ToObject(typeof (T), original);
-        outcome = tempResult;
+        outcome = (T) Enum.ToObject(typeof (T), original);
       }
       catch
       {

@@ -225,9 +225,7 @@ namespace GalvoMex
 
 		public static string ToBoolString(this bool original)
 		{
-			var tempValue = original.ToBoolString(ExtensionMethods.BooleanStringRepresentation.YesNo);
-
-			return tempValue;
+			return original.ToBoolString(ExtensionMethods.BooleanStringRepresentation.YesNo);
 		}
 
 		public static string ToBoolString(this bool original,
@@ -280,9 +278,7 @@ namespace GalvoMex
 
 		public static Version ToVersion(this string original)
 		{
-			var version = original.ToVersion(_DefaultVersion);
-
-			return version;
+			return original.ToVersion(_DefaultVersion);
 		}
 
 		public static Version ToVersion(this string original, Version defaultValue)
@@ -301,16 +297,12 @@ namespace GalvoMex
 
 		public static DateTime ToDate(this string original)
 		{
-			var defaultDate = ToDate(original, DateTime.MinValue);
-
-			return defaultDate;
+			return ToDate(original, DateTime.MinValue);
 		}
 
 		public static DateTime ToDate(this string original, string format)
 		{
-			var defaultDate = ToDate(original, format, DateTime.MinValue);
-
-			return defaultDate;
+			return ToDate(original, format, DateTime.MinValue);
 		}
 
 		public static DateTime ToDate(this string original, DateTime defaultValue)
@@ -608,21 +600,14 @@ namespace GalvoMex
 				return null;
 			}
 
-			var returnValue = "";
 			var ptr = SecureStringToBSTR(input);
 
-			returnValue = PtrToStringBSTR(ptr);
-
-			return returnValue;
+			return PtrToStringBSTR(ptr);
 		}
 
 		private static IntPtr SecureStringToBSTR(SecureString ss)
 		{
-			IntPtr bstr = default(IntPtr);
-
-			bstr = Marshal.SecureStringToBSTR(ss);
-
-			return bstr;
+			return Marshal.SecureStringToBSTR(ss);
 		}
 
 		/// <summary>
@@ -656,9 +641,7 @@ namespace GalvoMex
 				return s;
 			}
 
-			var substring = s.Substring(stringLength - length, length);
-
-			return substring;
+			return s.Substring(stringLength - length, length);
 		}
 
 		public static string Left(this string s, int length)
@@ -670,9 +653,7 @@ namespace GalvoMex
 				return s;
 			}
 
-			var substring = s.Substring(0, length);
-
-			return substring;
+			return s.Substring(0, length);
 		}
 
 		#endregion

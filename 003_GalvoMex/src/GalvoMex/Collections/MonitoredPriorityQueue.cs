@@ -80,10 +80,7 @@ namespace GalvoMex.Collections
         {
             // Count is read without the lock only as a cheap pre-check; the locked re-check below
             // is what guards against another thread emptying the queue between the two reads.
-            int approxNumItems = this.Count;
-
-            int minSuccesssfullyReadItems = 0;
-            if (approxNumItems > minSuccesssfullyReadItems)
+            if (this.Count > 0)
             {
                 lock (this._lockMe)
                 {

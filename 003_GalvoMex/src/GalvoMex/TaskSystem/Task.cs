@@ -65,8 +65,7 @@ public abstract class Task
     {
         // Sends an initial zero-percent report before Execute runs.
         ReportProgress(0, "");
-        bool flag = Execute(e.Argument);
-        e.Result = flag;
+        e.Result = Execute(e.Argument);
     }
 
     private void bw_ProgressChanged(object sender, ProgressChangedEventArgs e)

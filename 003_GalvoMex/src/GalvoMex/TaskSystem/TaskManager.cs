@@ -202,7 +202,6 @@ namespace GalvoMex.TaskSystem
             
             protected override bool Execute(object taskRunParameters)
             {
-                int count = _tasks.Count;
                 for (int i = 0; i < _tasks.Count; i++)
                 {
                     // Blocks on each task in turn, so the waiter finishes only after the slowest

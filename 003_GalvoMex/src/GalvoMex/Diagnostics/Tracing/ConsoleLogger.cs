@@ -27,14 +27,12 @@ namespace GalvoMex.Diagnostics.Tracing
 		{
 			// The timestamp format has a trailing space inside the braces, so the time is followed
 			// by two spaces before the separator. The separator argument is not used.
-			string message = string.Format(
+			return string.Format(
 				@"{0:HH:mm:ss dd.MM.yyyy } | {1} | {2} | {3}",
 				entry.Timestamp,
 				entry.Severity,
 				entry.Category,
 				entry.Message);
-
-			return message;
 		}
 
 		/// <summary>

@@ -49,8 +49,7 @@ namespace GalvoMex.Diagnostics.Tracing
 			logMessageParts[6] = entry.CallerType;
 			logMessageParts[7] = " | ";
 			logMessageParts[8] = entry.Message;
-			string formattedLogMessage = string.Concat(logMessageParts);
-			return formattedLogMessage;
+			return string.Concat(logMessageParts);
 		}
 
 		/// <summary>
