@@ -134,7 +134,7 @@ namespace GalvoMex
 		/// </summary>
 		static string ReadKeyValueArg(IEnumerable<string> args, string keyName)
 		{
-			var rawArg = args.Select(arg => new { keyName = arg, parts = arg.Split('=') })
+			var rawArg = args.Select(arg => new { arg, parts = arg.Split('=') })
 				.Where(argWithParts => argWithParts.parts.Length > 1 && argWithParts.parts[0] == keyName)
 				.Select(argWithParts => new { Result = string.Join("=", argWithParts.parts.Skip(1)).Trim('\"') })
 				.FirstOrDefault();

@@ -62,8 +62,8 @@ namespace GalvoMex
 				var st = new StackTrace(true);
 				var companyNameCache = new Dictionary<string, bool>();
 				string sTrace = string.Empty;
-				string sTrackTrace = string.Empty;
-				int d = 0;
+				string previousTrace = string.Empty;
+				int repeatCount = 0;
 
 				for (int i = 0; i < st.FrameCount; ++i)
 				{
@@ -93,20 +93,20 @@ namespace GalvoMex
 					int lineNumber = frame.GetFileLineNumber();
 					if (lineNumber > 0) sTrace += "(Line: " + lineNumber + ")";
 					// Consecutive identical frames are written once with their count.
-					if (sTrace != sTrackTrace && sTrackTrace != string.Empty)
+					if (sTrace != previousTrace && previousTrace != string.Empty)
 					{
-						AddProcedureToStackTrace(stackTrace, sTrackTrace, d);
-						d = 1;
+						AddProcedureToStackTrace(stackTrace, previousTrace, repeatCount);
+						repeatCount = 1;
 					}
 					else
 					{
-						d++;
+						repeatCount++;
 					}
-					sTrackTrace = sTrace;
+					previousTrace = sTrace;
 				}
-				if (d > 0)
+				if (repeatCount > 0)
 				{
-					AddProcedureToStackTrace(stackTrace, sTrackTrace, d);
+					AddProcedureToStackTrace(stackTrace, previousTrace, repeatCount);
 				}
 			}
 			catch (Exception)

@@ -42,13 +42,13 @@ namespace GalvoMex
 		{
 			// Reads the company attribute only from this assembly, not the entry assembly, and
 			// ignores inherited attributes.
-			object[] companyName = Assembly.GetExecutingAssembly().GetCustomAttributes(
+			object[] companyAttributes = Assembly.GetExecutingAssembly().GetCustomAttributes(
 				typeof(AssemblyCompanyAttribute),
 				false);
 
 			// Falls back to a fixed name when the attribute is missing, so _companyName is never
 			// null after construction.
-			if(companyName.Length == 0 || !(companyName[0] is AssemblyCompanyAttribute))
+			if(companyAttributes.Length == 0 || !(companyAttributes[0] is AssemblyCompanyAttribute))
 			{
 				_companyName = "ELROVAN";
 				ELROVANDiagnostics.TraceWarning("Unable to find AssemblyCompany. "
@@ -56,7 +56,7 @@ namespace GalvoMex
 			}
 			else
 			{
-				_companyName = ((AssemblyCompanyAttribute)companyName[0]).Company.ToString();
+				_companyName = ((AssemblyCompanyAttribute)companyAttributes[0]).Company.ToString();
 			}
 
 			// These must be created before AddExceptionSink below, which locks on _lockMe and adds

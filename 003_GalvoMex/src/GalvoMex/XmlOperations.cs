@@ -176,7 +176,7 @@ namespace GalvoMex
             var value = (string)null;
             var ch = (char)0;
             var xmlText = (XmlText)null;
-            var ns = (string)null;
+            var escaped = (string)null;
             var document = (XmlDocument)null;
 
             try
@@ -218,13 +218,13 @@ namespace GalvoMex
                         // escaped form. For example, '&' gives "&amp;" and '<' gives "&lt;". Any
                         // character the writer leaves as it is comes back unchanged.
                         xmlText = new XmlDocument().CreateTextNode(value);
-                        ns = xmlText.OuterXml;
+                        escaped = xmlText.OuterXml;
 
-                        ELROVANDiagnostics.TraceWarning("Fixing XML character {0} as {1}", value, ns);
+                        ELROVANDiagnostics.TraceWarning("Fixing XML character {0} as {1}", value, escaped);
 
                         // If escaping does not change the character, a splice cannot help, so the
                         // repair gives up and returns null.
-                        if (ns == value)
+                        if (escaped == value)
                         {
                             return null;
                         }
@@ -233,7 +233,7 @@ namespace GalvoMex
                         // Splices the escaped text in place of the single character. Example: with
                         // "<v>1 & 2</v>" and an error at position 6, prefix "<v>1 " plus "&amp;"
                         // plus suffix " 2</v>" gives "<v>1 &amp; 2</v>".
-                        xmlLines[lineNumber - 1] = string.Format("{0}{1}{2}", xmlLines[lineNumber - 1].Substring(0, linePosition - 1), ns, xmlLines[lineNumber - 1].Substring(linePosition));
+                        xmlLines[lineNumber - 1] = string.Format("{0}{1}{2}", xmlLines[lineNumber - 1].Substring(0, linePosition - 1), escaped, xmlLines[lineNumber - 1].Substring(linePosition));
 
                         // The lines are joined with Environment.NewLine, the same separator used
                         // to split the string. A file read with ReadAllLines may have had

@@ -19,7 +19,7 @@ namespace GalvoMex.Diagnostics
         /// below always return the same instances.
         /// </summary>
         private static IRESPerformanceCounter _queuedLogItemsCounter;
-        private static IRESPerformanceCounter _processedPerSecondslLogItemsCounter;
+        private static IRESPerformanceCounter _processedLogItemsCounter;
         #endregion Constants and Fields
 
         #region Constructors
@@ -40,7 +40,7 @@ namespace GalvoMex.Diagnostics
                 string.Empty);
 
             // Also has no instance name; the queue and the rate counter share one category.
-            _processedPerSecondslLogItemsCounter =
+            _processedLogItemsCounter =
                 PerformanceCounterFactory.Create(
                     CATEGORY_NAME, COUNTER_NAME_NUMBER_OF_LOG_ITEMS_PERSECOND, string.Empty);
         }
@@ -62,7 +62,7 @@ namespace GalvoMex.Diagnostics
         /// </summary>
         public static IRESPerformanceCounter ProcessedLogItemsCounter
         {
-            get { return _processedPerSecondslLogItemsCounter; }
+            get { return _processedLogItemsCounter; }
         }
 
         #endregion

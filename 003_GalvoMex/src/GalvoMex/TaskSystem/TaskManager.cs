@@ -30,11 +30,11 @@ namespace GalvoMex.TaskSystem
 
         public static TaskManager CreateManager(Assembly taskAssembly)
         {
-            TaskManager tmp = new TaskManager();
+            TaskManager manager = new TaskManager();
 
-            tmp.Initialize(taskAssembly);
+            manager.Initialize(taskAssembly);
 
-            return tmp;
+            return manager;
         }
 
         public event EventHandler<TaskProgressEventArgs> TaskProgress;
@@ -76,7 +76,7 @@ namespace GalvoMex.TaskSystem
         {
             Type taskType = typeof(Task);
 
-            List<string> dependensis = new List<string>();
+            List<string> dependencies = new List<string>();
 
             foreach (Type taskClass in tasks.Keys)
             {
@@ -98,11 +98,11 @@ namespace GalvoMex.TaskSystem
                     // Gives lines such as "ImportTask -- ExportTask", one per matching local, so
                     // the same pair can appear more than once.
                     string depStr = string.Format("{0} -- {1}", taskClass.Name, localVar.LocalType.Name);
-                    dependensis.Add(depStr);
+                    dependencies.Add(depStr);
                 }
             }
 
-            return dependensis;
+            return dependencies;
         }
 
         void t_TaskProgress(object sender, TaskProgressEventArgs e)
