@@ -71,8 +71,7 @@ namespace GalvoMex
             Type sourceType = source.GetType();
 
             bool caseFound = false;
-            CaseInfo[] casesRef = cases;
-            foreach (CaseInfo c in casesRef)
+            foreach (CaseInfo c in cases)
             {
                 // IsAssignableFrom makes a case match the exact type, any base class or any
                 // implemented interface, so list the more specific cases first.
