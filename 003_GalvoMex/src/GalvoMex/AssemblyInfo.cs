@@ -31,9 +31,9 @@ namespace GalvoMex
 							this._assembly.GetCustomAttributes(typeof(T), false);
 						if ((attributes != null) && (attributes.Length > 0))
 						{
-							PropertyInfo property1 =
+							PropertyInfo propertyInfo =
 								attributes[0].GetType().GetProperty(property);
-							val = property1.GetValue(attributes[0], null).ToString();
+							val = propertyInfo.GetValue(attributes[0], null).ToString();
 						}
 						else
 						{

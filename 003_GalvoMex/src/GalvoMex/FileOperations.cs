@@ -89,16 +89,16 @@ namespace GalvoMex
 
         public static bool FileExists(string filePath)
         {
-            bool FileExists = false;
+            bool exists = false;
             try
             {
-                FileExists = File.Exists(filePath);
+                exists = File.Exists(filePath);
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
             }
-            return FileExists;
+            return exists;
         }
 
         public static long FileLength(string filePath)

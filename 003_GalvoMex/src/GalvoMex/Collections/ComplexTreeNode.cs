@@ -54,7 +54,7 @@ namespace GalvoMex.Collections
 			get
 			{
 				ComplexTreeNode<TSubject> item = this;
-				int num = 0;
+				int depth = 0;
 				while (true)
 				{
 					ComplexTreeNode<TSubject> parent = item.Parent;
@@ -63,9 +63,9 @@ namespace GalvoMex.Collections
 						break;
 					}
 					item = parent;
-					++num;
+					++depth;
 				}
-				return num;
+				return depth;
 			}
 		}
 		public override string ToString()
