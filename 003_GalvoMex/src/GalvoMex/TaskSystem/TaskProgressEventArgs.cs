@@ -3,7 +3,7 @@ using System;
 namespace GalvoMex.TaskSystem
 {
     /// <summary>
-    /// Event arguments for <see cref="Task.Progress"/> event.
+    /// Event arguments for <see cref="Task.TaskProgress"/> event.
     /// </summary>
     public class TaskProgressEventArgs: EventArgs
     {
