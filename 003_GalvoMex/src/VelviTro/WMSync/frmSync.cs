@@ -36,10 +36,10 @@ namespace VelviTro.WMSync
                 Point lastGoodPoint = Location;
                 // Only a position of exactly (-20000, -20000) is left alone. Any other position,
                 // even with one coordinate matching, is logged and reset.
-                if (lastGoodPoint.X == -20000)
+                if (lastGoodPoint.X == FIXED_COORDINATE)
                 {
                     Point whereWeShouldBe = Location;
-                    if (whereWeShouldBe.Y == -20000)
+                    if (whereWeShouldBe.Y == FIXED_COORDINATE)
                     {
                         return;
                     }
@@ -47,7 +47,7 @@ namespace VelviTro.WMSync
                 ELROVANDiagnostics.TraceDebug("frmSync_Move: Ignoring move event sent before window was ever visible.");
                 // Setting Location raises Move again, but that nested call returns at once because
                 // both coordinates now equal -20000.
-                Location = new Point(-20000, -20000);
+                Location = new Point(FIXED_COORDINATE, FIXED_COORDINATE);
             }
         }
 
