@@ -33,13 +33,11 @@ namespace VelviTro.WMSync
         {
             if (Immovable)
             {
-                Point lastGoodPoint = Location;
                 // Only a position of exactly (-20000, -20000) is left alone. Any other position,
                 // even with one coordinate matching, is logged and reset.
-                if (lastGoodPoint.X == FIXED_COORDINATE)
+                if (Location.X == FIXED_COORDINATE)
                 {
-                    Point whereWeShouldBe = Location;
-                    if (whereWeShouldBe.Y == FIXED_COORDINATE)
+                    if (Location.Y == FIXED_COORDINATE)
                     {
                         return;
                     }
