@@ -59,7 +59,7 @@ namespace VelviTro.WMSync.WMIntegration
         /// </summary>
         private static DirectionTypes Direction(SyncRequest request)
         {
-            return (DirectionTypes)(int)request.Direction;
+            return (DirectionTypes)request.Direction;
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace VelviTro.WMSync.WMIntegration
         /// </summary>
         private static SyncStatusCode Code(UserSettings.Sync.SyncStatus status)
         {
-            return status == null ? SyncStatusCode.Unknown : (SyncStatusCode)(int)status.Status;
+            return status == null ? SyncStatusCode.Unknown : (SyncStatusCode)status.Status;
         }
 
         private static SyncStatusBaseResponseMessage Statuses<T>(SyncStatusBaseResponseMessage response, IEnumerable<T> requests,
