@@ -167,11 +167,11 @@ namespace VelviTro.UserSettings.Sync.Files
             // by name matching nor deleted during cleanup.
             if (parameters.Direction == DirectionTypes.LocalToRemote)
             {
-                bool isNewManifest;
+                bool signatureOk;
                 previousManifest = Manifest.Load(
                     Manifest.ConstructFileFullName(parameters.LocalFolder, localSettingsIdentifier, false),
                     SyncLocation.Remote,
-                    out isNewManifest);
+                    out signatureOk);
 
                 // A missing manifest skips this pass but still marks the status Completed, so a
                 // bidirectional run goes on to the download pass.

@@ -140,11 +140,11 @@ namespace VelviTro.UserSettings.Sync.Tracking
             var sourceFileInfos = CreateFileInfoLists(container, searchPattern, localfolder, SyncLocation.Local, false);
 
             var targetFileInfos = CreateFileInfoLists(container, searchPattern, remotefolder, SyncLocation.Remote, false);
-            bool flagForced;
+            bool signatureOk;
             // The manifest is read from the local folder (the true argument), not the remote one.
             // It holds what the remote looked like at the last sync down, and it is merged into
             // the freshly scanned remote list.
-            var prevRemoteFileInfos = Manifest.LoadOrCreate(Manifest.ConstructFileFullName(localfolder, container, true), SyncLocation.Remote, container, out flagForced).Files;    
+            var prevRemoteFileInfos = Manifest.LoadOrCreate(Manifest.ConstructFileFullName(localfolder, container, true), SyncLocation.Remote, container, out signatureOk).Files;    
             ApplyPreviousKnowledge(targetFileInfos, prevRemoteFileInfos);
 
             Sync(container, sourceFileInfos, targetFileInfos);
