@@ -206,8 +206,7 @@ namespace VelviTro.UserSettings.Sync.Tracking
                         // The new entry is added even when the copy was skipped or simulated. This
                         // keeps the delete pass from treating it as an orphan, and the source name
                         // is kept on the target side.
-                        var mostConfident = new ExtendedFileInfo(filename);
-                        targetFileInfos.Add(mostConfident);
+                        targetFileInfos.Add(new ExtendedFileInfo(filename));
                     }
                 }
 

@@ -93,8 +93,7 @@ namespace VelviTro.UserSettings.Sync.Tracking
         {
             // The local folder check comes first; on failure the phase is UNKNOWN_EMPTY, unlike
             // the remote failure's OUT_FAILEDFOLDERREMOTE.
-            bool logicalLocation = EnsureFolderExists(localFolder);
-            if (!logicalLocation)
+            if (!EnsureFolderExists(localFolder))
                 return new SyncStatus() { Status = SyncStatusCode.Failed, Phase = SyncPhase.UNKNOWN_EMPTY };
 
             if (!EnsureFolderExists(remoteFolder))
