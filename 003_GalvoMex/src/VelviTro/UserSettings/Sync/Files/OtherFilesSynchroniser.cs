@@ -22,13 +22,11 @@ namespace VelviTro.UserSettings.Sync.Files
         {
             if (!this.EnsureFolderExists(localFolder))
             {
-                var syncStatus = new SyncStatus { Phase = SyncPhase.FailedStartingSourceFolderNotExists, Status = SyncStatusCode.Failed };
-                return syncStatus;
+                return new SyncStatus { Phase = SyncPhase.FailedStartingSourceFolderNotExists, Status = SyncStatusCode.Failed };
             }
             if (!this.EnsureFolderExists(remoteFolder))
             {
-                var syncStatus = new SyncStatus { Status = SyncStatusCode.Failed, Phase = SyncPhase.FailedStartingTargetFolderNotExists };
-                return syncStatus;
+                return new SyncStatus { Status = SyncStatusCode.Failed, Phase = SyncPhase.FailedStartingTargetFolderNotExists };
             }
 
             SettingContainer settingsContainer = new SettingContainer(Guid.NewGuid(), String.Empty);
