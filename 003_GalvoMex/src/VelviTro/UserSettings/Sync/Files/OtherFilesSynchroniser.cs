@@ -69,10 +69,10 @@ namespace VelviTro.UserSettings.Sync.Files
 
             try
             {
-                string pathFolder1 = Path.Combine(parameters.LocalFolder, LOCKFILENAME);
-                string pathFolder2 = Path.Combine(parameters.RemoteFolder, LOCKFILENAME);
+                string localLockFile = Path.Combine(parameters.LocalFolder, LOCKFILENAME);
+                string remoteLockFile = Path.Combine(parameters.RemoteFolder, LOCKFILENAME);
 
-                using (var locker = new LockerHelper(pathFolder1, pathFolder2))
+                using (var locker = new LockerHelper(localLockFile, remoteLockFile))
                 {
                     // When either lock cannot be taken, nothing is copied or deleted and the run
                     // ends as Failed.
@@ -146,15 +146,15 @@ namespace VelviTro.UserSettings.Sync.Files
                 .ToList();
 
             // We track the local and the remote preference file.
-            string fileFullName1 = Path.Combine(parameters.LocalFolder, KLUDGED_PrinterPreferences_FILE);
+            string localPreferencesFile = Path.Combine(parameters.LocalFolder, KLUDGED_PrinterPreferences_FILE);
             // The printer preferences file sits in a subfolder, so the top-level scan misses it
             // and it is added by hand when present.
-            if (FileOperations.FileExists(fileFullName1))
-                localFiles.Add(new FileInfo(fileFullName1));
+            if (FileOperations.FileExists(localPreferencesFile))
+                localFiles.Add(new FileInfo(localPreferencesFile));
 
-            string fileFullName2 = Path.Combine(parameters.RemoteFolder, KLUDGED_PrinterPreferences_FILE);
-            if (FileOperations.FileExists(fileFullName2))
-                remoteFiles.Add((new FileInfo(fileFullName2)));
+            string remotePreferencesFile = Path.Combine(parameters.RemoteFolder, KLUDGED_PrinterPreferences_FILE);
+            if (FileOperations.FileExists(remotePreferencesFile))
+                remoteFiles.Add((new FileInfo(remotePreferencesFile)));
 
             var localSettingsIdentifier = new SettingContainer(
                     Guid.Empty,
