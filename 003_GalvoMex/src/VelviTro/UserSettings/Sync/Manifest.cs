@@ -82,17 +82,13 @@ namespace VelviTro.UserSettings.Sync
 
         public static Manifest CreateForPhysicalLocation(SyncLocation location, string filePath, SettingContainer settingContainer)
         {
-            Manifest m = new Manifest(location, filePath, settingContainer);
-
-            return m;
+            return new Manifest(location, filePath, settingContainer);
         }
 
         public static Manifest Create(SyncLocation location, string folder, SettingContainer settingContainer, bool forTracking)
         {
             string filePath = ConstructFileFullName(folder, settingContainer, forTracking);
-            Manifest m = new Manifest(location, filePath, settingContainer);
-
-            return m;
+            return new Manifest(location, filePath, settingContainer);
         }
 
         /// <summary>
@@ -260,8 +256,7 @@ namespace VelviTro.UserSettings.Sync
 
         public Manifest CreateShallowClone()
         {
-            Manifest shallowCopy = Manifest.CreateForPhysicalLocation(Location, FilePath, this.Container);
-            return shallowCopy;
+            return Manifest.CreateForPhysicalLocation(Location, FilePath, this.Container);
         }
 
         /// <summary>
@@ -574,14 +569,12 @@ namespace VelviTro.UserSettings.Sync
 
         private static XmlReader CreateReader(XmlNodeReader baseReader, bool checkSchema)
         {
-            XmlReader xr = XmlReader.Create(baseReader, ConstructXmlReaderSettings(checkSchema));
-            return xr;
+            return XmlReader.Create(baseReader, ConstructXmlReaderSettings(checkSchema));
         }
 
         private static XmlReader CreateReader(Stream stream, bool checkSchema)
         {
-            XmlReader xr = XmlReader.Create(stream, ConstructXmlReaderSettings(checkSchema));
-            return xr;
+            return XmlReader.Create(stream, ConstructXmlReaderSettings(checkSchema));
         }
 
         private static XmlReaderSettings ConstructXmlReaderSettings(bool checkSchema)
