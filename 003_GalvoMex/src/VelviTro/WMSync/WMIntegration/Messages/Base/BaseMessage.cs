@@ -97,8 +97,7 @@ namespace VelviTro.WMSync.WMIntegration.Messages.Base
 
             // ReadString reads a 7-bit encoded byte length and then decodes that many bytes as
             // UTF-16.
-            var messageAsText = inputStreamReader.ReadString();
-            string xmlString = messageAsText;
+            string xmlString = inputStreamReader.ReadString();
 
             try
             {
