@@ -38,10 +38,10 @@ namespace VelviTro.WMSync.WMIntegration.Messages.Request
             {
                 // Every child node becomes an entry, whatever its name, and the return value of
                 // each entry's FromXml is ignored.
-                foreach (XmlNode responseNode in requestsNode.ChildNodes)
+                foreach (XmlNode requestNode in requestsNode.ChildNodes)
                 {
                     request = new DeleteCaptureRequest();
-                    request.FromXml(responseNode);
+                    request.FromXml(requestNode);
                     SyncRequests.Add(request);
                 }
             }
