@@ -268,12 +268,12 @@ namespace ELROVAN.IO.Pipes
         /// Sends the first ping; after that each write completion sends the next. This thread only
         /// waits until Stop so that it keeps its pool thread busy.
         /// </summary>
-        private void PingOfLifeLoop(Object x)
+        private void PingOfLifeLoop(Object state)
         {
             UTF8Encoding encoding;
             Byte[] message;
 
-            ConnectedPipeState cps = (ConnectedPipeState)x;
+            ConnectedPipeState cps = (ConnectedPipeState)state;
 
             encoding = new UTF8Encoding();
             // The tick count makes each ping's text distinct, for example "[PING <id>; 12345]".
