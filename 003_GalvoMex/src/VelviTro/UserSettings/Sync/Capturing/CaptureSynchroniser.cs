@@ -56,9 +56,6 @@ namespace VelviTro.UserSettings.Sync.Capturing
             syncTarea.RemoteFolder = remoteFolder;
             syncTarea.Direction = direction;
             this.Parameters = syncTarea;
-            // Reads back from Parameters so the manifest paths below are set on the same object
-            // the task receives.
-            syncTarea = (CaptureTaskParameters)this.Parameters;
             syncTarea.LocalManifestFile = Manifest.ConstructFileFullName(localFolder, settingsContainer, false);
             syncTarea.RemoteManifestFile = Manifest.ConstructFileFullName(remoteFolder, settingsContainer, false);
 
