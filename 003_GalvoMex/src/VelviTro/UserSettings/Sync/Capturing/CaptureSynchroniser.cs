@@ -50,14 +50,14 @@ namespace VelviTro.UserSettings.Sync.Capturing
             }
 
             // Do the actual deletion as indicated
-            CaptureTaskParameters syncTarea = new CaptureTaskParameters();
-            syncTarea.SettingsContainer = settingsContainer;
-            syncTarea.LocalFolder = localFolder;
-            syncTarea.RemoteFolder = remoteFolder;
-            syncTarea.Direction = direction;
-            this.Parameters = syncTarea;
-            syncTarea.LocalManifestFile = Manifest.ConstructFileFullName(localFolder, settingsContainer, false);
-            syncTarea.RemoteManifestFile = Manifest.ConstructFileFullName(remoteFolder, settingsContainer, false);
+            CaptureTaskParameters taskParameters = new CaptureTaskParameters();
+            taskParameters.SettingsContainer = settingsContainer;
+            taskParameters.LocalFolder = localFolder;
+            taskParameters.RemoteFolder = remoteFolder;
+            taskParameters.Direction = direction;
+            this.Parameters = taskParameters;
+            taskParameters.LocalManifestFile = Manifest.ConstructFileFullName(localFolder, settingsContainer, false);
+            taskParameters.RemoteManifestFile = Manifest.ConstructFileFullName(remoteFolder, settingsContainer, false);
 
             UpdateSyncStatus(SyncStatusCode.Synchronising);
             // The task is only created here, so the continuation and the registration can be
@@ -100,14 +100,14 @@ namespace VelviTro.UserSettings.Sync.Capturing
                 return new SyncStatus { Status = SyncStatusCode.Failed, Phase = SyncPhase.RemoteFolderUnavailable };
             }
 
-            CaptureTaskParameters syncTarea = new CaptureTaskParameters();
-            syncTarea.SettingsContainer = settingsContainer;
-            syncTarea.LocalFolder = localFolder;
-            syncTarea.RemoteFolder = remoteFolder;
-            syncTarea.NumberOfHistoryItemsToKeep = maxHistoryItems;
-            syncTarea.LocalManifestFile = Manifest.ConstructFileFullName(localFolder, settingsContainer, false);
-            syncTarea.RemoteManifestFile = Manifest.ConstructFileFullName(remoteFolder, settingsContainer, false);
-            this.Parameters = syncTarea;
+            CaptureTaskParameters taskParameters = new CaptureTaskParameters();
+            taskParameters.SettingsContainer = settingsContainer;
+            taskParameters.LocalFolder = localFolder;
+            taskParameters.RemoteFolder = remoteFolder;
+            taskParameters.NumberOfHistoryItemsToKeep = maxHistoryItems;
+            taskParameters.LocalManifestFile = Manifest.ConstructFileFullName(localFolder, settingsContainer, false);
+            taskParameters.RemoteManifestFile = Manifest.ConstructFileFullName(remoteFolder, settingsContainer, false);
+            this.Parameters = taskParameters;
 
             UpdateSyncStatus(SyncStatusCode.Synchronising);
             Task = new Task<SyncResult>(p => SynchroniseCaptureTask(p as CaptureTaskParameters), Parameters);
