@@ -113,10 +113,10 @@ namespace VelviTro.UserSettings.Sync
             Process currentProcess = Process.GetCurrentProcess();
             // The "STALE IN 10 HOURS" text is for readers only; staleness is decided purely by the
             // file's last-write time, which is kept at most about 4 seconds ahead of now.
-            string contents2 = string.Format("{3} Locked at {0} by {1}:{2}. STALE IN 10 HOURS", DateTime.UtcNow.ToSortableString(), Environment.MachineName, currentProcess.SessionId, currentProcess.Id);
+            string lockContents = string.Format("{3} Locked at {0} by {1}:{2}. STALE IN 10 HOURS", DateTime.UtcNow.ToSortableString(), Environment.MachineName, currentProcess.SessionId, currentProcess.Id);
             // Created exclusively, so of two processes that both found no lock file only one writes it.
             using (StreamWriter writer = new StreamWriter(new FileStream(_lockFile, FileMode.CreateNew)))
-                writer.Write(contents2);
+                writer.Write(lockContents);
             // The last-write time is set into the future on purpose. Other processes treat the
             // lock as live only while this time is still ahead of their clock, so a holder that
             // stops refreshing goes stale about 4 seconds later.
