@@ -108,14 +108,14 @@ namespace VelviTro.UserSettings.Sync.Capturing
 
 			// Build a list of all dates from these file collections, for files that
 			// are in the given file group
-			var temp = new List<FileDigest>();
-			temp.AddRange(local.Files.Where(f => (f.Group == _filegroup)));
-			temp.AddRange(remote.Files.Where(f => (f.Group == _filegroup)));
+			var groupFiles = new List<FileDigest>();
+			groupFiles.AddRange(local.Files.Where(f => (f.Group == _filegroup)));
+			groupFiles.AddRange(remote.Files.Where(f => (f.Group == _filegroup)));
 
 			// #######################################################################################
 			// NOTE: Clone the FileDigests!!! Clones should be changed, originals should not!
 			// #######################################################################################
-			List<DateTime> AllDates = temp.Select(f => f.FileDateTimeUtc).Distinct().OrderByDescending(d => d).ToList();
+			List<DateTime> AllDates = groupFiles.Select(f => f.FileDateTimeUtc).Distinct().OrderByDescending(d => d).ToList();
 
 			#endregion
 
