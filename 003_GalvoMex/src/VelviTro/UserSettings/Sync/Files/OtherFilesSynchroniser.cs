@@ -134,14 +134,14 @@ namespace VelviTro.UserSettings.Sync.Files
             // excluded so that synchronisation bookkeeping is never copied or deleted as user
             // data.
             var localFiles = Directory.GetFiles(parameters.LocalFolder, "*", SearchOption.TopDirectoryOnly)
-                .Where(lck => !lck.EndsWith(".nsync", StringComparison.CurrentCultureIgnoreCase) && !lck.EndsWith(LOCKFILENAME + Locker.LOCKFILE_EXTENSION, StringComparison.CurrentCultureIgnoreCase))
+                .Where(path => !path.EndsWith(".nsync", StringComparison.CurrentCultureIgnoreCase) && !path.EndsWith(LOCKFILENAME + Locker.LOCKFILE_EXTENSION, StringComparison.CurrentCultureIgnoreCase))
                 .Select(@file => new FileInfo(@file))
                 .ToList();
 
             UpdateSyncPhase(SyncPhase.RetrievingTargetSettings);
 
             var remoteFiles = Directory.GetFiles(parameters.RemoteFolder, "*", SearchOption.TopDirectoryOnly)
-                .Where(lck => !lck.EndsWith(".nsync", StringComparison.CurrentCultureIgnoreCase) && !lck.EndsWith(LOCKFILENAME + Locker.LOCKFILE_EXTENSION, StringComparison.CurrentCultureIgnoreCase))
+                .Where(path => !path.EndsWith(".nsync", StringComparison.CurrentCultureIgnoreCase) && !path.EndsWith(LOCKFILENAME + Locker.LOCKFILE_EXTENSION, StringComparison.CurrentCultureIgnoreCase))
                 .Select(@file => new FileInfo(@file))
                 .ToList();
 
