@@ -86,12 +86,12 @@ namespace VelviTro.WMSync
 
                 int processId = 0;
                 int sessionId = 0;
-                string userDomain = "";
+                string userName = "";
                 try
                 {
                     // Backslashes are stripped from the user name so it cannot add a path
                     // separator to the file name.
-                    userDomain = Environment.UserName.Replace("\\", "");
+                    userName = Environment.UserName.Replace("\\", "");
                 }
                 catch { }
                 // Process and session ids stay 0 if they cannot be read; the log file is still
@@ -110,7 +110,7 @@ namespace VelviTro.WMSync
                     );
                 // The format has no placeholders, so the name is the prefix plus ".log", e.g.
                 // "WMSync.log", and the ids, user and time are ignored.
-                string filename = string.Format(filenameFormat, sessionId, processId, userDomain, DateTime.Now);
+                string filename = string.Format(filenameFormat, sessionId, processId, userName, DateTime.Now);
                 filenameAndPath = System.IO.Path.Combine(logDirectory, filename);
                 var newLogger = new FileLogger(filenameAndPath, true)
                 {
