@@ -82,7 +82,7 @@ namespace GalvoMex
                 if (entry.Category == "ELROVANDiagnostics")
                 {
                     if (!_typeCategoryAssociations.TryGetValue(entry.CallerType, out value))
-                        value = "<LOOKUP>";
+                        value = CAT_LOOKUP;
                     entry.Category = value;
                 }
                 entry.Version = ELROVANDiagnostics.Version.ToString();

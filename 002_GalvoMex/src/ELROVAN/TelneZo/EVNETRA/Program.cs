@@ -24,7 +24,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             string requestType = String.Empty;
             bool success = false;
             XenApp6 xa = new XenApp6();
-            int result = 0;
+            int result = EXITCODE_UNDEFINEDERROR;
             ELROVANDiagnostics.AddLogger("PFXA6Command", new FileTraceLogger());
             try
             {
