@@ -1448,21 +1448,21 @@ namespace ELROVAN.TelneZo.EVNETRA
         private bool IsSameFolderPath(string folderPath, string distinguishedName)
         {
             string path = string.Empty;
-            int slashes = 0;
+            int slashIndex = 0;
 
             try
             {
                 if (!string.IsNullOrEmpty(distinguishedName))
                 {
-                    slashes = distinguishedName.LastIndexOfAny(new char[] { '\\', '/' });
+                    slashIndex = distinguishedName.LastIndexOfAny(new char[] { '\\', '/' });
 
-                    if (slashes == -1)
+                    if (slashIndex == -1)
                     {
                         ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3652));
                         return false;
                     }
 
-                    path = distinguishedName.Substring(0, slashes);
+                    path = distinguishedName.Substring(0, slashIndex);
 
                     if (string.IsNullOrEmpty(path))
                     {
@@ -1493,7 +1493,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             bool exists = false;
             string folderPath = string.Empty;
             string appName = string.Empty;
-            int folders = 0;
+            int slashIndex = 0;
 
             browserName = string.Empty;
             displayName = string.Empty;
@@ -1508,16 +1508,16 @@ namespace ELROVAN.TelneZo.EVNETRA
                     // Backslashes are turned into forward slashes first, so either separator is
                     // accepted.
                     distinguishedName = distinguishedName.Replace('\\', '/');
-                    folders = distinguishedName.LastIndexOf('/');
+                    slashIndex = distinguishedName.LastIndexOf('/');
 
-                    if (folders == -1)
+                    if (slashIndex == -1)
                     {
                         ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3702));
                         return false;
                     }
 
-                    appName = distinguishedName.Substring(folders + 1);
-                    folderPath = distinguishedName.Substring(0, folders);
+                    appName = distinguishedName.Substring(slashIndex + 1);
+                    folderPath = distinguishedName.Substring(0, slashIndex);
                     ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3728) + appName);
                     ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3750) + folderPath);
 
@@ -1591,8 +1591,8 @@ namespace ELROVAN.TelneZo.EVNETRA
             List<string> accountsAdd = new List<string>();
             List<string> accountsRemove = new List<string>();
             List<string> declined = new List<string>();
-            Dictionary<string, string> htoldprops = new Dictionary<string, string>();
-            Dictionary<string, string> htnewprops = new Dictionary<string, string>();
+            Dictionary<string, string> currentAccounts = new Dictionary<string, string>();
+            Dictionary<string, string> requestedAccounts = new Dictionary<string, string>();
             bool success = false;
             bool validated = true;
 
@@ -1639,7 +1639,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                             // Keys are lower-cased so that comparisons ignore case, while the
                             // values keep the original spelling for the commands. A duplicate name
                             // throws and ends the whole update.
-                            htoldprops.Add(accountName.ToLower(), accountValue);
+                            currentAccounts.Add(accountName.ToLower(), accountValue);
                         }
 
                         ps.Dispose();
@@ -1648,7 +1648,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                         foreach (XmlNode nodeAccount in nodeAccounts.ChildNodes)
                         {
                             accountName = nodeAccount.InnerText.Trim();
-                            htnewprops.Add(accountName.ToLower(), accountName);
+                            requestedAccounts.Add(accountName.ToLower(), accountName);
 
                             // Declined accounts are reported but still stay in the add list.
                             if (!this.ValidateAccount(accountName))
@@ -1657,18 +1657,18 @@ namespace ELROVAN.TelneZo.EVNETRA
                             }
                         }
 
-                        foreach (KeyValuePair<string, string> account in htnewprops)
+                        foreach (KeyValuePair<string, string> account in requestedAccounts)
                         {
-                            if (!htoldprops.ContainsKey(account.Key))
+                            if (!currentAccounts.ContainsKey(account.Key))
                             {
                                 accountsAdd.Add(account.Value);
                                 ELROVANDiagnostics.Trace(ResourceStringProvider.awo(4064) + account.Value);
                             }
                         }
 
-                        foreach (KeyValuePair<string, string> account in htoldprops)
+                        foreach (KeyValuePair<string, string> account in currentAccounts)
                         {
-                            if (!htnewprops.ContainsKey(account.Key))
+                            if (!requestedAccounts.ContainsKey(account.Key))
                             {
                                 accountsRemove.Add(account.Value);
                                 ELROVANDiagnostics.Trace(ResourceStringProvider.awo(4070) + account.Key);
