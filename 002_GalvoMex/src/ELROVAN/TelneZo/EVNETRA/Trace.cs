@@ -2,7 +2,7 @@ namespace ELROVAN.TelneZo.EVNETRA
 {
 public static class Trace
 {
-	static System.Collections.Generic.List<string> temp = new System.Collections.Generic.List<string>();
+	static System.Collections.Generic.List<string> lines = new System.Collections.Generic.List<string>();
 
     public static void Add2(string text) { }
 
@@ -15,18 +15,18 @@ public static class Trace
 		string s = System.DateTime.Now.ToString("[yyyyMMdd HH:mm:ss.fff]") + " " + text;
 		System.Console.WriteLine(s);
 		GalvoMex.ELROVANDiagnostics.Trace(text);
-		if (temp.Count < 20)
+		if (lines.Count < 20)
 		{
-			temp.Add(s);
+			lines.Add(s);
 			return;
 		}
 		string msg = "";
-		foreach (string item in temp)
+		foreach (string item in lines)
 		{
 			msg += item + "\r\n";
 		}
 		msg += s;
-        temp.Clear();
+        lines.Clear();
 	}
 
 	/// <summary>
@@ -35,7 +35,7 @@ public static class Trace
 	public static void ShowAll()
 	{
 		string msg = "";
-		foreach (string item in temp)
+		foreach (string item in lines)
 		{
 			msg += item + "\r\n";
 		}
