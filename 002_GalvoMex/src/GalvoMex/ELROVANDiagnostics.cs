@@ -354,7 +354,6 @@ namespace GalvoMex
                 if (entry == null)
                     return;
 
-                string formattedLogMessage = "";
                 // The lock is held while every logger writes. Adding or removing a logger waits
                 // until the current entry has been written to all of them.
                 lock (_loggersLock)
@@ -367,8 +366,7 @@ namespace GalvoMex
                         {
                             // Each logger formats the entry itself, so the same entry can look
                             // different in each output.
-                            formattedLogMessage = logger.FormatMessage(entry, FORMAT_SEPARATOR);
-                            logger.PerformLog(formattedLogMessage);
+                            logger.PerformLog(logger.FormatMessage(entry, FORMAT_SEPARATOR));
                         }
                     }
                 }

@@ -12,8 +12,7 @@ namespace GalvoMex {
 			bool result = false;
 			fileInfo = null;
 			try {
-				FileInfo temp = new FileInfo(filePath);
-				fileInfo = temp;
+				fileInfo = new FileInfo(filePath);
 				if ((fileInfo != null)) {
 					result = true;
 				}

@@ -9,8 +9,7 @@ namespace GalvoMex {
 			try {
 				// Enum.ToObject accepts undefined numbers, so any int converts; failure yields
 				// default(T).
-				T eValue = ((T)(Enum.ToObject(typeof(T), original)));
-				result = eValue;
+				result = (T)Enum.ToObject(typeof(T), original);
 			}
 			catch {
 			}

@@ -337,9 +337,7 @@ namespace GalvoMex
 				// also gives Guid.Empty, and nothing is logged because the catch is empty.
 				if (!string.IsNullOrWhiteSpace(original))
 				{
-					Guid guid = new Guid(original);
-
-					output = guid;
+					output = new Guid(original);
 				}
 			}
 			catch { }
@@ -500,9 +498,7 @@ namespace GalvoMex
 				// Enum.Parse also accepts numeric text and comma-separated names, so a value that
 				// matches no defined member can still be returned. A null or unmatched string is
 				// logged and defaultValue is kept.
-				T value = (T)Enum.Parse(typeof(T), original, ignoreCase);
-
-				output = value;
+				output = (T)Enum.Parse(typeof(T), original, ignoreCase);
 			}
 			catch (Exception ex)
 			{

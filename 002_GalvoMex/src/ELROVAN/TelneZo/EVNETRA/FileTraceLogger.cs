@@ -27,8 +27,7 @@ namespace ELROVAN.TelneZo.EVNETRA
             logTexts[5] = " ";
             logTexts[6] = entry.Message;
 
-            string output = String.Concat(logTexts);
-            return output;
+            return String.Concat(logTexts);
         }
 
         protected override void PerformLog(string formattedLogMessage)

@@ -36,8 +36,6 @@ namespace GalvoMex.Diagnostics.Tracing
         {
             // FormatMessage returns no text; it stashes the converted entry in a field that
             // PerformLog reads afterwards.
-            MemoryMappedFileLogger r = this;
-
             MMFLogEntry mmf = new MMFLogEntry();
             mmf.Category = entry.Category;
             mmf.Message = entry.Message;
@@ -52,11 +50,7 @@ namespace GalvoMex.Diagnostics.Tracing
             mmf.UserName = entry.UserName;
             mmf.MachineName = entry.MachineName;
             mmf.Version = entry.Version;
-            // This local shadows the field, so the assignment through r below is what actually
-            // updates the field.
-            MMFLogEntry mmfEntry = mmf;
-
-            r.mmfEntry = mmfEntry;
+            this.mmfEntry = mmf;
             return string.Empty;
         }
         /// <summary>

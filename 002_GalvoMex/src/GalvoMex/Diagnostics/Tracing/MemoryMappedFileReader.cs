@@ -38,8 +38,7 @@ namespace GalvoMex.Diagnostics.Tracing
         public List<MMFLogEntry> Read()
         {
             String fName = MemoryMappedFileWriter.MemoryMappedFile.GetFilename();
-            List<MMFLogEntry> entries = MemoryMappedFileWriter.MemoryMappedFile.ReadAll(fName);
-            return entries;
+            return MemoryMappedFileWriter.MemoryMappedFile.ReadAll(fName);
         }
 
         #endregion Methods
