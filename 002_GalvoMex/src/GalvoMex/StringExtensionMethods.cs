@@ -304,9 +304,9 @@ namespace GalvoMex
 						{
 							// These matches are case-sensitive as well, so "true" keeps
 							// defaultValue.
-							case var @case when @case.Equals("1"):
-							case var case1 when case1.Equals("-1"):
-							case var case2 when case2.Equals("True"):
+							case "1":
+							case "-1":
+							case "True":
 								output = true;
 								break;
 						}
