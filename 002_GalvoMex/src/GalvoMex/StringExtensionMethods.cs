@@ -509,7 +509,7 @@ namespace GalvoMex
 		}
 
 		/// <summary>
-		/// Encrypts the string using the same algorithm set as what's currently used in the <see cref="EncryptionEngine"></see>.
+		/// Encrypts the string using the same algorithm set as what's currently used in the <see cref="Obsolete.Crypto"></see>.
 		/// </summary>
 		/// <param name="original"></param>
 		/// <param name="password"></param>
@@ -518,12 +518,12 @@ namespace GalvoMex
 		public static string Encrypt(this string original, string password)
 		{
 			// All work, including how null input or a null password is handled, is done in
-			// EncryptionEngine.
+			// Obsolete.Crypto.
 			return Obsolete.Crypto.Encrypt(original, password);
 		}
 
 		/// <summary>
-		/// Decrypts the string using the same algorithm set as what's currently used in the <see cref="EncryptionEngine"/>
+		/// Decrypts the string using the same algorithm set as what's currently used in the <see cref="Obsolete.Crypto"/>
 		/// </summary>
 		/// <param name="original"></param>
 		/// <param name="password"></param>
