@@ -216,7 +216,7 @@ namespace GalvoMex
                 var st = new StackTrace(true);
                 string sTrace = String.Empty;
                 string sTrackTrace = String.Empty;
-                int d = 0;
+                int repeats = 0;
 
                 var companyNameCache = new Dictionary<string, bool>();
 
@@ -290,20 +290,20 @@ namespace GalvoMex
                     if (sTrace != sTrackTrace
                         && sTrackTrace != String.Empty)
                     {
-                        // d=1 counts the current frame as the first of the new run.
-                        AddProcedureToStackTrace(stackTrace, sTrackTrace, d);
-                        d = 1;
+                        // repeats = 1 counts the current frame as the first of the new run.
+                        AddProcedureToStackTrace(stackTrace, sTrackTrace, repeats);
+                        repeats = 1;
                     }
                     else
                     {
-                        d++;
+                        repeats++;
                     }
                     sTrackTrace = sTrace;
                 }
                 // Flushes the last pending run, which is never written inside the loop.
-                if (d > 0)
+                if (repeats > 0)
                 {
-                    AddProcedureToStackTrace(stackTrace, sTrackTrace, d);
+                    AddProcedureToStackTrace(stackTrace, sTrackTrace, repeats);
                 }
             }
             catch (Exception)
