@@ -1111,13 +1111,7 @@ namespace ELROVAN.TelneZo.EVNETRA
                     }
                 }
 
-                Object[] args = new Object[] {
-                    ResourceStringProvider.awo(3091),
-                    fileTypesIn.Count,
-                    ResourceStringProvider.awo(3107),
-                    fileTypesRemove.Count
-                };
-                System.Diagnostics.Trace.WriteLine(String.Concat(args));
+                System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(3091) + fileTypesIn.Count + ResourceStringProvider.awo(3107) + fileTypesRemove.Count);
 
                 if (fileTypesIn.Count > 0)
                 {
