@@ -84,11 +84,8 @@ namespace ELROVAN.TelneZo.EVNETRA
                     nodeResponse = XmlOperations.CreateNode(nodeRequest, ResourceStringProvider.awo(1474));
                     nodeLoadEvaluators = XmlOperations.CreateNode(nodeResponse, ResourceStringProvider.awo(1481));
 
-                    IEnumerator<PSObject> psos = ps.AddCommand(ResourceStringProvider.awo(1496)).Invoke().GetEnumerator();
-
-                    while (psos.MoveNext())
+                    foreach (PSObject pso in ps.AddCommand(ResourceStringProvider.awo(1496)).Invoke())
                     {
-                        PSObject pso = psos.Current;
                         XmlOperations.CreateNode(nodeLoadEvaluators, ResourceStringProvider.awo(1516), pso.Properties[ResourceStringProvider.awo(1530)].Value.ToString());
                         ELROVANDiagnostics.Trace(ResourceStringProvider.awo(1548) + pso.Properties[ResourceStringProvider.awo(1530)].Value.ToString());
                     }
@@ -1067,12 +1064,8 @@ namespace ELROVAN.TelneZo.EVNETRA
                     System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(2936) + browserName);
                     ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2936) + browserName);
 
-                    IEnumerator<PSObject> psos = ps.AddCommand(ResourceStringProvider.awo(2975)).AddParameter(ResourceStringProvider.awo(2157), browserName).Invoke().GetEnumerator();
-
-                    while (psos.MoveNext())
+                    foreach (PSObject pso in ps.AddCommand(ResourceStringProvider.awo(2975)).AddParameter(ResourceStringProvider.awo(2157), browserName).Invoke())
                     {
-                        PSObject pso = psos.Current;
-
                         System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(2990));
                         ELROVANDiagnostics.Trace(ResourceStringProvider.awo(2990));
                         System.Diagnostics.Trace.WriteLine(ResourceStringProvider.awo(3029) + pso.Properties[ResourceStringProvider.awo(3060)].Value.GetType().ToString());
@@ -1318,11 +1311,8 @@ namespace ELROVAN.TelneZo.EVNETRA
             {
                 if (this.GetPowerShellObject(out ps))
                 {
-                    IEnumerator<PSObject> psos = ps.AddCommand(ResourceStringProvider.awo(2975)).AddParameter(ResourceStringProvider.awo(2157), browserName).Invoke().GetEnumerator();
-
-                    while (psos.MoveNext())
+                    foreach (PSObject pso in ps.AddCommand(ResourceStringProvider.awo(2975)).AddParameter(ResourceStringProvider.awo(2157), browserName).Invoke())
                     {
-                        PSObject pso = psos.Current;
                         fileTypes.Add(pso.Properties[ResourceStringProvider.awo(3594)].Value.ToString());
                         ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3607) + pso.Properties[ResourceStringProvider.awo(3594)].Value.ToString());
                     }
@@ -1523,11 +1513,8 @@ namespace ELROVAN.TelneZo.EVNETRA
                     if (this.GetPowerShellObject(out ps))
                     {
                         ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3772) + distinguishedName);
-                        IEnumerator<PSObject> psos = ps.AddCommand(ResourceStringProvider.awo(3809)).AddParameter(ResourceStringProvider.awo(1578), folderPath).Invoke().GetEnumerator();
-
-                        while (psos.MoveNext())
+                        foreach (PSObject pso in ps.AddCommand(ResourceStringProvider.awo(3809)).AddParameter(ResourceStringProvider.awo(1578), folderPath).Invoke())
                         {
-                            PSObject pso = psos.Current;
                             ELROVANDiagnostics.Trace(ResourceStringProvider.awo(3827) + pso.Properties[ResourceStringProvider.awo(2281)].Value.ToString());
 
                             // Matching is case-sensitive, and the first application with that
@@ -1623,11 +1610,8 @@ namespace ELROVAN.TelneZo.EVNETRA
                     if (validated)
                     {
                         // The accounts the application has now.
-                        IEnumerator<PSObject> psos = ps.AddCommand(ResourceStringProvider.awo(4021)).AddParameter(ResourceStringProvider.awo(2157), browserName).Invoke().GetEnumerator();
-
-                        while (psos.MoveNext())
+                        foreach (PSObject pso in ps.AddCommand(ResourceStringProvider.awo(4021)).AddParameter(ResourceStringProvider.awo(2157), browserName).Invoke())
                         {
-                            PSObject pso = psos.Current;
                             accountName = pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString().Trim();
                             accountValue = pso.Properties[ResourceStringProvider.awo(4054)].Value.ToString().Trim();
                             // Keys are lower-cased so that comparisons ignore case, while the
@@ -2171,11 +2155,8 @@ namespace ELROVAN.TelneZo.EVNETRA
                 {
                     if (this.GetPowerShellObject(out ps))
                     {
-                        IEnumerator<PSObject> psos = ps.AddCommand(ResourceStringProvider.awo(4021)).AddParameter(ResourceStringProvider.awo(4035), accountName).Invoke().GetEnumerator();
-
-                        while (psos.MoveNext())
+                        foreach (PSObject pso in ps.AddCommand(ResourceStringProvider.awo(4021)).AddParameter(ResourceStringProvider.awo(4035), accountName).Invoke())
                         {
-                            PSObject pso = psos.Current;
                             ELROVANDiagnostics.Trace(pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString());
                             success = true;
                         }
@@ -2213,11 +2194,8 @@ namespace ELROVAN.TelneZo.EVNETRA
             {
                 if (accountNames != null && this.GetPowerShellObject(out ps))
                 {
-                    IEnumerator<PSObject> psos = ps.AddCommand(ResourceStringProvider.awo(4021)).AddParameter(ResourceStringProvider.awo(4035), accountNames.ToArray()).Invoke().GetEnumerator();
-
-                    while (psos.MoveNext())
+                    foreach (PSObject pso in ps.AddCommand(ResourceStringProvider.awo(4021)).AddParameter(ResourceStringProvider.awo(4035), accountNames.ToArray()).Invoke())
                     {
-                        PSObject pso = psos.Current;
                         ELROVANDiagnostics.Trace(ResourceStringProvider.awo(4505) + pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString());
                         accountsOK.Add(pso.Properties[ResourceStringProvider.awo(4035)].Value.ToString());
                     }
