@@ -14,9 +14,9 @@ namespace GalvoMex.Reflection
         public static IEnumerable<AttributeT> GetELROVANAttributes<AttributeT>(Type forDescendentsOfClassType, bool includeClassType)
             where AttributeT : ELROVANAttribute
         {
-            Assembly[] als = AppDomain.CurrentDomain.GetAssemblies();
+            Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
 
-            foreach (Assembly a in als)
+            foreach (Assembly a in assemblies)
             {
                 string asmName = a.GetName().Name;
                 // Only these three assemblies are scanned, matched by exact simple name; other
