@@ -54,12 +54,12 @@ namespace GalvoMex.Obsolete
                     for (int i = 0; i < value.Count(); i++)
                     {
                         //Get ascii decimal value for the current character
-                        ulngCharValue = (long)value.Substring(i, 1).ToCharArray()[0];
+                        ulngCharValue = value.Substring(i, 1).ToCharArray()[0];
 
                         if (shortEncryption)
                         {
                             //Add ascii value for current password character
-                            ulngCharValue += (long)(password.Substring((i + 1) % password.Count(), 1).ToCharArray()[0]);
+                            ulngCharValue += password.Substring((i + 1) % password.Count(), 1).ToCharArray()[0];
 
                             hex = Convert.ToString(ulngCharValue % 65535, 16).PadLeft(2, '0');
                             hex = hex.Substring(hex.Count() - 2, 2);
@@ -68,7 +68,7 @@ namespace GalvoMex.Obsolete
                         else
                         {
                             //Add ascii value for current password character
-                            ulngCharValue += (long)(password.Substring((i + 1) % password.Count(), 1).ToCharArray()[0]);
+                            ulngCharValue += password.Substring((i + 1) % password.Count(), 1).ToCharArray()[0];
 
                             hex = Convert.ToString(ulngCharValue % 65535, 16).PadLeft(4, '0');
                             hex = hex.Substring(hex.Count() - 4, 4);
@@ -240,7 +240,7 @@ namespace GalvoMex.Obsolete
                             if (long.TryParse(hex, NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out ulngCharValue))
                             {
                                 //remove the decimal value of our password character
-                                ulngCharValue -= (long)(password.Substring((i / 2 + 1) % password.Count(), 1).ToCharArray()[0]);
+                                ulngCharValue -= password.Substring((i / 2 + 1) % password.Count(), 1).ToCharArray()[0];
 
                                 //add it to the stringbuidler; only the low byte of the sum was kept
                                 sb.Append((char)(ulngCharValue & 0xFF));
@@ -257,7 +257,7 @@ namespace GalvoMex.Obsolete
                             if (long.TryParse(hex2, NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out ulngCharValue))
                             {
                                 //remove the decimal value of our password character
-                                ulngCharValue -= (long)(password.Substring((i / 4 + 1) % password.Count(), 1).ToCharArray()[0]);
+                                ulngCharValue -= password.Substring((i / 4 + 1) % password.Count(), 1).ToCharArray()[0];
                                 //add it to the stringbuidler; a sum that wrapped at 65535 is unwrapped
                                 sb.Append((char)((ulngCharValue + 65535) % 65535));
                             }
