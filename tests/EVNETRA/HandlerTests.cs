@@ -218,7 +218,7 @@ namespace Tests.EVNETRA
             }
             finally
             {
-                // With placeholder key names the temporary keys are not all undone (gaps/002.md 6.17).
+                // With placeholder key names the temporary keys are not all undone.
                 Registry.LocalMachine.DeleteSubKeyTree("s3296pdf", false);
                 Registry.LocalMachine.DeleteSubKeyTree("s3315PDFs3245", false);
                 Registry.LocalMachine.DeleteSubKeyTree("s3315PDFs3245s3376", false);

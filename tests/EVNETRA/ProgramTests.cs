@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Tests.EVNETRA
 {
-    // Runs EVNETRA.exe on request files as a user does. Program's own node names are blank ("") in the
-    // first commit, so no request file can name its type: every loaded request ends in the default branch.
+    // Runs EVNETRA.exe on request files as a user does. Program's own node names are blank (""), so no
+    // request file can name its type: every loaded request ends in the default branch.
     public class ProgramTests : IDisposable
     {
         private static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EVNETRA.exe");

@@ -14,7 +14,7 @@ namespace ELROVAN.TelneZo.EVNETRA
     /// </summary>
     internal partial class XenApp6
     {
-        // The farm's session commands; the first commit names none of them.
+        // The farm's session commands.
         private const string CMD_GETSESSION = "Get-Session";
         private const string CMD_STOPSESSION = "Stop-Session";
         private const string CMD_DISCONNECTSESSION = "Disconnect-Session";
